@@ -1,0 +1,25 @@
+using Microsoft.EntityFrameworkCore;
+using PointOfSale.Client.Data;
+using PointOfSale.Shared.ViewModels;
+using SqliteWasmHelper;
+
+namespace PointOfSale.Client.Services
+{ 
+    public class CompanyService
+    {
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        public CompanyService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext)
+        {
+            this._POSDbContext = _POSDbContext;
+        }
+
+        public async Task<CompanyView> GetCompanyInfo()
+        {
+            using POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+            // Ordering by Id makes the lowest-Id row win when several exist; returns null when the
+            // table is empty.
+            var _CompanyInfo = await dbContext.Company.OrderBy(v => v.Id).FirstOrDefaultAsync();
+            return _CompanyInfo ?? null;
+        }
+    }
+}
