@@ -22,7 +22,7 @@ namespace PointOfSale.Client.Pages
 {
     [Route("/ReplacementPage")]
     [Authorize]
-    [Layout(typeof(Shared.Layout))]
+    [Layout(typeof(PointOfSale.Shared.Layout))]
     public class ReplacementPage : ComponentBase
     {
         private const string CssScope = "b-x2iqdcamrc";
