@@ -4,7 +4,7 @@ using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.JSInterop;
-using POS.Shared;
+using PointOfSale.Client.Enums;
 using PointOfSale.client.Extensions;
 using PointOfSale.Client.Authentication;
 using PointOfSale.Client.Components.Dialogs;
@@ -353,7 +353,7 @@ namespace PointOfSale.Client.Helpers
             return await dbContext.ShiftUsers.Where(v => v.UserId == UserId && v.StatusId == (int)StatusEnum.Open).FirstOrDefaultAsync();
         }
 
-        public async Task<bool> UserHasPendingInvoice(int UserId, int ShiftUserId, byte? InvoiceStatus = (int)InvoiceStatusEnum.Open)
+        public async Task<bool> UserHasPendingInvoice(int UserId, int ShiftUserId, byte? InvoiceStatus = InvoiceStatuses.Pending)
         {
             await using var dbContext = await _POSDbContext.CreateDbContextAsync();
 
@@ -427,11 +427,11 @@ namespace PointOfSale.Client.Helpers
             await using var dbContext = await _POSDbContext.CreateDbContextAsync();
             if (InvoiceId.HasValue)
             {
-                return await dbContext.Invoices.AnyAsync(v => v.Id == InvoiceId && v.StatusId == (int)InvoiceStatusEnum.Closed);
+                return await dbContext.Invoices.AnyAsync(v => v.Id == InvoiceId && v.StatusId == InvoiceStatuses.Paid);
             }
             else if (InvoiceGuid != null)
             {
-                return await dbContext.Invoices.AnyAsync(v => v.InvoiceGuid == InvoiceGuid && v.StatusId == (int)InvoiceStatusEnum.Closed);
+                return await dbContext.Invoices.AnyAsync(v => v.InvoiceGuid == InvoiceGuid && v.StatusId == InvoiceStatuses.Paid);
             }
             else
             {

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using PointOfSale.Client.Auth;
 using PointOfSale.Client.Data;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Shared.ViewModels;
 using PointOfSale.Shared.ViewModels;
@@ -591,7 +592,7 @@ namespace PointOfSale.Client.Services
             using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
             {
                 var MachineUser = await dbContext.ShiftUsers.Where(u => u.Id == shiftuser).FirstOrDefaultAsync();
-                return posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (short)PolicyiesEnum.MachineAllocation && policy.IsActive == true) ||
+                return posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDifferentMachineLogin && policy.IsActive == true) ||
                          deviceInfo.ToUpper() == (MachineUser?.MachineName?.ToUpper() ?? string.Empty);
             }
         }

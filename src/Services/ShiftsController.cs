@@ -1,3 +1,4 @@
+using PointOfSale.Client.Enums;
 using Microsoft.EntityFrameworkCore;
 using PointOfSale.Client.Data;
 using PointOfSale.Client.Helpers;
@@ -92,8 +93,8 @@ public class ShiftsController
         {
             // Both invoice kinds are checked before anything is written, so a refused shift leaves
             // no row changed.
-            var PendingInvoice = await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,(byte)Invoice.Data.InvoiceStatusType.Pending);
-            var PendingProforma =await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,(byte)Invoice.Data.InvoiceStatusType.Proforma);
+            var PendingInvoice = await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,InvoiceStatuses.Pending);
+            var PendingProforma =await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,InvoiceStatuses.PerformaPending);
             if (PendingInvoice||PendingProforma)
             {
                 // The message names "Proforma" only when no plain pending invoice exists; when
@@ -124,8 +125,8 @@ public class ShiftsController
     {
         try
         {
-            var PendingInvoice = await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,(byte)Invoice.Data.InvoiceStatusType.Pending);
-            var PendingProforma =await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,(byte)Invoice.Data.InvoiceStatusType.Proforma);
+            var PendingInvoice = await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,InvoiceStatuses.Pending);
+            var PendingProforma =await _helperMethods.UserHasPendingInvoice(shift.UserId,shift.Id,InvoiceStatuses.PerformaPending);
             if (PendingInvoice||PendingProforma)
             {
                 throw new Exception($"User Has A Pending {(PendingInvoice?"":"Proforma")} Invoice");
