@@ -18,6 +18,25 @@ namespace PointOfSale.Client.Services
         public Dictionary<string, PhoneNumberInfo> PhoneNumbers { get; } 
 
         /// <summary>
+        /// Countries come from the region data; calling codes and local number lengths are known
+        /// for the countries the stores serve, keyed by two-letter code.
+        /// </summary>
+        public CountryService()
+        {
+            PhoneNumbers = new()
+            {
+                ["EG"] = new() { CountryName = "Egypt", CallingCode = "+20", CallingCodeWithZeros = "0020", PhoneNumberLength = 10 },
+                ["AE"] = new() { CountryName = "United Arab Emirates", CallingCode = "+971", CallingCodeWithZeros = "00971", PhoneNumberLength = 9 },
+                ["SA"] = new() { CountryName = "Saudi Arabia", CallingCode = "+966", CallingCodeWithZeros = "00966", PhoneNumberLength = 9 },
+                ["KW"] = new() { CountryName = "Kuwait", CallingCode = "+965", CallingCodeWithZeros = "00965", PhoneNumberLength = 8 },
+                ["JO"] = new() { CountryName = "Jordan", CallingCode = "+962", CallingCodeWithZeros = "00962", PhoneNumberLength = 9 },
+            };
+            CountriesList = Country.List.Where(c => PhoneNumbers.ContainsKey(c.TwoLetterCode))
+                .Select(c => new Countries { TwoLetterCode = c.TwoLetterCode, Name = c.Name }).ToList();
+            DefaultCountry = "EG";
+        }
+
+        /// <summary>
         /// Returns false for an unknown country code, for input with no digits or '+', and when the
         /// digits left after stripping the calling code are not exactly PhoneNumberLength long.
         /// Example: with CallingCode "+20" and length 10, "+20 100-123-4567" becomes

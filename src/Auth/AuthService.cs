@@ -1,0 +1,107 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using Blazored.SessionStorage;
+using Microsoft.AspNetCore.Components.Authorization;
+using PointOfSale.Client.Helpers;
+using PointOfSale.Client.Services;
+using PointOfSale.Shared.ViewModels;
+using JsonException = PointOfSale.Client.Shared.ViewModels.JsonException;
+
+namespace PointOfSale.Client.Auth;
+
+/// <summary>
+/// Logs in against the server when the browser is online and the server answers, else on the
+/// local copy (PosAuthController). An online login fills the local copy, keeps the password for
+/// offline work and connects the session hub.
+/// </summary>
+public class AuthService(HttpClient httpClient, ISessionStorageService sessionStorage, AuthenticationStateProvider authStateProvider,
+    HelperMethods helperMethods, CheckServerConnectivity checkServerConnectivity, PosAuthController posAuthController,
+    SQlitePopulatorHelper sqlitePopulatorHelper, SignalrConnectionHelper signalrConnectionHelper)
+{
+    public void resetHttpHeaders() => httpClient.DefaultRequestHeaders.Remove("token");
+
+    public async Task Login(userAuth credentials)
+    {
+        if (await ServerIsReachable())
+            await SignIn(await Post<string>("api/PosAuth/Login", credentials), credentials);
+        else
+            await posAuthController.OfflineLogin(credentials);
+    }
+
+    public async Task ReLogin(userAuth credentials)
+    {
+        if (await ServerIsReachable())
+            await SignIn(await Post<string>("api/PosAuth/ReLogin", credentials), credentials);
+        else
+            await posAuthController.OfflineReLogin(credentials);
+    }
+
+    public async Task<PosNameChangeResponseDto> CheckPOSNameChangePermission(userAuth credentials)
+    {
+        var response = await ServerIsReachable()
+            ? await Post<PosNameChangeResponseDto>("api/PosAuth/CheckPOSNameChangePermission", credentials)
+            : await posAuthController.CheckNamePermission(credentials);
+        if (!response.HasPermission)
+            throw new JsonException(false, false, response.Message);
+        return response;
+    }
+
+    private async Task<bool> ServerIsReachable()
+    {
+        if (!await helperMethods.IsConnectedToInternetAsync())
+            return false;
+        await checkServerConnectivity.EstablishConnection();
+        var reachable = checkServerConnectivity.IsConnected();
+        await checkServerConnectivity.DisconnectConnection();
+        return reachable;
+    }
+
+    /// <summary>A refusal carries the flags Login's dialogs read, as a JsonException.</summary>
+    private async Task<T> Post<T>(string route, userAuth credentials)
+    {
+        resetHttpHeaders();
+        var response = await httpClient.PostAsJsonAsync(route, credentials);
+        var body = await response.Content.ReadAsStringAsync();
+        if (response.IsSuccessStatusCode)
+            return JsonSerializer.Deserialize<T>(body, JsonSerializerOptions.Web)!;
+
+        try
+        {
+            var refusal = JsonSerializer.Deserialize<JsonElement>(body, JsonSerializerOptions.Web);
+            bool Flag(string name) => refusal.TryGetProperty(name, out var value) && value.GetBoolean();
+            throw new JsonException(Flag("isSuccessfull"), Flag("isSessionActive"), refusal.GetProperty("message").GetString() ?? body, Flag("canOpenNewSession"));
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            throw new JsonException(false, false, body);
+        }
+    }
+
+    private async Task SignIn(string token, userAuth credentials)
+    {
+        await sessionStorage.SetItemAsync("token", token);
+        httpClient.DefaultRequestHeaders.Add("token", token);
+        ((AuthStateProvider)authStateProvider).NotifyUserAuthentication(token);
+
+        await sqlitePopulatorHelper.StoreCompanyInfo();
+        var (shiftId, _) = await helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
+        var profile = await sqlitePopulatorHelper.StorePosProfile(shiftId);
+        await sqlitePopulatorHelper.StoreShifts(profile.Id);
+        await sqlitePopulatorHelper.StoreShiftUser();
+        await sqlitePopulatorHelper.StoreUserSessions();
+        await sqlitePopulatorHelper.StorePosUsers((short)profile.LocationId);
+        await sqlitePopulatorHelper.StoreUserPermissions();
+        await sqlitePopulatorHelper.UploadPosMachines();
+        await sqlitePopulatorHelper.StorePaymentTypes();
+        await sqlitePopulatorHelper.StorePosCurrencies();
+        await sqlitePopulatorHelper.StorePosShortcuts();
+        await sqlitePopulatorHelper.UploadProductInformation();
+        await sqlitePopulatorHelper.StoreCategories();
+        await sqlitePopulatorHelper.StorePosInvoiceDesign();
+        await sqlitePopulatorHelper.StoreLoyaltyPgrmSetting();
+        await sqlitePopulatorHelper.UploadCustomersAndInvoices();
+        await helperMethods.SavePassword(credentials.Id, credentials.Password);
+
+        await signalrConnectionHelper.EstablishConnection();
+    }
+}
