@@ -30,6 +30,7 @@ builder.Services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(settings[
 builder.Services.AddScoped(services => new ApiService(services.GetRequiredService<HttpClient>()));
 builder.Services.AddScoped(_ => new LocalApiService(new HttpClient { BaseAddress = new Uri(settings["LocalBaseAddress"]!) }));
 
+builder.Services.AddScoped<AuthService>();
 builder.Services.AddScoped<AuthStateProvider>();
 builder.Services.AddScoped<AuthenticationStateProvider>(services => services.GetRequiredService<AuthStateProvider>());
 

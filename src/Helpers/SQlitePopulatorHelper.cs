@@ -1,11 +1,9 @@
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using PointOfSale.client.Extensions;
-using PointOfSale.client.Templating.Inovice_2.Helpers;
 using PointOfSale.Client;
 using PointOfSale.Client.Data;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.InvoiceTemplateModels;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
 using Serilog;

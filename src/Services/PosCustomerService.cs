@@ -1,5 +1,4 @@
 using PointOfSale.Client.Helpers;
-using PointOfSale.Shared.Models;
 using PointOfSale.Shared.ViewModels;
 
 namespace PointOfSale.Client.Services

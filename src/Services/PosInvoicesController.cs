@@ -159,7 +159,7 @@ namespace PointOfSale.Client.Services
                 invoice.InvoiceCode = string.Empty;
 
                 invoice.InvoicePayments?.Clear();
-                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).userId;
+                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 // CreateInvoice runs the pending check, so a user who already has a status 1
                 // invoice in the current shift is refused.
                 invoice = await CreateInvoice(dbContext,invoice, userId);
@@ -222,7 +222,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).userId;
+                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 if (!string.IsNullOrEmpty(perms))
                 {
                     if (!await _helperMethods.CheckUserPerms(perms,userId))
@@ -722,7 +722,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).userId;
+                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 InvoiceHeaderViewModel? invoice = await CallInvoice(Code);
                 if (invoice == null)
                 {
@@ -835,7 +835,7 @@ namespace PointOfSale.Client.Services
             try
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
-                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).userId;
+                int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 InvoiceHeaderViewModel? invoice = await GetCallPerformaInvoice(Reference);
                 if (invoice == null)
                 {

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.Client.Enums;
-using PointOfSale.Client.Extensions;
+using PointOfSale.client.Extensions;
 using PointOfSale.Client.Data;
 using Microsoft.EntityFrameworkCore;
 using PointOfSale;

@@ -178,7 +178,7 @@ public class PosUserShiftService
         }
         else
         {
-            return await _shiftsController.EndShift(Info , ProcedureCall: false);
+            return await _shiftsController.EndShift(Info , ReconcilShift: false);
         }
     }
     
