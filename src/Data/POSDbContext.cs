@@ -122,12 +122,8 @@ namespace PointOfSale.Client.Data
                 e.HasOne(i => i.PtsDistribution).WithMany().HasForeignKey("PtsDistributionId").IsRequired(false);
             });
             modelBuilder.Entity<InvoiceDetailViewModel>().ToTable("InvoiceDetails");
-            modelBuilder.Entity<InvoicePaymentView>(e =>
-            {
-                e.ToTable("InvoicePayments");
-                // The returned-payment view shares the payment's members but is never stored.
-                e.HasDiscriminator<string>("PaymentKind").HasValue<InvoicePaymentView>("Payment");
-            });
+            modelBuilder.Entity<InvoicePaymentView>().ToTable("InvoicePayments");
+            // The returned-payment view derives from the payment view but is never stored.
             modelBuilder.Ignore<InvoicereturnedpaymentView>();
             modelBuilder.Entity<InvoiceDeliveryDetailView>().ToTable("InvoiceDeliveryDetail");
 
