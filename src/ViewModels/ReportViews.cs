@@ -6,11 +6,11 @@ namespace QuavotoERP.Blazor.Shared.ViewModels.POS
     {
         public int UserId { get; set; }
         public string? UserName { get; set; }
-        public decimal SalesStatements { get; set; }
-        public decimal Discount { get; set; }
-        public decimal Returns { get; set; }
-        public decimal Cash { get; set; }
-        public decimal OpeningBalance { get; set; }
+        public double SalesStatements { get; set; }
+        public double Discount { get; set; }
+        public double Returns { get; set; }
+        public double Cash { get; set; }
+        public double OpeningBalance { get; set; }
     }
 
     /// <summary>One payment type / currency line of a cashier's reconciliation: book value against counted value.</summary>
@@ -20,7 +20,7 @@ namespace QuavotoERP.Blazor.Shared.ViewModels.POS
         public int ShiftUserId { get; set; }
         public byte PaymentTypeId { get; set; }
         public string? PaymentTypeName { get; set; }
-        public byte CurrencyId { get; set; }
+        public int CurrencyId { get; set; }
         public string? CurrencyName { get; set; }
         public string? CurrencyFullName { get; set; }
         public double BookValue { get; set; }
@@ -44,7 +44,7 @@ namespace QuavotoERP.Blazor.Shared.ViewModels.POS
         public int UserReconciliationId { get; set; }
         public byte PosCurrenciesId { get; set; }
         public int PosCurrencyDenominationsId { get; set; }
-        public decimal DenominationValue { get; set; }
+        public double DenominationValue { get; set; }
         public string? DenominationUnit { get; set; }
         public byte PaymentTypeId { get; set; }
         public int Count { get; set; }
