@@ -13,33 +13,9 @@ using PointOfSale.Client.Services.HttpClients;
 using SqliteWasmHelper;
 
 var builder = WebApplication.CreateBuilder(args);
-var settings = builder.Configuration.GetSection("ApplicationSettings");
 
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
-builder.Services.Configure<ApplicationSettings>(settings);
-builder.Services.AddBlazoredLocalStorage();
-builder.Services.AddBlazoredSessionStorage();
-builder.Services.AddBlazoredToast();
-builder.Services.AddJSPrintManager();
-builder.Services.AddAuthorizationCore();
-builder.Services.AddSqliteWasmDbContextFactory<POSDbContext>(options => options.UseSqlite($"Data Source={settings["SqliteFile"]}"));
-
-// One HttpClient on the back-office server: services inject it raw and through ApiService, and
-// the headers set on it reach both. LocalApiService has its own on the program's address.
-builder.Services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(settings["BaseAddress"]!) });
-builder.Services.AddScoped(services => new ApiService(services.GetRequiredService<HttpClient>()));
-builder.Services.AddScoped(_ => new LocalApiService(new HttpClient { BaseAddress = new Uri(settings["LocalBaseAddress"]!) }));
-
-builder.Services.AddScoped<AuthService>();
-builder.Services.AddScoped<AuthStateProvider>();
-builder.Services.AddScoped<AuthenticationStateProvider>(services => services.GetRequiredService<AuthStateProvider>());
-
-foreach (var type in typeof(Program).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsNested
-    && t.Namespace is "PointOfSale.Client.Helpers" or "PointOfSale.Client.Services" && t.GetConstructors().Length > 0
-    && t != typeof(ApplicationSettings)))
-{
-    builder.Services.AddScoped(type);
-}
+Program.AddClientServices(builder.Services, builder.Configuration);
 
 var app = builder.Build();
 
@@ -51,4 +27,35 @@ app.MapFallback(() => new Microsoft.AspNetCore.Http.HttpResults.RazorComponentRe
 
 app.Run();
 
-public partial class Program { }
+public partial class Program
+{
+    /// <summary>The client's services; each browser tab (circuit) gets its own scoped instances.</summary>
+    public static void AddClientServices(IServiceCollection services, IConfiguration configuration)
+    {
+        var settings = configuration.GetSection("ApplicationSettings");
+        services.Configure<ApplicationSettings>(settings);
+        services.AddBlazoredLocalStorage();
+        services.AddBlazoredSessionStorage();
+        services.AddBlazoredToast();
+        services.AddJSPrintManager();
+        services.AddAuthorizationCore();
+        services.AddSqliteWasmDbContextFactory<POSDbContext>(options => options.UseSqlite($"Data Source={settings["SqliteFile"]}"));
+
+        // One HttpClient on the back-office server: services inject it raw and through ApiService, and
+        // the headers set on it reach both. LocalApiService has its own on the program's address.
+        services.AddScoped(_ => new HttpClient { BaseAddress = new Uri(settings["BaseAddress"]!) });
+        services.AddScoped(provider => new ApiService(provider.GetRequiredService<HttpClient>()));
+        services.AddScoped(_ => new LocalApiService(new HttpClient { BaseAddress = new Uri(settings["LocalBaseAddress"]!) }));
+
+        services.AddScoped<AuthService>();
+        services.AddScoped<AuthStateProvider>();
+        services.AddScoped<AuthenticationStateProvider>(provider => provider.GetRequiredService<AuthStateProvider>());
+
+        foreach (var type in typeof(Program).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsNested
+            && t.Namespace is "PointOfSale.Client.Helpers" or "PointOfSale.Client.Services" && t.GetConstructors().Length > 0
+            && t != typeof(ApplicationSettings)))
+        {
+            services.AddScoped(type);
+        }
+    }
+}
