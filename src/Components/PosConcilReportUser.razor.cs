@@ -1,6 +1,6 @@
 #pragma warning disable
 
-using QuavotoERP.Blazor.Shared.ViewModels.POS;
+using PointOfSale.Shared.ViewModels.POS;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using PointOfSale.Client.Helpers;

@@ -1,4 +1,4 @@
-using QuavotoERP.Blazor.Shared.ViewModels.POS;
+using PointOfSale.Shared.ViewModels.POS;
 using PointOfSale.Client.Helpers;
 
 namespace PointOfSale.Client.Services

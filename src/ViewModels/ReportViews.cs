@@ -1,5 +1,5 @@
 // The namespace is the one ConcilReportService.cs and PosConcilReportUser.razor.cs import.
-namespace QuavotoERP.Blazor.Shared.ViewModels.POS
+namespace PointOfSale.Shared.ViewModels.POS
 {
     /// <summary>A cashier's sales statement for a shift.</summary>
     public class ConcilReportView
