@@ -1,0 +1,102 @@
+// Stand-in for the back-office server, written for this project.
+// Sessions and shift users of the token's user; the rules mirror src/Services/ShiftsController.cs.
+using PointOfSale.Shared.ViewModels;
+using PointOfSale.ViewModels;
+
+namespace PosServer;
+
+public static class ShiftEndpoints
+{
+    public static void Map(WebApplication app)
+    {
+        // Opens a session on the token's shift user (refused when that shift user has ended).
+        app.MapPut("api/Shifts/StartSession", (HttpContext context, Store store) =>
+        {
+            var caller = context.Caller();
+            lock (store.Gate)
+            {
+                var shiftUser = store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId
+                    && v.StatusId != ShiftUserStatus.Ended);
+                if (shiftUser == null) throw new Refusal("User has no shifts!");
+                var session = new UserSessionView
+                {
+                    Id = store.NextSessionId(),
+                    ShiftId = shiftUser.ShiftId,
+                    UserId = caller.UserId,
+                    ShiftUserId = shiftUser.Id,
+                    StartDate = DateTime.Now,
+                    EndDate = null,
+                    ConnectionString = string.Empty,
+                    StartedOffline = false,
+                };
+                store.Sessions.Add(session);
+                return session;
+            }
+        });
+
+        // Ends the newest open session of the user's current shift user, and every other open
+        // session of the user. 204 when there was none.
+        app.MapPut("api/Shifts/EndSession", (HttpContext context, Store store) =>
+        {
+            var caller = context.Caller();
+            lock (store.Gate)
+            {
+                var shiftUser = store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId)
+                    ?? store.ShiftUsers.Where(v => v.UserId == caller.UserId && v.StatusId != ShiftUserStatus.Reconciled)
+                                       .OrderByDescending(v => v.ShiftId).FirstOrDefault();
+                var current = shiftUser == null ? null : store.Sessions
+                    .Where(s => s.EndDate == null && s.UserId == caller.UserId && s.ShiftId == shiftUser.ShiftId && s.ShiftUserId == shiftUser.Id)
+                    .OrderBy(s => s.Id).LastOrDefault();
+                if (current == null) return Results.NoContent();
+                var now = DateTime.Now;
+                foreach (var s in store.OpenSessions(caller.UserId)) s.EndDate = now;
+                return Results.Json(current);
+            }
+        });
+
+        app.MapGet("api/Shifts/CheckSession", (HttpContext context, Store store) =>
+        {
+            var caller = context.Caller();
+            lock (store.Gate)
+                return store.Sessions.Any(s => s.UserId == caller.UserId && s.ShiftId == caller.ShiftId && s.EndDate == null);
+        });
+
+        app.MapGet("api/Shifts/ShiftUser", (HttpContext context, Store store) =>
+        {
+            var caller = context.Caller();
+            lock (store.Gate)
+                return store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId)
+                       ?? throw new Refusal("User Session not available");
+        });
+
+        // The shift users of open shifts other than the given user's (the local copy needs them
+        // for offline logins on this terminal).
+        app.MapGet("api/Shifts/OtherShiftUsers", (int userId, HttpContext context, Store store) =>
+        {
+            context.Caller();
+            lock (store.Gate)
+            {
+                var active = store.ActiveShiftIds();
+                return store.ShiftUsers.Where(v => v.UserId != userId && active.Contains(v.ShiftId)).ToList();
+            }
+        });
+
+        // Sessions in the open shifts; the client filters them by user and shift.
+        app.MapGet("api/Shifts/ShiftSessions", (HttpContext context, Store store) =>
+        {
+            context.Caller();
+            lock (store.Gate)
+            {
+                var active = store.ActiveShiftIds();
+                return store.Sessions.Where(s => active.Contains(s.ShiftId)).ToList();
+            }
+        });
+
+        app.MapGet("api/Shifts/GetActiveShifts/{profileId}", (short profileId, HttpContext context, Store store) =>
+        {
+            context.Caller();
+            lock (store.Gate)
+                return store.Shifts.Where(s => !s.IsClosed && s.PosProfileId == profileId).ToList();
+        });
+    }
+}
