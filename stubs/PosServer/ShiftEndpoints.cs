@@ -92,11 +92,38 @@ public static class ShiftEndpoints
             }
         });
 
+        // Closing the token's shift user (the body's fields are not trusted: the client sends only
+        // ShiftUserBaseView). EndShift → status 3 and the user's sessions end; the reconcile
+        // routes → status 4. Refused while the user has a pending sale or pro-forma invoice.
+        app.MapPut("api/Shifts/EndShift", (HttpContext context, Store store) => CloseShiftUser(context, store, reconcile: false));
+        app.MapPut("api/Shifts/ReconcilShiftFromPos", (HttpContext context, Store store) => CloseShiftUser(context, store, reconcile: true));
+        app.MapPut("api/Shifts/ReconcilShift", (HttpContext context, Store store) => CloseShiftUser(context, store, reconcile: true));
+
         app.MapGet("api/Shifts/GetActiveShifts/{profileId}", (short profileId, HttpContext context, Store store) =>
         {
             context.Caller();
             lock (store.Gate)
                 return store.Shifts.Where(s => !s.IsClosed && s.PosProfileId == profileId).ToList();
         });
+    }
+
+    static ShiftUserView CloseShiftUser(HttpContext context, Store store, bool reconcile)
+    {
+        var caller = context.Caller();
+        lock (store.Gate)
+        {
+            var shiftUser = store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId)
+                ?? throw new Refusal("User Session not available");
+            bool Pending(byte status) => store.Invoices.Any(i => i.UserId == caller.UserId && i.ShiftUserId == shiftUser.Id && i.StatusId == status);
+            bool pendingSale = Pending(1), pendingProforma = Pending(7);
+            if (pendingSale || pendingProforma)
+                throw new Refusal($"User Has A Pending {(pendingSale ? "" : "Proforma")} Invoice");
+            if (shiftUser.StatusId == ShiftUserStatus.Pending) throw new Refusal("Session is pending");
+            shiftUser.StatusId = reconcile ? ShiftUserStatus.Reconciled : ShiftUserStatus.Ended;
+            shiftUser.EndingDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            if (!reconcile)
+                foreach (var s in store.OpenSessions(caller.UserId)) s.EndDate = DateTime.Now;
+            return shiftUser;
+        }
     }
 }
