@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Shared.ViewModels
 {
     /// <summary>The company the terminal sells for: names, logo, currency and number format.</summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Shared.ViewModels
 {
     /// <summary>A discount typed in the discount dialog: on the whole invoice, or on one line when Line is set (1-based).</summary>

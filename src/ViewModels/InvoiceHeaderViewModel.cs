@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Shared.ViewModels
 {
     /// <summary>An invoice (sale, hold, credit note or pro-forma) with its lines, payments and delivery.</summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Client.Shared.ViewModels
 {
     /// <summary>

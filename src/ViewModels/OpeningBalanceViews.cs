@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Shared.ViewModels
 {
     /// <summary>A user's POS profile with what is needed to enter the opening balance.</summary>

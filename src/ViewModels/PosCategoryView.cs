@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.Shared.ViewModels
 {
     /// <summary>A product category shown on the selling pages.</summary>

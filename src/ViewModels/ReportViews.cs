@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 // The namespace is the one ConcilReportService.cs and PosConcilReportUser.razor.cs import.
 namespace QuavotoERP.Blazor.Shared.ViewModels.POS
 {

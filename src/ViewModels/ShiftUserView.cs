@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 namespace PointOfSale.ViewModels
 {
     /// <summary>What every shift-user record has: its status and machine.</summary>
