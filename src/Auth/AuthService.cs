@@ -23,7 +23,7 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
     public async Task Login(userAuth credentials)
     {
         if (await ServerIsReachable())
-            await SignIn(await Post<string>("api/PosAuth/Login", credentials), credentials);
+            await SignIn(await Post<string, userAuth>("api/PosAuth/Login", credentials), credentials);
         else
             await posAuthController.OfflineLogin(credentials);
     }
@@ -31,7 +31,7 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
     public async Task ReLogin(userAuth credentials)
     {
         if (await ServerIsReachable())
-            await SignIn(await Post<string>("api/PosAuth/ReLogin", credentials), credentials);
+            await SignIn(await Post<string, userAuth>("api/PosAuth/ReLogin", credentials), credentials);
         else
             await posAuthController.OfflineReLogin(credentials);
     }
@@ -39,11 +39,25 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
     public async Task<PosNameChangeResponseDto> CheckPOSNameChangePermission(userAuth credentials)
     {
         var response = await ServerIsReachable()
-            ? await Post<PosNameChangeResponseDto>("api/PosAuth/CheckPOSNameChangePermission", credentials)
+            ? await Post<PosNameChangeResponseDto, userAuth>("api/PosAuth/CheckPOSNameChangePermission", credentials)
             : await posAuthController.CheckNamePermission(credentials);
         if (!response.HasPermission)
             throw new JsonException(false, false, response.Message);
         return response;
+    }
+
+    public async Task<IEnumerable<UserProfileOpeningBalanceDto>> GetUserProfileOpeningBalance(userAuth credentials) =>
+        await ServerIsReachable()
+            ? await Post<List<UserProfileOpeningBalanceDto>, userAuth>("api/PosAuth/UserProfileOpeningBalance", credentials)
+            : await posAuthController.GetUserProfileOpeningBalance(credentials);
+
+    /// <summary>Opens a shift for the user; the login that follows finds it.</summary>
+    public async Task CreateUserPosShift(NewUserShiftView credentials)
+    {
+        if (await ServerIsReachable())
+            await Post<string, NewUserShiftView>("api/PosAuth/CreateUserPosShift", credentials);
+        else
+            await posAuthController.CreateUserPosShift(credentials);
     }
 
     private async Task<bool> ServerIsReachable()
@@ -57,23 +71,23 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
     }
 
     /// <summary>A refusal carries the flags Login's dialogs read, as a JsonException.</summary>
-    private async Task<T> Post<T>(string route, userAuth credentials)
+    private async Task<T> Post<T, TBody>(string route, TBody body)
     {
         resetHttpHeaders();
-        var response = await httpClient.PostAsJsonAsync(route, credentials);
-        var body = await response.Content.ReadAsStringAsync();
+        var response = await httpClient.PostAsJsonAsync(route, body);
+        var text = await response.Content.ReadAsStringAsync();
         if (response.IsSuccessStatusCode)
-            return JsonSerializer.Deserialize<T>(body, JsonSerializerOptions.Web)!;
+            return JsonSerializer.Deserialize<T>(text, JsonSerializerOptions.Web)!;
 
         try
         {
-            var refusal = JsonSerializer.Deserialize<JsonElement>(body, JsonSerializerOptions.Web);
+            var refusal = JsonSerializer.Deserialize<JsonElement>(text, JsonSerializerOptions.Web);
             bool Flag(string name) => refusal.TryGetProperty(name, out var value) && value.GetBoolean();
-            throw new JsonException(Flag("isSuccessfull"), Flag("isSessionActive"), refusal.GetProperty("message").GetString() ?? body, Flag("canOpenNewSession"));
+            throw new JsonException(Flag("isSuccessfull"), Flag("isSessionActive"), refusal.GetProperty("message").GetString() ?? text, Flag("canOpenNewSession"));
         }
         catch (System.Text.Json.JsonException)
         {
-            throw new JsonException(false, false, body);
+            throw new JsonException(false, false, text);
         }
     }
 
