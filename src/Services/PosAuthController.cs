@@ -446,7 +446,7 @@ namespace PointOfSale.Client.Services
 
                 string Key = "TOKEN_KEY_PLACEHOLDER";
                 var JWToken = new JwtSecurityTokenHandler();
-                var tokenKey = Encoding.ASCII.GetBytes(Key);
+                var tokenKey = System.Security.Cryptography.SHA256.HashData(Encoding.ASCII.GetBytes(Key));
                 var tokenDescriptor = new SecurityTokenDescriptor
                 {
                     Subject = new ClaimsIdentity(new Claim[]
