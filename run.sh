@@ -11,4 +11,4 @@ dotnet run --no-build --project stubs/PosServer/PosServer.csproj --urls http://1
 SERVER_PID=$!
 trap 'kill "$SERVER_PID" 2>/dev/null || true; wait "$SERVER_PID" 2>/dev/null || true' EXIT
 
-dotnet run --no-build --project src/PointOfSale.Client.csproj --urls http://127.0.0.1:5000
+ASPNETCORE_ENVIRONMENT=Development dotnet run --no-build --project src/PointOfSale.Client.csproj --urls http://127.0.0.1:5000

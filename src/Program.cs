@@ -19,7 +19,7 @@ Program.AddClientServices(builder.Services, builder.Configuration);
 
 var app = builder.Build();
 
-app.UseStaticFiles();
+app.MapStaticAssets();
 app.UseAntiforgery();
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 // Addresses that are no page still get the app, whose router shows its NotFound content.
