@@ -81,9 +81,10 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
 
         try
         {
-            var refusal = JsonSerializer.Deserialize<JsonElement>(text, JsonSerializerOptions.Web);
-            bool Flag(string name) => refusal.TryGetProperty(name, out var value) && value.GetBoolean();
-            throw new JsonException(Flag("isSuccessfull"), Flag("isSessionActive"), refusal.GetProperty("message").GetString() ?? text, Flag("canOpenNewSession"));
+            var refusal = JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(text, JsonSerializerOptions.Web)!
+                .ToDictionary(p => p.Key, p => p.Value, StringComparer.OrdinalIgnoreCase);
+            bool Flag(string name) => refusal.TryGetValue(name, out var value) && value.GetBoolean();
+            throw new JsonException(Flag("IsSuccessfull"), Flag("IsSessionActive"), refusal["Message"].GetString() ?? text, Flag("CanOpenNewSession"));
         }
         catch (System.Text.Json.JsonException)
         {
