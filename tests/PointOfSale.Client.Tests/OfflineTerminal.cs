@@ -23,17 +23,26 @@ public abstract class OfflineTerminal : BunitContext
 
     readonly string dbFile = Path.Combine(Path.GetTempPath(), $"pos-tests-{Guid.NewGuid():N}.db");
 
-    protected OfflineTerminal()
+    /// <summary>The client's settings; a subclass may point ApplicationSettings elsewhere before services resolve.</summary>
+    protected IConfiguration Configuration { get; }
+
+    protected OfflineTerminal() : this(seed: true)
+    {
+    }
+
+    /// <param name="seed">False leaves the local copy empty (for a test that downloads it).</param>
+    protected OfflineTerminal(bool seed)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        var configuration = Configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["ApplicationSettings:BaseAddress"] = "http://127.0.0.1:5080/",
             ["ApplicationSettings:LocalBaseAddress"] = "http://127.0.0.1:5000/",
             ["ApplicationSettings:SqliteFile"] = dbFile,
         }).Build();
+        Services.AddSingleton<IConfiguration>(configuration); // as the host registers it
         Program.AddClientServices(Services, configuration);
-        Seed().GetAwaiter().GetResult();
+        if (seed) Seed().GetAwaiter().GetResult();
     }
 
     protected T Get<T>() where T : notnull => Services.GetRequiredService<T>();
