@@ -13,7 +13,7 @@ namespace PointOfSale.Client.Components;
 /// Header bar showing terminal, shift date, lock state, clerk, location, clock and connection
 /// status; it also holds the OfflineSync child and reruns its sync check on reconnect.
 /// </summary>
-public class HomePageHeader : ComponentBase, IDisposable
+public partial class HomePageHeader : ComponentBase, IDisposable
 {
     /// <summary>
     /// Scope attribute added to every element so that the component's scoped CSS rules match markup
@@ -49,6 +49,7 @@ public class HomePageHeader : ComponentBase, IDisposable
         {
             CashierInfo = await _HelperMethods.GetCashierInfo();
             Claims = await _HelperMethods.GetUserClaimsAsync();
+            await LoadMachineAsync();
 
             IsConnectedToInternet = await _HelperMethods.IsConnectedToInternetAsync();
             IsConnected = _SignalrConnectionHelper.IsConnected();
@@ -116,9 +117,8 @@ public class HomePageHeader : ComponentBase, IDisposable
             builder.OpenElement(12, "span");
             builder.AddAttribute(13, "class", "info");
             builder.AddAttribute(14, CssScope);
-            // Missing claims render as empty text, because the null-conditional access yields null
-            // content instead of throwing.
-            builder.AddContent(15, Claims.FirstOrDefault(c => c.Type.Equals("machine"))?.Value);
+            // Without a machine claim the device name stored on this machine is shown.
+            builder.AddContent(15, Claims.FirstOrDefault(c => c.Type.Equals("machine"))?.Value ?? machine);
             builder.CloseElement();
             builder.CloseElement();
 

@@ -144,7 +144,7 @@ namespace PointOfSale.Client.Components
 
 		public bool VIEWSALESINSIGHTS { get; set; }
 
-		protected override async Task<bool> OnParametersSetAsync()
+		protected override async Task OnParametersSetAsync()
 		{
 			try
 			{
@@ -225,14 +225,11 @@ namespace PointOfSale.Client.Components
 				// denomination rows are added.
 				CloneData();
 				TotalGainLossCalculation();
-
-				return true;
 			}
 
 			catch (Exception ex)
 			{
 				// Errors are swallowed. IsRender is only set after a full load.
-				return false;
 			}
 		}
 

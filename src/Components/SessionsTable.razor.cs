@@ -175,10 +175,8 @@ namespace PointOfSale.Client.Components
                 var allowed = await posPermissionService.GetUserPermissions();
 
                 var results = (await posShiftService.GetSessions()).ToList();
-                // Compares only the day of the month, so a shift ending on the same day number of
-                // another month also passes. An open shift has no EndDate; GetValueOrDefault gives
-                // DateTime.MinValue, day 1, so open shifts are kept only on the 1st of a month.
-                results = results.Where(v => v.EndDate.GetValueOrDefault().Day == DateTime.Now.Day).ToList();
+                // Today's sessions, open or ended, by the date they started.
+                results = results.Where(v => v.StartDate?.Date == DateTime.Today).ToList();
                 TotalTimeWorked = await posShiftService.GetTotalHoursWorked();
                 var IsActive = await posShiftService.CheckUserHasActiveSession();
 

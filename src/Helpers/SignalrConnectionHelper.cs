@@ -172,6 +172,8 @@ namespace PointOfSale.Client.Helpers
             }
         }
 
+        public bool HasConnection() => _hubConnecation != null;
+
         public bool IsConnected()
         {
             // Returns false when EstablishConnection has never run.

@@ -153,6 +153,12 @@ public partial class Home : ComponentBase, IDisposable
             posProfile = await posProfileService!.GetProfile();
             CashierInfo = await _HelperMethods.GetCashierInfo();
 
+            // A reloaded page starts with no hub: the session's hub is started again here.
+            if (!_SignalrConnectionHelper.HasConnection())
+            {
+                await _SignalrConnectionHelper.EstablishConnection();
+            }
+
             // The app counts as online only when SignalR is connected and an internet check also
             // passes. Return, proforma and password cards depend on this.
             bool isConnected = _SignalrConnectionHelper.IsConnected();
@@ -387,6 +393,11 @@ public partial class Home : ComponentBase, IDisposable
                 }
             }
 
+            if (PrintingService.PrinterSettings == null)
+            {
+                await PrintingService.PopulatePrinterSettings();
+            }
+
             if (!OpenDrawer())
             {
                 ShowPrinterDialogBox = true;
@@ -492,7 +503,14 @@ public partial class Home : ComponentBase, IDisposable
             {
                 await posUserShiftService.ReconcilUserSesion();
             }
-            await _SignalrConnectionHelper.LogoutPing();
+            try
+            {
+                await _SignalrConnectionHelper.LogoutPing();
+            }
+            catch (Exception)
+            {
+                // A hub that is down cannot be told; the sign-out goes on without it.
+            }
             await _LogoutService.Logout();
             await _SignalrConnectionHelper.DisconnectConnection();
         }

@@ -9,7 +9,7 @@ namespace PointOfSale.Shared.ViewModels.POS
     {
         public int UserId { get; set; }
         public string? UserName { get; set; }
-        public double SalesStatements { get; set; }
+        public List<UserReconciliation> SalesStatements { get; set; } = new();
         public double Discount { get; set; }
         public double Returns { get; set; }
         public double Cash { get; set; }
