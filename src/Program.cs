@@ -24,8 +24,6 @@ app.UseAntiforgery();
 // The sign-in lives in the tab (its session token), so pages check it in the circuit; the HTTP
 // request that loads the app carries none.
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode().AllowAnonymous();
-// Addresses that are no page still get the app, whose router shows its NotFound content.
-app.MapFallback(() => new Microsoft.AspNetCore.Http.HttpResults.RazorComponentResult<App>());
 
 app.Run();
 
