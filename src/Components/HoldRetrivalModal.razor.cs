@@ -54,7 +54,7 @@ public class HoldRetrivalModal : ComponentBase
             {
                 // An empty barcode stops here, before the service is called; the exception text is
                 // the localized message the parent shows.
-                throw new Exception(DictionaryService.ChosenDictionary["Please Enter a Valid Barcode"]);
+                throw new Exception(DictionaryService.ChosenDictionary["The barcode field is empty."]);
             }
 
             var result = await posInvoiceService.CallHoldedInvoice(Barcode, UserAuth, "Get hold receipt");

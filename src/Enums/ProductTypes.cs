@@ -8,6 +8,7 @@ public static class ProductTypes
     /// </summary>
     public static byte Stock { get; set; } = 1;
     public static byte Service { get; set; } = 2;
+    public static byte CustomService { get; set; } = 5;
     public static string GetProductTypeName(byte Type)
     {
         switch (Type)

@@ -5,7 +5,7 @@ using ISO3166;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
-using Microsoft.IdentityModel.Tokens;
+using PointOfSale.client.Extensions;
 using Microsoft.JSInterop;
 using Neodynamic.Blazor;
 using PointOfSale.Client.Components;
@@ -210,7 +210,7 @@ namespace PointOfSale.Client.Pages
         }
         public async void CustomerDialogBox()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -346,9 +346,9 @@ namespace PointOfSale.Client.Pages
             try
             {
                 if (PosInvoice is null || string.IsNullOrEmpty(PosInvoice?.Barcode)) { return; }
-                if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Opened || PosInvoice.StatusId == (byte)InvoiceStatusesEnum.IssuedPerforma)
+                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued)
                 {
-                    if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.AllowPrintingBeforePayment && policy.IsActive))
+                    if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive))
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Printing of the invoice is not possible until payment is made."));
                     }
@@ -359,16 +359,16 @@ namespace PointOfSale.Client.Pages
                 PosInvoice.IsRePrint = true;
                 switch (PosInvoice.StatusId)
                 {
-                    case (byte)InvoiceStatusesEnum.Opened:
+                    case (byte)InvoiceStatuses.Pending:
                         on = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatusesEnum.Paid:
+                    case (byte)InvoiceStatuses.Paid:
                         on = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatusesEnum.HoldReceipt:
+                    case (byte)InvoiceStatuses.Hold:
                         on = await PrintHoldInvoice(PosInvoice);
                         break;
-                    case (byte)InvoiceStatusesEnum.CreditNote:
+                    case (byte)InvoiceStatuses.Return:
                         on = await PrintReplacementReceipt(PosInvoice);
                         break;
                     default:
@@ -460,19 +460,19 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatusesEnum.Opened)
+                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The Invoice Has Been Processed"));
                 }
                 await UnFocusFromLine();
-                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == (byte)(PaymentTypesEnum.CreditNote)).FirstOrDefault();
+                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == (byte)(PaymentTypes.CreditNote)).FirstOrDefault();
                 if (CreditNoteToRefundWith is null)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The credit note you are looking for could not be found."));
                 }
                 // When cash refunds are disabled, an overpayment (negative balance) cannot be paid
                 // back, so the refund is blocked.
-                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.AllowCashRefund && policy.IsActive == false) && Balance < decimal.Zero)
+                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.AllowCashbackRefunding && policy.IsActive == false) && Balance < decimal.Zero)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Whole Amount can't be refunded"));
                 }
@@ -485,15 +485,15 @@ namespace PointOfSale.Client.Pages
                 }
                 // The status is set to Paid before the server call and again after, so the local
                 // invoice reads as Paid even if the service changes the object during the call.
-                PosInvoice.StatusId = (byte)InvoiceStatusesEnum.Paid;
+                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
                 await PosInvoiceService.Refund(PosInvoice.InvoicePayments.Where(v => v.PaymentTypeName == "Credit Note").FirstOrDefault());
-                PosInvoice.StatusId = (byte)InvoiceStatusesEnum.Paid;
+                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
                 // Replaces the last barcode character with "2" so the refunded receipt carries a
                 // different suffix than the open one; this assumes a non-empty barcode whose final
                 // character is a status digit.
                 PosInvoice.Barcode = PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + 2;
                 // Save the invoice to the offline invoice list
-                _ = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.AllowAccessWithoutSyncing && policy.IsActive));
+                _ = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.UpdateInventoryStock && policy.IsActive));
                 // Points are recorded before ActiveCustomer is cleared, because AddCustomerPts
                 // reads the active customer.
                 await AddCustomerPts(PosInvoice.InvoiceGuid, PosInvoice.InvoiceDate);
@@ -522,14 +522,14 @@ namespace PointOfSale.Client.Pages
                     {
                         // No points are earned on invoices paid partly with a loyalty card, so
                         // points are never both redeemed and earned on one sale.
-                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypesEnum.LoyaltyCard)))
+                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
                         {
                             var response = new PosCustomerPtsView()
                             {
                                 Id = 0,
                                 PosCustomersId = ActiveCustomer.Id,
                                 NetAmount = PosInvoice.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.Amount),
-                                PtsReceived = posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.LoyaltyPointsIsActive && policy.IsActive) ? TotalRoyaltyPoints : 0,
+                                PtsReceived = posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.EnableLoyaltyProgram && policy.IsActive) ? TotalRoyaltyPoints : 0,
                                 InvoiceHeaderGuid = Guid,
                                 TransactionDate = TransactionDate
                             };
@@ -684,7 +684,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Only Opened or IssuedPerforma invoices can be cancelled, and only once they
                 // exist on the server (Id not 0).
-                if (PosInvoice.StatusId != (byte)InvoiceStatusesEnum.Opened && PosInvoice.StatusId != (byte)InvoiceStatusesEnum.IssuedPerforma)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
                 {
                     return;
                 }
@@ -694,12 +694,12 @@ namespace PointOfSale.Client.Pages
                 }
                 // IssuedPerforma passes the first check but still reaches this throw when its
                 // status value is above Opened.
-                if (PosInvoice.StatusId > (byte)InvoiceStatusesEnum.Opened)
+                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatusesEnum.CashOut;
+                PosInvoice.StatusId = (byte)InvoiceStatuses.Cancelled;
                 InvoiceHeaderViewModel response = await PosInvoiceService.CancelInvoice(PosInvoice, userAuth);
                 PosInvoice.Barcode = response.Barcode;
                 ShowPaymentDialog = false;
@@ -707,7 +707,7 @@ namespace PointOfSale.Client.Pages
                 {
                     // Points redeemed through a loyalty card payment are written back as a
                     // negative entry so the customer balance is restored.
-                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypesEnum.LoyaltyCard)))
+                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
                     {
                         var returnPtsResponse = new PosCustomerPtsView()
                         {
@@ -740,16 +740,16 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatusesEnum.Opened)
+                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatusesEnum.HoldReceipt;
+                PosInvoice.StatusId = (byte)InvoiceStatuses.Hold;
                 InvoiceHeaderViewModel response = await PosInvoiceService.HoldInvoice(PosInvoice, userAuth, "Get hold receipt");
                 // The held invoice is stored in the local list before the page resets, so it can
                 // be retrieved later.
-                await PosInvoiceService.AddInvoiceToList(response, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.AllowAccessWithoutSyncing && policy.IsActive));
+                await PosInvoiceService.AddInvoiceToList(response, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.UpdateInventoryStock && policy.IsActive));
                 PosInvoice.Barcode = response.Barcode;
                 ShowSpinnerDialogBox = true;
                 var on = await PrintHoldInvoice(PosInvoice);
@@ -828,7 +828,7 @@ namespace PointOfSale.Client.Pages
         {
             // While an open invoice has lines you cannot browse away from it; Index 0 is the
             // oldest stored invoice.
-            if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Opened && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
+            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
             {
                 return;
             }
@@ -837,7 +837,7 @@ namespace PointOfSale.Client.Pages
         }
         public void MoveDown()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Opened || PosInvoice.StatusId == (byte)InvoiceStatusesEnum.IssuedPerforma || _HelperMethods.Invoices.Count == 0)
+            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued || _HelperMethods.Invoices.Count == 0)
             {
                 return;
             }
@@ -937,7 +937,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatusesEnum.Opened && PosInvoice.StatusId != (byte)InvoiceStatusesEnum.IssuedPerforma)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
                 {
                     return;
                 }
@@ -1030,10 +1030,10 @@ namespace PointOfSale.Client.Pages
                         (commandName == null || v.CommandName.ToUpper() == commandName));
             if (KeyFunction != null)
             {
-                // Actions are looked up on PosPage by name. Button-backed actions go through their
+                // Actions are looked up on the running page by name. Button-backed actions go through their
                 // PosButton so any permission dialog runs; all others are invoked with no
                 // arguments, so they must be parameterless.
-                var method = typeof(PosPage).GetMethod(KeyFunction.Action);
+                var method = GetType().GetMethod(KeyFunction.Action);
                 if (method != null)
                 {
                     switch (KeyFunction.Action)
@@ -1083,7 +1083,7 @@ namespace PointOfSale.Client.Pages
         }
         public void ShowAddNewCustomer()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -1191,7 +1191,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Retrieving a held receipt is refused while an open invoice with a GUID is in
                 // progress, so the current sale is not abandoned.
-                if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Opened || PosInvoice.StatusId == (byte)InvoiceStatusesEnum.IssuedPerforma)
+                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1240,7 +1240,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Unlike HandleRetrieveClicked, an IssuedPerforma invoice in progress does not
                 // block this retrieval.
-                if (PosInvoice.StatusId == (byte)InvoiceStatusesEnum.Opened)
+                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1311,13 +1311,13 @@ namespace PointOfSale.Client.Pages
         {
             // Tax-inclusive prices are converted to net. For example 11.50 at 15% gives 10.00,
             // rounded to the company's decimal places.
-            return product.IsTaxInclusive ? _HelperMethods.RoundValue(product.Price / (1 + (product.Tax / 100)), (int)CompanyInfo.DecimalPlaces) : _HelperMethods.RoundValue(product.Price, (int)CompanyInfo.DecimalPlaces);
+            return (double)(product.IsTaxInclusive ? _HelperMethods.RoundValue(product.Price / (1 + (product.Tax / 100)), (int)CompanyInfo.DecimalPlaces) : _HelperMethods.RoundValue(product.Price, (int)CompanyInfo.DecimalPlaces));
         }
         public double CalculateRoyaltyPoints(double productPriceNoTax, double? RoyaltyPtsPercentage)
         {
             // Points are a percentage of the net price times the page-level Quantity, and are zero
             // when the loyalty policy is off.
-            return posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.LoyaltyPointsIsActive && policy.IsActive) ? ((RoyaltyPtsPercentage ?? 0) / 100) * productPriceNoTax * (double)Quantity : 0;
+            return posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.EnableLoyaltyProgram && policy.IsActive) ? ((RoyaltyPtsPercentage ?? 0) / 100) * productPriceNoTax * (double)Quantity : 0;
         }
         public InvoiceDetailViewModel CreateInvoiceDetail(ProductView product, double productPriceNoTax, double points)
         {
@@ -1474,7 +1474,7 @@ namespace PointOfSale.Client.Pages
             Quantity = 1;
             // A custom service entered while viewing a closed invoice starts a new invoice, and
             // Index moves past the stored invoices to the "new invoice" slot.
-            if (PosInvoice.StatusId != (byte)InvoiceStatusesEnum.Opened && PosInvoice.StatusId != (byte)InvoiceStatusesEnum.IssuedPerforma)
+            if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
                 Index = _HelperMethods.Invoices.Count();
@@ -1485,7 +1485,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatusesEnum.Opened && PosInvoice.StatusId != (byte)InvoiceStatusesEnum.IssuedPerforma)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
                 {
                     return;
                 }
@@ -1519,7 +1519,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatusesEnum.Opened)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending)
                 {
                     return;
                 }
@@ -1535,7 +1535,7 @@ namespace PointOfSale.Client.Pages
                     return;
                 }
                 await UnFocusFromLine();
-                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)PolicyEnum.ShowPaymentDialogBox && policy.IsActive))
+                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.ShowcaseAdvancedPaymentDialogue && policy.IsActive))
                 {
                     NewPaymentLine = new InvoicePaymentView();
                     ShowNewPaymentDialogue = true;
@@ -1565,7 +1565,7 @@ namespace PointOfSale.Client.Pages
         }
         public void CommentsDialogBox()
         {
-            if (PosInvoice.StatusId > (byte)InvoiceStatusesEnum.Opened || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using PointOfSale.Client.Components;
 using PointOfSale.Client.Enums;
 using PointOfSale.Client.Helpers;
-using PointOfSale.Client.Pages.Admin;
 using PointOfSale.Client.Shared;
 using PointOfSale.Shared;
 using PointOfSale.Shared.ViewModels;
@@ -77,7 +76,7 @@ namespace PointOfSale.Client.Pages
 
                 // Asks the JS side to check navigation. Its answer comes back through the
                 // JSInvokable NavigationCheckResult.
-                await jSRuntime.InvokeVoidAsync("checkNavigation");
+                await jSRuntime.InvokeVoidAsync("checkNavigation", DotNetObjectReference.Create(this));
 
                 // Origin is inherited from CommonPOSFunctions and identifies which POS page is
                 // active.
@@ -1926,6 +1925,7 @@ namespace PointOfSale.Client.Pages
                         __builder4.AddContent(677, Translate("Proforma Invoice"));
                         __builder4.CloseElement();
                     }));
+                    __builder3.AddComponentReferenceCapture(911, value => RetrievePerformaButton = (PosButton)value);
                     __builder3.CloseComponent();
                     __builder3.AddMarkupContent(678, "\n\n                    \n                    ");
 

@@ -105,7 +105,7 @@ namespace PointOfSale.Client.Pages
         protected override async Task OnInitializedAsync()
         {
             _ConnectivityHelper.StartMonitoringConnectionState();
-            await jSRuntime.InvokeVoidAsync("checkNavigation");
+            await jSRuntime.InvokeVoidAsync("checkNavigation", DotNetObjectReference.Create(this));
             try
             {
                 var isUserSessionValid = await PosShiftService.CheckUserHasActiveSession();

@@ -127,7 +127,7 @@ namespace PointOfSale.Client.Pages
         protected override async Task OnInitializedAsync()
         {
             _ConnectivityHelper.StartMonitoringConnectionState();
-            await jSRuntime.InvokeVoidAsync("checkNavigation");
+            await jSRuntime.InvokeVoidAsync("checkNavigation", DotNetObjectReference.Create(this));
 
             bool Status = await PosShiftService.CheckUserHasActiveSession();
 
