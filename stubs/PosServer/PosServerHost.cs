@@ -76,6 +76,9 @@ public static class PosServerHost
         AuthEndpoints.Map(app);
         ShiftEndpoints.Map(app);
         DownloadEndpoints.Map(app);
+        InvoiceEndpoints.Map(app);
+        CustomerEndpoints.Map(app);
+        StockEndpoints.Map(app);
         app.MapHub<RemoteLogoutHub>("/RemoteLogout");
         app.MapHub<CheckServerConnectivityHub>("/CheckServerConnectivityHub");
         return app;
