@@ -35,7 +35,8 @@ public static class StockEndpoints
         var barcode = body.ValueKind == JsonValueKind.String ? body.GetString() : null;
         lock (s.Gate)
         {
-            var invoice = s.Invoices.FirstOrDefault(i => i.Barcode == barcode && statuses.Contains(i.StatusId))
+            // The last digit is the status, which the client may hold from before the change.
+            var invoice = s.Invoices.FirstOrDefault(i => !string.IsNullOrEmpty(barcode) && i.Barcode?[..^1] == barcode[..^1] && statuses.Contains(i.StatusId))
                           ?? throw new Refusal("No Invoice with Matching Barcode Found");
             foreach (var line in invoice.InvoiceDetails.Where(d => !d.IsVoided))
             {
