@@ -263,7 +263,14 @@ namespace PointOfSale.Client.Components
             try
             {
                 await _SyncController.UpdateLocalData();
-                await _SignalrConnectionHelper.LogoutPing();
+                try
+                {
+                    await _SignalrConnectionHelper.LogoutPing();
+                }
+                catch (Exception)
+                {
+                    // A hub that is down cannot be told; the sign-out goes on without it.
+                }
                 await _LogoutService.Logout();
                 await _SignalrConnectionHelper.DisconnectConnection();
 

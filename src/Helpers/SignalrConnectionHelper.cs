@@ -68,11 +68,10 @@ namespace PointOfSale.Client.Helpers
 
             // Order matters here: LogoutPing invokes through the hub, so it must run before
             // DisconnectConnection stops and disposes it. Failures in EndUserSession are swallowed
-            // so that the local logout still runs.
+            // so that the local logout still runs. The forced reload comes last, once the token is gone.
             _hubConnecation.On("InitiateLogout", async () =>
             {
                 Console.WriteLine("Received Logout message from API - InitiateLogout");
-                navigationManager.NavigateTo("/", forceLoad: true);
                 await LogoutPing();
                 await DisconnectConnection();
                 try
@@ -83,6 +82,7 @@ namespace PointOfSale.Client.Helpers
                 {
                 }
                 await _LogoutService.Logout();
+                navigationManager.NavigateTo("/", forceLoad: true);
             });
 
             // Both refresh handlers start the repopulation without waiting for it to finish.
