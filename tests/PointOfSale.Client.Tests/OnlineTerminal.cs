@@ -12,7 +12,7 @@ namespace PointOfSale.Client.Tests;
 /// The client's services as Program registers them, online (getOnlineStatus answers true), against
 /// the back-office stand-in started in the test process on a loopback port; the local copy starts
 /// empty. Browser storage keeps what the client writes: localStorage/sessionStorage getItem and
-/// hasOwnProperty answer with the last setItem of the key.
+/// hasOwnProperty answer with the last setItem of the key, or as absent after a later removeItem.
 /// </summary>
 public abstract class OnlineTerminal : OfflineTerminal
 {
@@ -26,6 +26,16 @@ public abstract class OnlineTerminal : OfflineTerminal
         SetOnline(true);
         JSInterop.AddInvocationHandler(new BrowserStorage<string?>(JSInterop, "getItem", value => value));
         JSInterop.AddInvocationHandler(new BrowserStorage<bool>(JSInterop, "hasOwnProperty", value => value != null));
+    }
+
+    /// <summary>Waits (up to 10 s) for what a push or the connectivity monitor does in the background.</summary>
+    protected static async Task Eventually(Func<Task<bool>> done)
+    {
+        for (var tries = 0; !await done(); tries++)
+        {
+            Assert.True(tries < 100, "timed out");
+            await Task.Delay(100);
+        }
     }
 
     protected void SetOnline(bool online) => JSInterop.Setup<bool>("getOnlineStatus").SetResult(online);
@@ -43,8 +53,9 @@ public abstract class OnlineTerminal : OfflineTerminal
         {
             base.HandleAsync(invocation);
             var storage = invocation.Identifier[..invocation.Identifier.IndexOf('.')];
-            var written = js.Invocations[$"{storage}.setItem"].LastOrDefault(i => Equals(i.Arguments[0], invocation.Arguments[0]));
-            return Task.FromResult(answer((string?)written.Arguments?[1]));
+            var written = js.Invocations.LastOrDefault(i => (i.Identifier == $"{storage}.setItem" || i.Identifier == $"{storage}.removeItem")
+                && Equals(i.Arguments[0], invocation.Arguments[0]));
+            return Task.FromResult(answer(written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
         }
     }
 }

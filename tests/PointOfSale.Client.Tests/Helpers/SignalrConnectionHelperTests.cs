@@ -1,0 +1,52 @@
+extern alias server;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Auth;
+using PointOfSale.Client.Services;
+using PointOfSale.Shared.ViewModels;
+using RemoteLogoutHub = server::PosServer.RemoteLogoutHub;
+
+namespace PointOfSale.Client.Tests.Helpers;
+
+public class SignalrConnectionHelperTests : OnlineTerminal
+{
+    server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
+
+    Task LogInOnline() => Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+
+    [Fact]
+    public async Task InitiateLogoutEndsTheSessionAndClearsTheToken()
+    {
+        await LogInOnline();
+        await Get<PosUserShiftService>().StartUserSession();
+
+        bool? signedOutAtReload = null;
+        Get<NavigationManager>().LocationChanged += (_, _) =>
+            signedOutAtReload = !Get<AuthenticationStateProvider>().GetAuthenticationStateAsync().Result.User.Identity!.IsAuthenticated;
+
+        await PosServer.Services.GetRequiredService<IHubContext<RemoteLogoutHub>>().Clients.All.SendAsync("InitiateLogout");
+
+        await Eventually(() => Task.FromResult(signedOutAtReload != null));
+        Assert.True(signedOutAtReload); // the token was cleared before the page reloads
+        Assert.NotNull(Assert.Single(Store.Sessions).EndDate);
+    }
+
+    [Fact]
+    public async Task UpdateProductsBringsAChangedPriceIntoTheLocalCopy()
+    {
+        await LogInOnline();
+
+        var changed = await new HttpClient { BaseAddress = new Uri(Configuration["ApplicationSettings:BaseAddress"]!) }
+            .PostAsync("api/StandIn/ProductPrice/1?price=3.75", null);
+        changed.EnsureSuccessStatusCode();
+
+        await Eventually(async () =>
+        {
+            await using var db = await Db();
+            return (await db.PosProducts.SingleOrDefaultAsync(p => p.Id == 1))?.Price == 3.75m; // absent while the list is replaced
+        });
+    }
+}

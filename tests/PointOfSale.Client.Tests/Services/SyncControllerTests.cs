@@ -1,0 +1,40 @@
+extern alias server;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Auth;
+using PointOfSale.Client.Services;
+using PointOfSale.Shared.ViewModels;
+
+namespace PointOfSale.Client.Tests.Services;
+
+public class SyncControllerTests : OnlineTerminal
+{
+    server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
+
+    [Fact]
+    public async Task AnInvoiceMadeOfflineReachesTheServerOnceHoweverOftenItIsSynced()
+    {
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        SetOnline(false);
+        await Get<ShiftsController>().StartSession();
+        await using (var db = await Db())
+        {
+            var rice = await db.PosProducts.SingleAsync(p => p.Id == 1);
+            var line = new InvoiceDetailViewModel { ProductBarcodeId = rice.Id, ProductCode = rice.Barcode, Price = rice.Price, Quantity = "2", Amount = 2 * rice.Price, Tax = 0.5m, TaxPercentage = rice.Tax };
+            await Get<PosInvoicesController>().NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { line } }, null!, "Billing page");
+        }
+        SetOnline(true);
+
+        await Get<SyncController>().SyncOfflineData();
+        await Get<SyncController>().SyncOfflineData();
+
+        await using var local = await Db();
+        var made = await local.Invoices.SingleAsync();
+        var stored = Assert.Single(Store.Invoices);
+        Assert.Equal((made.InvoiceGuid, true, 5.50m, 1), (stored.InvoiceGuid, stored.isMadeOffline, stored.GrandTotal, stored.InvoiceDetails.Count));
+        var shiftUser = Store.ActiveShiftUser(1);
+        Assert.Equal((shiftUser.ShiftId, shiftUser.Id), (stored.ShiftId, stored.ShiftUserId));
+        var session = Assert.Single(Store.Sessions);
+        Assert.Equal((true, shiftUser.Id), (session.StartedOffline, session.ShiftUserId));
+    }
+}
