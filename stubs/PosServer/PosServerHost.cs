@@ -79,6 +79,7 @@ public static class PosServerHost
         InvoiceEndpoints.Map(app);
         CustomerEndpoints.Map(app);
         StockEndpoints.Map(app);
+        SyncEndpoints.Map(app);
         app.MapHub<RemoteLogoutHub>("/RemoteLogout");
         app.MapHub<CheckServerConnectivityHub>("/CheckServerConnectivityHub");
         return app;
