@@ -153,12 +153,6 @@ public partial class Home : ComponentBase, IDisposable
             posProfile = await posProfileService!.GetProfile();
             CashierInfo = await _HelperMethods.GetCashierInfo();
 
-            // A reloaded page starts with no hub: the session's hub is started again here.
-            if (!_SignalrConnectionHelper.HasConnection())
-            {
-                await _SignalrConnectionHelper.EstablishConnection();
-            }
-
             // The app counts as online only when SignalR is connected and an internet check also
             // passes. Return, proforma and password cards depend on this.
             bool isConnected = _SignalrConnectionHelper.IsConnected();
