@@ -288,10 +288,10 @@ namespace PointOfSale.Client.Components
 			}
 			else
 			{
-				(await concilReportService.SaveUserData(CashHandoverRecord, ShiftId))
+				CashHandoverRecord = (await concilReportService.SaveUserData(CashHandoverRecord, ShiftId))
 					.UserReconciliations.Select(v=>v.Clone()).ToList();
 				
-				// Keeps only this shift user's rows.
+				// Keeps only this shift user's saved rows, with the Ids the server gave them.
 				CashHandoverRecord = CashHandoverRecord.Where(v => v.ShiftUserId == ShiftUserId).ToList();
 
 				IsEditPage = true;

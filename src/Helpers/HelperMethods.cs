@@ -114,6 +114,7 @@ namespace PointOfSale.Client.Helpers
             if (entity != null)
             {
                 entity.StatusId = (byte)(ReconcilationRequired ? StatusEnum.ReconsilationRequiredUnbalanced : StatusEnum.ReconsilationRequiredBalanced);
+                await dbContext.SaveChangesAsync();
                 return entity;
             }
             else

@@ -76,6 +76,7 @@ public static class PosServerHost
         AuthEndpoints.Map(app);
         ShiftEndpoints.Map(app);
         DownloadEndpoints.Map(app);
+        ReportEndpoints.Map(app);
         app.MapHub<RemoteLogoutHub>("/RemoteLogout");
         app.MapHub<CheckServerConnectivityHub>("/CheckServerConnectivityHub");
         return app;

@@ -62,6 +62,7 @@ public class Store
     public List<ShiftUserView> ShiftUsers => Seed.ShiftUsers;
     public List<UserSessionView> Sessions { get; } = new();
     public List<InvoiceHeaderViewModel> Invoices { get; } = new();
+    public List<SavedReconciliation> Reconciliations { get; } = new();
 
     public static readonly JsonSerializerOptions SeedJson = new(JsonSerializerDefaults.Web);
 
