@@ -32,7 +32,7 @@ public static class ReportEndpoints
         {
             context.Caller();
             lock (store.Gate)
-                return Convert.ToBase64String(Pdf(XReportLines(store, ShiftUser(store, ShiftId, UserId, UserShiftId))));
+                return Results.Json(Convert.ToBase64String(Pdf(XReportLines(store, ShiftUser(store, ShiftId, UserId, UserShiftId)))));
         });
 
         app.MapGet("api/PosReports/UserSalesStatment", (int ShiftId, int UserId, int ShiftUserId, HttpContext context, Store store) =>
