@@ -158,7 +158,7 @@ public static class ReportEndpoints
                     ExchangeRate = type.PaymentTypeId == ForeignCurrency ? (double?)currency.Rate : null,
                     BookValue = (double)book,
                     ActualValue = 0,
-                    GainLoss = -(double)expected,
+                    GainLoss = (double)(0m - expected),
                 });
             }
         }
