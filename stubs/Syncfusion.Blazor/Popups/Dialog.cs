@@ -10,7 +10,7 @@ namespace Syncfusion.Blazor.Popups;
 
 internal enum DialogPart { Header, Content, Footer }
 
-public class SfDialog : ComponentBase
+public class SfDialog : ComponentBase, IHandleEvent
 {
     [Parameter] public bool Visible { get; set; }
     [Parameter] public EventCallback<bool> VisibleChanged { get; set; }
@@ -37,6 +37,14 @@ public class SfDialog : ComponentBase
     private async Task OnKeyDown(KeyboardEventArgs e)
     {
         if (e.Key == "Escape") await CloseByUserAsync();
+    }
+
+    // A key other than Escape changes nothing: no render, so the content's components are not
+    // given their parameters again (which would reload a screen and drop what was typed).
+    async Task IHandleEvent.HandleEventAsync(EventCallbackWorkItem item, object? arg)
+    {
+        await item.InvokeAsync(arg);
+        if (arg is not KeyboardEventArgs { Key: not "Escape" }) StateHasChanged();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder b)

@@ -76,7 +76,7 @@ public class ShiftCloseTests : OnlineTerminal
         Sell(2);
         await LogInAsync();
         var page = Render<PosConcilReportUser>(p => p.Add(c => c.Id, 1).Add(c => c.ShiftId, 1).Add(c => c.ShiftUserId, 1));
-        page.WaitForElement("tbody tr", TimeSpan.FromSeconds(5));
+        page.WaitForAssertion(() => Assert.Contains("Total Difference", page.Markup), TimeSpan.FromSeconds(5)); // loaded
         var card = () => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Card")).QuerySelector("input:not([disabled])")!;
         var save = async () =>
         {
