@@ -80,6 +80,7 @@ public static class PosServerHost
         CustomerEndpoints.Map(app);
         StockEndpoints.Map(app);
         SyncEndpoints.Map(app);
+        ReportEndpoints.Map(app);
         app.MapHub<RemoteLogoutHub>("/RemoteLogout");
         app.MapHub<CheckServerConnectivityHub>("/CheckServerConnectivityHub");
         return app;
