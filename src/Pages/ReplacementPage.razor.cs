@@ -2027,8 +2027,8 @@ namespace PointOfSale.Client.Pages
             builder.AddAttribute(519, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, keyboard)));
             builder.AddAttribute(520, "Visible", ShowKeyboard);
             builder.AddAttribute(521, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowKeyboard = value));
-            builder.AddAttribute(522, "Value", BarcodeLine);
-            builder.AddAttribute(523, "ValueChanged", EventCallback.Factory.Create<string>(this, value => BarcodeLine = value));
+            builder.AddAttribute(522, "Value", BillCode);
+            builder.AddAttribute(523, "ValueChanged", EventCallback.Factory.Create<string>(this, value => BillCode = value));
             builder.CloseComponent();
             builder.AddMarkupContent(524, "\n\n");
 
