@@ -1,0 +1,80 @@
+extern alias server;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Auth;
+using PointOfSale.Client.Pages;
+using PointOfSale.Client.Services;
+using PointOfSale.Shared.ViewModels;
+
+namespace PointOfSale.Client.Tests.Pages;
+
+public class ReplacementPageTests : OnlineTerminal
+{
+    server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
+
+    /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax) sold and paid in cash. Returns the bill's code.</summary>
+    async Task<string> SellThreeRiceAsync()
+    {
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<PosUserShiftService>().StartUserSession();
+        var invoices = Get<PosShiftInvoiceService>();
+        var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel
+        {
+            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "3", Amount = 7.5m, Tax = 0.75m, TaxPercentage = 10 } },
+        }, null, "Billing page");
+        await invoices.AddPayment(new InvoicePaymentView { InvoiceHeaderId = invoice.Id, PaymentTypeId = 1, PaymentTypeName = "Cash", Amount = 10m });
+        return (await invoices.GetInvoiceByGuid(invoice.InvoiceGuid!))!.Barcode!;
+    }
+
+    async Task<IRenderedComponent<ReplacementPage>> FindBillAsync(string code)
+    {
+        var page = Render<ReplacementPage>();
+        page.WaitForElement("input[placeholder='BILL CODE']", TimeSpan.FromSeconds(5)).Input(code);
+        await page.Find("section.page-container").KeyDownAsync(new Microsoft.AspNetCore.Components.Web.KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        return page;
+    }
+
+    static Task ClickAsync(IRenderedComponent<ReplacementPage> page, string selector) => page.Find(selector).ClickAsync(new());
+
+    static string[] Quantities(IRenderedComponent<ReplacementPage> page, string table) =>
+        page.FindAll($"[id='{table}'] tbody tr td:nth-child(4)").Select(td => td.TextContent).ToArray();
+
+    [Fact]
+    public async Task APaidBillFoundByItsCodeGivesBackTwoOfItsThreeUnitsAsACreditNote()
+    {
+        var code = await SellThreeRiceAsync();
+        var page = await FindBillAsync(code);
+        page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
+
+        await ClickAsync(page, "[id='1'] tbody tr");
+        await ClickAsync(page, "div.tool:has(.fa-angle-right)");
+        await ClickAsync(page, "[id='2'] tbody tr");
+        await page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new());
+        Assert.Equal(["2"], Quantities(page, "2"));
+
+        page.Find("input[placeholder='Reason for replacement']").Input("Too many");
+        await ClickAsync(page, "div.final-button.replace");
+
+        page.WaitForAssertion(() => Assert.Contains(Store.Invoices, v => v.StatusId == 6), TimeSpan.FromSeconds(5));
+        var original = Store.Invoices.Single(v => v.Barcode == code);
+        var note = Store.Invoices.Single(v => v.StatusId == 6);
+        Assert.Equal((original.InvoiceGuid, 5.5m, 0.5m, "Too many"), (note.CalledInvoiceGuid, note.GrandTotal, note.TaxAmount, note.Comment)); // 2 x 2.500 + 10%
+        Assert.Equal("2", Assert.Single(note.InvoiceDetails).Quantity);
+        var kept = JSInterop.Invocations["sessionStorage.setItem"].Last(i => (string?)i.Arguments[0] == "CreditNoteBarcode");
+        Assert.Equal(note.Barcode, kept.Arguments[1]);
+    }
+
+    [Fact]
+    public async Task AReturnedQuantityAboveTheOneSoldIsRefused()
+    {
+        var page = await FindBillAsync(await SellThreeRiceAsync());
+        page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
+
+        await ClickAsync(page, "div.tool:has(.fa-angles-right)");
+        await ClickAsync(page, "[id='2'] tbody tr");
+        await page.FindAll("div.num").Single(d => d.TextContent == "4").ClickAsync(new());
+        await ClickAsync(page, "div.button:has(.fa-plus)");
+
+        Assert.Equal(["3"], Quantities(page, "2"));
+    }
+}
