@@ -717,7 +717,7 @@ namespace PointOfSale.Client.Pages
             // holds focus. Otherwise typing in a dialog would be moved to the barcode field.
             if (buttonList.Any(b => b != null && b.ShowAuthDialog) || hasFocus || ShowOptions || ShowPriceCheckDialog || ShowCalculatorDialog || ShowKeyboard || ShowDiscountModal || ShowHoldedInvoices
                 || ShowReplacementInvoices || ShowProductAuthDialog || ShowIssuedPerformaInvoices|| ShowCustomerDetailsDialog || ShowCustomerDetailsSecondStep
-                || ShowCustomerDetailsThirdStep || ShowCommentsDialog || LineIsSelected || ShowCustomerDialogBox || ShowCustomServiceDialog)
+                || ShowCustomerDetailsThirdStep || ShowCommentsDialog || LineIsSelected || ShowCustomerDialogBox || ShowCustomServiceDialog || ShowpriceChangeDialog)
             {
                 return;
             }
@@ -768,6 +768,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(13, CssScope);
                 builder2.OpenComponent<PosPageHeader>(14);
                 builder2.AddAttribute(15, "lang", DictionaryService.IsEnglish);
+                builder2.AddComponentReferenceCapture(1054, value => PosPageHeader = (PosPageHeader)value);
                 builder2.CloseComponent();
                 builder2.CloseElement();
                 builder2.AddMarkupContent(16, "\n\n\n\t\t\t");
@@ -2241,6 +2242,14 @@ namespace PointOfSale.Client.Pages
             builder.AddAttribute(1047, "VisibilityChanged", EventCallback.Factory.Create<bool>(this, visible => ShowCustomServiceDialog = visible));
             builder.CloseComponent();
             builder.AddMarkupContent(1048, "\n\n");
+
+            builder.OpenComponent<ServicePriceChange>(1055);
+            builder.AddAttribute(1056, "OnSave", EventCallback.Factory.Create<ProductView>(this, AddProductToDetails));
+            builder.AddAttribute(1057, "Visibility", ShowpriceChangeDialog);
+            builder.AddAttribute(1058, "VisibilityChanged", EventCallback.Factory.Create<bool>(this, visible => ShowpriceChangeDialog = visible));
+            builder.AddAttribute(1059, "Product", SelectedProduct);
+            builder.AddAttribute(1060, "ProductChanged", EventCallback.Factory.Create<ProductView>(this, product => SelectedProduct = product));
+            builder.CloseComponent();
 
             builder.OpenElement(1049, "style");
             builder.AddAttribute(1050, CssScope);
