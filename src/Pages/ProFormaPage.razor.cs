@@ -509,7 +509,18 @@ namespace PointOfSale.Client.Pages
             // Without delivery, the line is marked as already delivered, so a pickup order never
             // waits on a driver.
             NewDeliveryLine.IsDelivered = !posProfile.EnableDelivery;
-            InvoiceDeliveryDetailView result = await PosInvoiceService.AddDelivery(NewDeliveryLine);
+            InvoiceDeliveryDetailView result;
+            try
+            {
+                result = await PosInvoiceService.AddDelivery(NewDeliveryLine);
+            }
+            catch (Exception ex)
+            {
+                // A refusal is shown in the dialog; thrown out of this async void it would end the circuit.
+                CustomerDetailsError = ex.Message;
+                StateHasChanged();
+                return;
+            }
             PosInvoice.InvoiceDeliveryDetail ??= new List<InvoiceDeliveryDetailView>();
             PosInvoice.InvoiceDeliveryDetail.Add(result);
             // Status 8 is set only after the delivery record comes back from the service. If

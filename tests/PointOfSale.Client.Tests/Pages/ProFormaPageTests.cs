@@ -97,4 +97,19 @@ public class ProFormaPageTests : OnlineTerminal
         Assert.Contains("display: none", page.FindAll(".customer-details-gridV2")[0].GetAttribute("style"));
         Assert.Equal(7, Assert.Single(Store.Invoices).StatusId);
     }
+
+    [Fact]
+    public async Task AProFormaTheServerNoLongerHoldsPendingIsNotIssuedAndTheRefusalIsShown()
+    {
+        var page = await StepOneAsync("+20 100 123 4567");
+        MorningSlots(page);
+        page.WaitForAssertion(() => { page.Find(".timeslot-grid .e-card").Click(); Assert.Contains("Selected Delivery Slot", page.Find(".customer-details").TextContent); }, Wait);
+        Store.Invoices[0].StatusId = 4;
+
+        Button(page, "Done").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("The Invoice is Not Valid", page.Find(".customer-details").TextContent), Wait);
+        Assert.Empty(Store.Invoices[0].InvoiceDeliveryDetail!);
+        Assert.DoesNotContain("Proforma Issued", page.Find("#lines").TextContent);
+    }
 }
