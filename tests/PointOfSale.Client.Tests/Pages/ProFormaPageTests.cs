@@ -76,7 +76,7 @@ public class ProFormaPageTests : OnlineTerminal
     public async Task ASlotWithAReservationForEveryDriverIsNotOffered()
     {
         var tenOClock = DateTime.Today.AddDays(1).AddHours(10);
-        var drivers = Store.Profile.PosDeliveryPolicies.DriverCount;
+        var drivers = Store.Profile.PosDeliveryPolicies!.DriverCount;
         Store.Invoices.Add(new Server.InvoiceHeaderViewModel
         {
             StatusId = 8,
