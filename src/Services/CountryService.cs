@@ -25,6 +25,7 @@ namespace PointOfSale.Client.Services
         {
             PhoneNumbers = new()
             {
+                ["BH"] = new() { CountryName = "Bahrain", CallingCode = "+973", CallingCodeWithZeros = "00973", PhoneNumberLength = 8 },
                 ["EG"] = new() { CountryName = "Egypt", CallingCode = "+20", CallingCodeWithZeros = "0020", PhoneNumberLength = 10 },
                 ["AE"] = new() { CountryName = "United Arab Emirates", CallingCode = "+971", CallingCodeWithZeros = "00971", PhoneNumberLength = 9 },
                 ["SA"] = new() { CountryName = "Saudi Arabia", CallingCode = "+966", CallingCodeWithZeros = "00966", PhoneNumberLength = 9 },
@@ -33,7 +34,7 @@ namespace PointOfSale.Client.Services
             };
             CountriesList = Country.List.Where(c => PhoneNumbers.ContainsKey(c.TwoLetterCode))
                 .Select(c => new Countries { TwoLetterCode = c.TwoLetterCode, Name = c.Name }).ToList();
-            DefaultCountry = "EG";
+            DefaultCountry = "BH";
         }
 
         /// <summary>
