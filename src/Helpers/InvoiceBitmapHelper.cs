@@ -404,12 +404,12 @@ namespace PointOfSale.Client.Helpers
             {
 
                 // A payment with no CurrencyId is taken as already in the base currency. Otherwise
-                // its Amount is converted by Rate, so 10 at a rate of 3.75 adds 37.50. Rate must
-                // be set whenever CurrencyId is.
+                // its tendered amount (Amount plus the change, ExtraAmount) is converted by Rate, so
+                // 10 at a rate of 3.75 adds 37.50. Rate must be set whenever CurrencyId is.
                 foreach (var invoicePayment in invoiceHeader.InvoicePayments)
                 {
                     // if invoice payments has no currency return amount without rate
-                    paymentSummary.Paid += invoicePayment.CurrencyId == null ? (double)invoicePayment.Amount : (double)invoicePayment.Amount * (double)invoicePayment.Rate!;
+                    paymentSummary.Paid += invoicePayment.CurrencyId == null ? (double)(invoicePayment.Amount + invoicePayment.ExtraAmount) : (double)(invoicePayment.Amount + invoicePayment.ExtraAmount) * (double)invoicePayment.Rate!;
                 }
             }
 
