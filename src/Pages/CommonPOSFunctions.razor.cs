@@ -746,7 +746,7 @@ namespace PointOfSale.Client.Pages
                 }
                 await UnFocusFromLine();
                 PosInvoice.StatusId = (byte)InvoiceStatuses.Hold;
-                InvoiceHeaderViewModel response = await PosInvoiceService.HoldInvoice(PosInvoice, userAuth, "Get hold receipt");
+                InvoiceHeaderViewModel response = await PosInvoiceService.HoldInvoice(PosInvoice, userAuth, "Hold Receipt");
                 // The held invoice is stored in the local list before the page resets, so it can
                 // be retrieved later.
                 await PosInvoiceService.AddInvoiceToList(response, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.UpdateInventoryStock && policy.IsActive));

@@ -827,8 +827,8 @@ namespace PointOfSale.Client.Services
 
         /// <summary>
         /// Recalls a status 8 invoice by barcode, customer contact or delivery phone, and copies it
-        /// into a new invoice. The copy keeps the original's status, and no CalledInvoiceGuid is
-        /// set on it.
+        /// into a new open invoice. The copy's CalledInvoiceGuid points at the original, so the
+        /// original cannot be recalled twice.
         /// </summary>
         public async Task<InvoiceHeaderViewModel?> CallPerformaInvoice(string Reference)
         {
@@ -841,6 +841,9 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("No Invoice With that Reference");
                 }
+                invoice.CalledInvoiceGuid = invoice.InvoiceGuid;
+                invoice.Id = 0;
+                invoice.StatusId = 1;
 
                 foreach (var detail in invoice.InvoiceDetails)
                 {

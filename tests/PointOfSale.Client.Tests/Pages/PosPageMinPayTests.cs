@@ -28,11 +28,12 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
     server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
 
-    async Task<IRenderedComponent<PosPageMin>> OpenPage(string user = "1", string password = "1111")
+    /// <summary>Logs the supervisor in, starts the print manager (the dashboard's Connect Printer) and opens the page.</summary>
+    async Task<IRenderedComponent<PosPageMin>> OpenPage(bool printer = true)
     {
         Configuration["PrintManager:OutputFolder"] = jobs;
-        Get<JSPrintManager>().Start("", 27443, "127.0.0.1");
-        await Get<AuthService>().Login(new userAuth { Id = user, Password = password, DeviceInfo = "GalneZa POS" });
+        if (printer) Get<JSPrintManager>().Start("", 27443, "127.0.0.1");
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         var page = Render<PosPageMin>();
@@ -62,6 +63,11 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         await page.FindAll(".payment-type").Single(e => e.TextContent.Trim() == type).ClickAsync(new MouseEventArgs());
     }
 
+    /// <summary>Clicks the page's button, option or dialog button whose text is the one given.</summary>
+    static Task Click(IRenderedComponent<PosPageMin> page, string text) =>
+        page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
+            .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs());
+
     string Receipt()
     {
         var file = Directory.GetFiles(jobs, "*.pdf").OrderBy(f => f).Last();
@@ -87,6 +93,113 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         Assert.Contains("Cash Amount: 7.5 ExtraAmount: 2.5", receipt);
         Assert.Contains("Balance: -2.5", receipt);
         Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")); // the drawer opened
+    }
+
+    [Fact]
+    public async Task DollarsPayAtTheirRateAndTheScannedCustomerEarnsThePoints()
+    {
+        var page = await OpenPage();
+        await Sell(page, "3*6001000000011"); // 3 x Rice 2.500 + 10 % tax: 8.250, 1 % points
+        await Type(page, "100001PB01");
+
+        await Pay(page, "25", "Foreign Currency");
+        await Click(page, "USD");
+
+        page.WaitForAssertion(() => Assert.Equal(2, Assert.Single(Store.Invoices).StatusId), Wait);
+        var payment = Assert.Single(Store.Invoices[0].InvoicePayments!);
+        Assert.Equal(((byte?)2, 0.377m, 8.25m), (payment.CurrencyId, payment.Rate, Math.Round(payment.Amount * 0.377m, 3)));
+        var points = Store.Seed.Customers[0].PosCustomersPts.Last();
+        Assert.Equal((Store.Invoices[0].InvoiceGuid, 7.5m), (points.InvoiceHeaderGuid, points.NetAmount));
+        Assert.True(points.PtsReceived > 0);
+    }
+
+    [Fact]
+    public async Task WithThePrintManagerClosedPayingShowsPrinterOffline()
+    {
+        var page = await OpenPage(printer: false);
+        await Sell(page, "6001000000028");
+
+        await Pay(page, "1");
+
+        page.WaitForAssertion(() => Assert.Contains("The Printer is Currently Offline!", page.Markup), Wait);
+        Assert.Equal(2, Store.Invoices[0].StatusId);
+    }
+
+    [Fact]
+    public async Task AHeldInvoiceComesBackOpenWithItsLines()
+    {
+        var page = await OpenPage();
+        await Sell(page, "4*6001000000028");
+
+        await Click(page, "HOLD");
+        page.WaitForAssertion(() => Assert.Equal(3, Assert.Single(Store.Invoices).StatusId), Wait);
+        var held = Store.Invoices[0].Barcode!;
+        Assert.Contains("HELD INVOICE", Receipt());
+        await Click(page, "OPTIONS");
+        await Click(page, "Retrieve Hold Invoice");
+        page.Find(".e-dialog input.e-textbox").Input(held);
+        await Click(page, "Retrieve");
+
+        page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices.Count), Wait);
+        var open = Store.Invoices[1];
+        Assert.Equal((1, Store.Invoices[0].InvoiceGuid, "4"), (open.StatusId, open.CalledInvoiceGuid, Assert.Single(open.InvoiceDetails).Quantity));
+        page.WaitForAssertion(() => Assert.Contains("Water 1 l", page.Find("#lines tbody").TextContent), Wait);
+    }
+
+    [Fact]
+    public async Task ARecalledProformaIsPaidOnceAndCannotBeRecalledTwice()
+    {
+        await OpenPage();
+        var invoices = Get<PosShiftInvoiceService>();
+        var proforma = await invoices.CreateInvoice(new InvoiceHeaderViewModel { StatusId = 7, InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "10", Amount = 3m } } });
+        await invoices.AddDelivery(new InvoiceDeliveryDetailView { InvoiceHeaderId = proforma.Id, Name = "Layla", Phone = "55509876", DeliveryDateTime = DateTime.Now.AddHours(2) });
+        var page = Render<PosPageMin>();
+        page.WaitForElement("#Barcode-line", Wait);
+
+        await Click(page, "OPTIONS");
+        await Click(page, "Proforma Invoice");
+        page.Find(".e-dialog input.e-textbox").Input("55509876");
+        await Click(page, "Retrieve");
+        page.WaitForAssertion(() => Assert.Contains("Water 1 l", page.Find("#lines tbody").TextContent), Wait);
+        await Pay(page, "3");
+
+        page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices[1].StatusId), Wait);
+        Assert.Equal((proforma.InvoiceGuid, 3m), (Store.Invoices[1].CalledInvoiceGuid, Store.Invoices[1].InvoicePayments!.Sum(p => p.Amount)));
+        var again = await Assert.ThrowsAnyAsync<Exception>(() => invoices.CallPerformaInvoice("55509876"));
+        Assert.Contains("already been called", again.Message);
+    }
+
+    [Fact]
+    public async Task ACancelledInvoiceIsStatusFourAndTheScreenClears()
+    {
+        var page = await OpenPage();
+        await Sell(page, "6001000000035");
+
+        await Click(page, "CANCEL");
+
+        page.WaitForAssertion(() => Assert.Equal(4, Assert.Single(Store.Invoices).StatusId), Wait);
+        Assert.EndsWith("4", Store.Invoices[0].Barcode);
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("#lines tbody tr")), Wait);
+    }
+
+    [Fact]
+    public async Task ACreditNoteWorthMoreThanTheSalePaysItAndTheExcessIsRefunded()
+    {
+        await OpenPage();
+        var note = await Get<PosShiftInvoiceService>().CreateReplacement(new InvoiceHeaderViewModel { InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", ProductDescription = "Rice 1 kg", Price = 2.5m, Quantity = "2", Amount = 5m, Tax = 0.5m, TaxPercentage = 10 } } });
+        var page = Render<PosPageMin>();
+        page.WaitForElement("#Barcode-line", Wait);
+        await Sell(page, "10*6001000000028"); // 3.000
+
+        await Click(page, "CR NOTE");
+        page.Find("#credit-note-barcode").Input(note.Barcode);
+        await Click(page, "Retrieve");
+        page.WaitForAssertion(() => Assert.Contains("Change Back", page.Find(".balance-info").TextContent), Wait);
+        await Click(page, "REFUND");
+
+        page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices[1].StatusId), Wait);
+        var payment = Assert.Single(Store.Invoices[1].InvoicePayments!);
+        Assert.Equal((note.InvoiceGuid, 3m, 2.5m), (payment.ReturnInvoiceBarcode, payment.Amount, payment.ExtraAmount));
     }
 
     protected override void Dispose(bool disposing)
