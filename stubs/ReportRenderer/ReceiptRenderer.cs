@@ -65,16 +65,23 @@ public static class ReceiptRenderer
     private static string Format(object value) => value switch
     {
         DateTime date => date.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture),
+        double or decimal or float => ((IFormattable)value).ToString("0.######", CultureInfo.InvariantCulture),
         IFormattable number => number.ToString(null, CultureInfo.InvariantCulture),
         _ => value.ToString() ?? string.Empty,
     };
 
+    // Lines break at the last space that fits the page width, else at the width.
     private static IEnumerable<string> Wrap(string line)
     {
-        const int columns = 48;
-        for (var start = 0; start < line.Length; start += columns)
-            yield return line.Substring(start, Math.Min(columns, line.Length - start));
-        if (line.Length == 0) yield return line;
+        const int columns = 40;
+        while (line.Length > columns)
+        {
+            var cut = line.LastIndexOf(' ', columns);
+            if (cut <= 0) cut = columns;
+            yield return line[..cut];
+            line = line[cut..].TrimStart();
+        }
+        yield return line;
     }
 
     private static string Ascii(string text) => new(text.Select(c => c < 127 ? c : '?').ToArray());

@@ -24,6 +24,17 @@ public class SfDialog : ComponentBase
 
     internal EventCallback<BeforeCloseEventArgs> OnClose { get; set; }
 
+    // A dialog shown later stacks above those already open.
+    private static int shown;
+    private int zIndex = 1000;
+    private bool wasVisible;
+
+    protected override void OnParametersSet()
+    {
+        if (Visible && !wasVisible) zIndex = 1000 + Interlocked.Increment(ref shown);
+        wasVisible = Visible;
+    }
+
     // Closing by the user (close icon or Escape): OnClose may cancel it.
     private async Task CloseByUserAsync()
     {
@@ -44,7 +55,7 @@ public class SfDialog : ComponentBase
         if (!Visible) return;
         b.OpenElement(0, "div");
         b.AddAttribute(1, "class", "e-dlg-container");
-        b.AddAttribute(2, "style", "position:fixed;inset:0;display:flex;align-items:center;justify-content:center;z-index:1000;" + (IsModal ? "" : "pointer-events:none;"));
+        b.AddAttribute(2, "style", "position:fixed;inset:0;display:flex;align-items:center;justify-content:center;z-index:" + zIndex + ";" + (IsModal ? "" : "pointer-events:none;"));
         if (IsModal)
         {
             b.OpenElement(3, "div");
