@@ -349,7 +349,7 @@ namespace PointOfSale.Client.Components
 
                 if (SelectedInputoption == 3)
                 {
-                    if (InvoiceDiscount.Line == null && InvoiceDiscount.Line <= 0)
+                    if (InvoiceDiscount.Line == null || InvoiceDiscount.Line <= 0)
                     {
                         Errormessage = "Invalid Line Number";
 
@@ -376,7 +376,7 @@ namespace PointOfSale.Client.Components
 
                 if (SelectedInputoption == 3)
                 {
-                    if (InvoiceDiscount.Line == null && InvoiceDiscount.Line <= 0)
+                    if (InvoiceDiscount.Line == null || InvoiceDiscount.Line <= 0)
                     {
                         Errormessage = "Invalid Line Number";
                         return;

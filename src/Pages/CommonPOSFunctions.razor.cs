@@ -208,7 +208,7 @@ namespace PointOfSale.Client.Pages
             TaxColumnIsOpen = !TaxColumnIsOpen;
             await localStorageService.SetItemAsync<bool>("TaxColumnIsOpen", TaxColumnIsOpen);
         }
-        public async void CustomerDialogBox()
+        public async Task CustomerDialogBox()
         {
             if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
@@ -627,15 +627,14 @@ namespace PointOfSale.Client.Pages
                     return;
                 }
                 SelectedLine.Quantity = SelectedLine.Quantity.Remove(SelectedLine.Quantity.Length - 1);
-                // Amount is recomputed only when the remaining text is an integer. This uses the
-                // page-level TaxPercentage, not the line's, and does not subtract the discount as
-                // CalculateLine does.
+                // Amount is recomputed only when the remaining text is an integer, with the line's
+                // own tax rate (discounted lines returned above).
                 if (!int.TryParse(SelectedLine.Quantity, out int qty))
                 {
                     return;
                 }
                 SelectedLine.Amount = SelectedLine.Price * qty;
-                SelectedLine.Tax = SelectedLine.Amount * (TaxPercentage / 100);
+                SelectedLine.Tax = SelectedLine.Amount * (SelectedLine.TaxPercentage / 100);
             }
             else
             {

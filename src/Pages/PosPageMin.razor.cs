@@ -389,6 +389,9 @@ namespace PointOfSale.Client.Pages
                             else
                             {
                                 ActiveCustomer = res2;
+                                PosInvoice.PosCustomer = res2;
+                                PosInvoice.PosCustomerId = res2.Id;
+                                await PosInvoiceService.AddCustomerToInvoice(PosInvoice);
                             }
 
                             // The line is cleared in both outcomes, so the loyalty code is never
@@ -1024,11 +1027,10 @@ namespace PointOfSale.Client.Pages
 
                 __builder2.OpenComponent<PosButton>(84);
                 __builder2.AddAttribute(85, "Claim", "Void");
-                // Void and Hold are both gated by policy 7.
                 __builder2.AddAttribute(86, "HasPerm", Perms.ContainsKey("Void"));
                 __builder2.AddAttribute(87, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 __builder2.AddAttribute(88, "OnClick", EventCallback.Factory.Create<userAuth>(this, VoidClicked));
-                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(7));
+                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(2));
                 __builder2.AddAttribute(90, "Tooltip", Tip("Void"));
                 __builder2.AddAttribute(91, "ChildContent", (RenderFragment)(__builder3 =>
                 {
