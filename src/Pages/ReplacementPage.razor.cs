@@ -723,6 +723,7 @@ namespace PointOfSale.Client.Pages
 
                 var response = await PosInvoiceService.CreateReplacement(ReplacementBill);
                 response.PosCustomer = ReplacementBill.PosCustomer;
+                await PosInvoiceService.AddInvoiceToList(response, posProfile!.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                 if (!string.IsNullOrEmpty(Referrer) || !string.IsNullOrEmpty(response.Barcode))
                 {

@@ -13,12 +13,14 @@ window.beep = () => {
     oscillator.stop(context.currentTime + 0.2);
 };
 
-// A selling page is reached from the dashboard, which stores its address first; a page reached
-// otherwise (typed address, reload) answers false and the page goes back home.
+// A selling page is reached from the dashboard, which stores its address first, or from another
+// page of the running program (billing to replacement and back); a page reached by a typed
+// address or a reload (the address this document was loaded at) answers false and goes back home.
 window.storePreviousUrl = () => sessionStorage.setItem('previousUrl', location.href);
+const loadedAt = location.href;
 
 window.checkNavigation = (page) => {
-    const cameFromHome = sessionStorage.getItem('previousUrl') !== null;
+    const cameFromHome = sessionStorage.getItem('previousUrl') !== null || location.href !== loadedAt;
     sessionStorage.removeItem('previousUrl');
     return page?.invokeMethodAsync('NavigationCheckResult', cameFromHome);
 };

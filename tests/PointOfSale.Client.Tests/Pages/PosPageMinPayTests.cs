@@ -41,7 +41,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         return page;
     }
 
-    static async Task Type(IRenderedComponent<PosPageMin> page, string text)
+    internal static async Task Type(IRenderedComponent<PosPageMin> page, string text)
     {
         var box = page.Find("#Barcode-line");
         box.Input(text);
@@ -49,7 +49,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     }
 
     /// <summary>Scans the lines, then types the tendered amount, presses PAY and picks the payment type.</summary>
-    static async Task Sell(IRenderedComponent<PosPageMin> page, string scan)
+    internal static async Task Sell(IRenderedComponent<PosPageMin> page, string scan)
     {
         await Type(page, scan);
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("#lines tbody tr")), Wait);
@@ -64,7 +64,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     }
 
     /// <summary>Clicks the page's button, option or dialog button whose text is the one given.</summary>
-    static Task Click(IRenderedComponent<PosPageMin> page, string text) =>
+    internal static Task Click(IRenderedComponent<PosPageMin> page, string text) =>
         page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
             .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs());
 

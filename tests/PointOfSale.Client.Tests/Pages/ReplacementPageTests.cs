@@ -1,10 +1,12 @@
 extern alias server;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using PointOfSale.Client.Auth;
 using PointOfSale.Client.Pages;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
+using PosPageMin = PointOfSale.Client.Pages.PosPageMin;
 
 namespace PointOfSale.Client.Tests.Pages;
 
@@ -40,18 +42,27 @@ public class ReplacementPageTests : OnlineTerminal
         page.FindAll($"[id='{table}'] tbody tr td:nth-child(4)").Select(td => td.TextContent).ToArray();
 
     [Fact]
-    public async Task APaidBillFoundByItsCodeGivesBackTwoOfItsThreeUnitsAsACreditNote()
+    public async Task FromTheBillingPageTwoOfThreeUnitsComeBackAsACreditNoteThatPaysTheOngoingSale()
     {
+        Store.Profile.PosProfilePolicies.Single(p => p.PolicyId == 1).IsActive = true; // stock told
+        Store.Profile.PosProfilePolicies.Add(new() { Id = 99, PolicyId = 38, IsActive = true }); // credit note made from the billing page
+        var rice = Store.Seed.Products.Single(p => p.Id == 1);
+        var stock = rice.Quantity;
         var code = await SellThreeRiceAsync();
+        Get<NavigationManager>().NavigateTo("/PosPageMin");
+        var billing = Render<PosPageMin>();
+        billing.WaitForElement("#Barcode-line", TimeSpan.FromSeconds(5));
+        await PosPageMinPayTests.Sell(billing, "10*6001000000028"); // 3.000
+        await PosPageMinPayTests.Click(billing, "CR NOTE");
+        await PosPageMinPayTests.Click(billing, "Create Credit Note");
+
         var page = await FindBillAsync(code);
         page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
-
         await ClickAsync(page, "[id='1'] tbody tr");
         await ClickAsync(page, "div.tool:has(.fa-angle-right)");
         await ClickAsync(page, "[id='2'] tbody tr");
         await page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new());
         Assert.Equal(["2"], Quantities(page, "2"));
-
         page.Find("input[placeholder='Reason for replacement']").Input("Too many");
         await ClickAsync(page, "div.final-button.replace");
 
@@ -60,8 +71,19 @@ public class ReplacementPageTests : OnlineTerminal
         var note = Store.Invoices.Single(v => v.StatusId == 6);
         Assert.Equal((original.InvoiceGuid, 5.5m, 0.5m, "Too many"), (note.CalledInvoiceGuid, note.GrandTotal, note.TaxAmount, note.Comment)); // 2 x 2.500 + 10%
         Assert.Equal("2", Assert.Single(note.InvoiceDetails).Quantity);
-        var kept = JSInterop.Invocations["sessionStorage.setItem"].Last(i => (string?)i.Arguments[0] == "CreditNoteBarcode");
-        Assert.Equal(note.Barcode, kept.Arguments[1]);
+        Assert.Equal(stock + 2, rice.Quantity);
+        await page.FindAll(".e-dialog button").Single(b => b.TextContent.Trim() == "Yes").ClickAsync(new());
+        Assert.EndsWith("/PosPageMin?Referrer=CRNote", Get<NavigationManager>().Uri);
+
+        billing = Render<PosPageMin>();
+        billing.WaitForAssertion(() => Assert.Equal(note.Barcode, billing.Find("#credit-note-barcode").GetAttribute("value")), TimeSpan.FromSeconds(5));
+        await PosPageMinPayTests.Click(billing, "Retrieve");
+        billing.WaitForAssertion(() => Assert.Contains("Change Back", billing.Find(".balance-info").TextContent), TimeSpan.FromSeconds(5));
+        await PosPageMinPayTests.Click(billing, "REFUND");
+        var sale = Store.Invoices.Single(v => v.InvoiceDetails.Any(d => d.ProductCode == "6001000000028"));
+        billing.WaitForAssertion(() => Assert.Equal(2, sale.StatusId), TimeSpan.FromSeconds(5));
+        var payment = Assert.Single(sale.InvoicePayments!);
+        Assert.Equal((note.InvoiceGuid, 3m, 2.5m), (payment.ReturnInvoiceBarcode, payment.Amount, payment.ExtraAmount));
     }
 
     [Fact]
