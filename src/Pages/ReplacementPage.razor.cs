@@ -725,7 +725,7 @@ namespace PointOfSale.Client.Pages
                 response.PosCustomer = ReplacementBill.PosCustomer;
                 await PosInvoiceService.AddInvoiceToList(response, posProfile!.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
-                if (!string.IsNullOrEmpty(Referrer) || !string.IsNullOrEmpty(response.Barcode))
+                if (!string.IsNullOrEmpty(Referrer) && !string.IsNullOrEmpty(response.Barcode))
                 {
                     // The credit-note barcode goes into session storage under "CreditNoteBarcode"
                     // for the page named by Referrer to pick up. CancelGoingToBilling removes it
