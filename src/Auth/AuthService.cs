@@ -16,7 +16,7 @@ namespace PointOfSale.Client.Auth;
 /// </summary>
 public class AuthService(HttpClient httpClient, ISessionStorageService sessionStorage, AuthenticationStateProvider authStateProvider,
     HelperMethods helperMethods, CheckServerConnectivity checkServerConnectivity, PosAuthController posAuthController,
-    SQlitePopulatorHelper sqlitePopulatorHelper, SignalrConnectionHelper signalrConnectionHelper)
+    SQlitePopulatorHelper sqlitePopulatorHelper, SyncController syncController, SignalrConnectionHelper signalrConnectionHelper)
 {
     public void resetHttpHeaders() => httpClient.DefaultRequestHeaders.Remove("token");
 
@@ -101,9 +101,7 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
         await sqlitePopulatorHelper.StoreCompanyInfo();
         var (shiftId, _) = await helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
         var profile = await sqlitePopulatorHelper.StorePosProfile(shiftId);
-        await sqlitePopulatorHelper.StoreShifts(profile.Id);
-        await sqlitePopulatorHelper.StoreShiftUser();
-        await sqlitePopulatorHelper.StoreUserSessions();
+        await syncController.UpdateLocalData();
         await sqlitePopulatorHelper.StorePosUsers((short)profile.LocationId);
         await sqlitePopulatorHelper.StoreUserPermissions();
         await sqlitePopulatorHelper.UploadPosMachines();
@@ -114,7 +112,6 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
         await sqlitePopulatorHelper.StoreCategories();
         await sqlitePopulatorHelper.StorePosInvoiceDesign();
         await sqlitePopulatorHelper.StoreLoyaltyPgrmSetting();
-        await sqlitePopulatorHelper.UploadCustomersAndInvoices();
         await helperMethods.SavePassword(credentials.Id, credentials.Password);
 
         await signalrConnectionHelper.EstablishConnection();
