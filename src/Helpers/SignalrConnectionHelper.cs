@@ -172,7 +172,8 @@ namespace PointOfSale.Client.Helpers
             }
         }
 
-        public bool HasConnection() => _hubConnecation != null;
+        /// <summary>A hub that is connected or reconnecting; not one that was stopped or never started.</summary>
+        public bool HasConnection() => _hubConnecation is { State: not HubConnectionState.Disconnected };
 
         public bool IsConnected()
         {

@@ -1,7 +1,8 @@
 extern alias server;
-using Blazored.SessionStorage;
+using PointOfSale.Client.Auth;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Shared;
+using PointOfSale.Shared.ViewModels;
 using PosServerHost = server::PosServer.PosServerHost;
 
 namespace PointOfSale.Client.Tests.Shared;
@@ -9,14 +10,17 @@ namespace PointOfSale.Client.Tests.Shared;
 public class LayoutTests : OnlineTerminal
 {
     [Fact]
-    public async Task ATabReloadedWhileTheServerIsDownConnectsItsHubOnceTheServerIsBack()
+    public async Task AfterASignOutALoginWhileTheServerIsDownConnectsTheHubOnceTheServerIsBack()
     {
+        var credentials = new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" };
+        await Get<AuthService>().Login(credentials);
+        var hub = Get<SignalrConnectionHelper>();
+        await hub.DisconnectConnection(); // as signing out does
         var address = Configuration["ApplicationSettings:BaseAddress"]!;
         await PosServer.StopAsync();
-        await Get<ISessionStorageService>().SetItemAsync("token", "a signed-in user's token");
+        await Get<AuthService>().Login(credentials); // on the local copy
 
         Render<Layout>();
-        var hub = Get<SignalrConnectionHelper>();
         Assert.False(hub.IsConnected());
 
         await using var back = PosServerHost.Create(["--urls", address.TrimEnd('/')]);
