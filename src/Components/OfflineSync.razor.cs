@@ -263,14 +263,7 @@ namespace PointOfSale.Client.Components
             try
             {
                 await _SyncController.UpdateLocalData();
-                try
-                {
-                    await _SignalrConnectionHelper.LogoutPing();
-                }
-                catch (Exception)
-                {
-                    // A hub that is down cannot be told; the sign-out goes on without it.
-                }
+                await _SignalrConnectionHelper.LogoutPing();
                 await _LogoutService.Logout();
                 await _SignalrConnectionHelper.DisconnectConnection();
 

@@ -217,12 +217,11 @@ namespace PointOfSale.Client.Helpers
 
 
         /// <summary>
-        /// Requires an active connection. InvokeAsync throws when the hub is not connected, and
-        /// callers must handle that.
+        /// Does nothing when the hub is not connected.
         /// </summary>
         public async Task LogoutPing()
         {
-            if (_hubConnecation != null)
+            if (IsConnected())
             {
                 await _hubConnecation.InvokeAsync("PingResponse");
                 await _hubConnecation.InvokeAsync("Logout");

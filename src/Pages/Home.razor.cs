@@ -497,14 +497,7 @@ public partial class Home : ComponentBase, IDisposable
             {
                 await posUserShiftService.ReconcilUserSesion();
             }
-            try
-            {
-                await _SignalrConnectionHelper.LogoutPing();
-            }
-            catch (Exception)
-            {
-                // A hub that is down cannot be told; the sign-out goes on without it.
-            }
+            await _SignalrConnectionHelper.LogoutPing();
             await _LogoutService.Logout();
             await _SignalrConnectionHelper.DisconnectConnection();
         }
