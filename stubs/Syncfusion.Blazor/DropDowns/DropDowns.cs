@@ -3,7 +3,6 @@
 // datalist), listing DataSource by the Text and Value fields their field settings name.
 using System.Globalization;
 using System.Linq.Expressions;
-using System.Reflection;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -56,26 +55,11 @@ public abstract class DropDownBase<TValue, TItem> : ComponentBase, IDropDownHost
 
     protected IReadOnlyList<TItem> Items => DataSource?.ToList() ?? (IReadOnlyList<TItem>)Array.Empty<TItem>();
 
-    private static object? Read(TItem item, string? field)
-    {
-        if (item == null) return null;
-        if (string.IsNullOrEmpty(field)) return item;
-        object? current = item;
-        foreach (var name in field.Split('.'))
-        {
-            if (current == null) return null;
-            var type = current.GetType();
-            var prop = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-            current = prop != null ? prop.GetValue(current) : type.GetField(name)?.GetValue(current);
-        }
-        return current;
-    }
-
-    protected string TextOf(TItem item) => Convert.ToString(Read(item, textField ?? valueField), CultureInfo.CurrentCulture) ?? string.Empty;
+    protected string TextOf(TItem item) => Convert.ToString(FieldPath.Read(item, textField ?? valueField), CultureInfo.CurrentCulture) ?? string.Empty;
 
     protected TValue? ValueOf(TItem item)
     {
-        var raw = Read(item, valueField ?? textField);
+        var raw = FieldPath.Read(item, valueField ?? textField);
         if (raw is TValue v) return v;
         if (raw is not IConvertible) return default; // e.g. before the field settings have registered
         var type = Nullable.GetUnderlyingType(typeof(TValue)) ?? typeof(TValue);

@@ -4,7 +4,6 @@
 // The grid renders its ChildContent in the header row and again in each body row, with the row
 // cascaded; each GridColumn renders its <th> or <td> accordingly.
 using System.Globalization;
-using System.Reflection;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -166,20 +165,6 @@ public class GridColumn : ComponentBase
     [Parameter] public TextAlign TextAlign { get; set; } = TextAlign.Left;
     [Parameter] public RenderFragment<object>? Template { get; set; }
 
-    private static object? Read(object? data, string? field)
-    {
-        if (data == null || string.IsNullOrEmpty(field)) return null;
-        object? current = data;
-        foreach (var name in field.Split('.'))
-        {
-            if (current == null) return null;
-            var type = current.GetType();
-            var prop = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-            current = prop != null ? prop.GetValue(current) : type.GetField(name)?.GetValue(current);
-        }
-        return current;
-    }
-
     protected override void BuildRenderTree(RenderTreeBuilder b)
     {
         if (!Visible || Row == null) return;
@@ -197,7 +182,7 @@ public class GridColumn : ComponentBase
         b.AddAttribute(5, "class", "e-rowcell");
         b.AddAttribute(6, "style", style);
         if (Template != null) b.AddContent(7, Template(Row.Data));
-        else b.AddContent(8, Read(Row.Data, Field)?.ToString());
+        else if (!string.IsNullOrEmpty(Field)) b.AddContent(8, FieldPath.Read(Row.Data, Field)?.ToString());
         b.CloseElement();
     }
 }
