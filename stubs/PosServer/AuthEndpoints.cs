@@ -2,6 +2,7 @@
 // Login, re-login, device-name permission, opening a shift, supervisor checks and password change.
 // The rules mirror the client's offline twins in src/Services/PosAuthController.cs.
 using Microsoft.AspNetCore.SignalR;
+using PointOfSale.Client.Enums;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
 
@@ -42,7 +43,7 @@ public static class AuthEndpoints
                     LocationId = profile.LocationId,
                     LocationName = profile.LocationName,
                     DefaultOpeningBalance = (double)profile.DefaultOpeningBalance,
-                    OpeningBalanceByDenomaination = store.PolicyActive(Policy.CashHandoverBasedOnCurrencyDenominations),
+                    OpeningBalanceByDenomaination = store.PolicyActive(Policies.CashHandoverBasedOnCurrencyDenominations),
                     PosOpeningBalanceByDenomination = store.Seed.OpeningBalanceDenominations.Where(d => d.PosProfileId == profile.Id).ToList(),
                     CurrencyId = company.MainCurrencyId,
                     CompanyId = (short?)company.Id,
@@ -96,7 +97,7 @@ public static class AuthEndpoints
     }
 
     static bool MayOpenShift(Store store, SeedUser user) =>
-        store.HasPermission(user, "Allow Opening Shift From POS") && store.PolicyActive(Policy.AllowingOpeningShiftFromThePOS);
+        store.HasPermission(user, "Allow Opening Shift From POS") && store.PolicyActive(Policies.AllowingOpeningShiftFromThePOS);
 
     static void CheckMayOpenShift(Store store, SeedUser user)
     {
@@ -123,7 +124,7 @@ public static class AuthEndpoints
             if (shiftUser == null)
                 throw new LoginRefusal("User Has No Active Shift!", canOpenNewSession: MayOpenShift(store, user));
 
-            if (!store.PolicyActive(Policy.AllowDifferentMachineLogin)
+            if (!store.PolicyActive(Policies.AllowDifferentMachineLogin)
                 && !string.Equals(auth.DeviceInfo.Trim(), shiftUser.MachineName?.Trim(), StringComparison.OrdinalIgnoreCase))
                 throw new LoginRefusal("Machine Allocation Does Not Match.");
 
@@ -173,19 +174,19 @@ public static class AuthEndpoints
 
             var elsewhere = store.ShiftUsers.FirstOrDefault(v => v.UserId == user.Id && active.Contains(v.ShiftId)
                 && (shift == null || v.ShiftId != shift.Id)
-                && (v.StatusId == ShiftUserStatus.Pending || v.StatusId == ShiftUserStatus.Started));
+                && (v.StatusId == (byte)ShiftUserStatusesEnum.enPending || v.StatusId == (byte)ShiftUserStatusesEnum.enStarted));
             if (elsewhere != null)
                 throw new LoginRefusal("User already has a session in another location!");
 
             if (shift != null)
             {
                 var here = store.ShiftUsers.FirstOrDefault(v => v.UserId == user.Id && v.ShiftId == shift.Id
-                    && (v.StatusId == ShiftUserStatus.Pending || v.StatusId == ShiftUserStatus.Started));
+                    && (v.StatusId == (byte)ShiftUserStatusesEnum.enPending || v.StatusId == (byte)ShiftUserStatusesEnum.enStarted));
                 if (here != null)
                     throw new LoginRefusal("User already has a session in location: " + profile.LocationName + "!");
 
                 var busy = store.ShiftUsers.FirstOrDefault(v => v.MachineId == machine.Id && v.ShiftId == shift.Id
-                    && v.StatusId != ShiftUserStatus.Ended && v.StatusId != ShiftUserStatus.Reconciled);
+                    && v.StatusId != (byte)StatusEnum.ReconsilationRequiredBalanced && v.StatusId != (byte)StatusEnum.ReconsilationRequiredUnbalanced);
                 if (busy != null)
                     throw new LoginRefusal("Machine is being used by another employee!");
             }
@@ -200,7 +201,7 @@ public static class AuthEndpoints
                 Id = store.NextShiftUserId(),
                 ShiftId = shift.Id,
                 UserId = user.Id,
-                StatusId = ShiftUserStatus.Started,
+                StatusId = (byte)ShiftUserStatusesEnum.enStarted,
                 MachineId = machine.Id,
                 MachineName = machine.MachineName,
                 LocationName = profile.LocationName,

@@ -79,7 +79,7 @@ public static class InvoiceEndpoints
             lock (s.Gate)
             {
                 CheckPerms(c, s, caller);
-                if (!s.PolicyActive(2)) throw new Refusal("Can't peform Void Action");
+                if (!s.PolicyActive(Policies.AllowItemVoid)) throw new Refusal("Can't peform Void Action");
                 var invoice = s.Invoices.FirstOrDefault(i => i.InvoiceDetails.Any(d => d.Id == line.Id));
                 var saved = invoice?.InvoiceDetails.First(d => d.Id == line.Id) ?? throw new Refusal("Invoice Detail Couldn't be Voided Successfully");
                 if (invoice.StatusId == InvoiceStatuses.Paid) return Results.NoContent();
@@ -155,7 +155,7 @@ public static class InvoiceEndpoints
             lock (s.Gate)
             {
                 CheckPerms(c, s, caller);
-                if (!s.PolicyActive(7)) throw new Refusal("Can't perform Hold Action");
+                if (!s.PolicyActive(Policies.AllowInvoiceHold)) throw new Refusal("Can't perform Hold Action");
                 var invoice = s.Invoice(sent.Id) ?? throw new Refusal("Invoice Couldn't be Holded Successfully");
                 SetStatus(invoice, InvoiceStatuses.Hold);
                 return Answer(s, invoice);
@@ -209,7 +209,7 @@ public static class InvoiceEndpoints
             lock (s.Gate)
             {
                 CheckPerms(c, s, caller);
-                if (!s.PolicyActive(3)) throw new Refusal("Can't Perform Cancel Action");
+                if (!s.PolicyActive(Policies.AllowInvoiceCancelation)) throw new Refusal("Can't Perform Cancel Action");
                 var invoice = s.Invoice(sent.Id) ?? throw new Refusal("Invoice Couldn't be Cancelled Successfully");
                 if (invoice.StatusId == InvoiceStatuses.Paid && invoice.InvoicePayments?.Count > 0
                     && !invoice.InvoicePayments.Any(p => p.PaymentTypeName == "Credit Note" && p.ReturnInvoiceBarcode != null))
@@ -273,7 +273,7 @@ public static class InvoiceEndpoints
             lock (s.Gate)
             {
                 CheckPerms(c, s, caller);
-                if (!s.PolicyActive(8)) throw new Refusal("Can't Perform Replacement Action");
+                if (!s.PolicyActive(Policies.AllowReplacements)) throw new Refusal("Can't Perform Replacement Action");
                 var note = s.Invoices.FirstOrDefault(i => i.Barcode == request.Barcode && i.StatusId == InvoiceStatuses.Return)
                            ?? throw new Refusal("Credit Note Doesn't Exists");
                 if (s.Invoices.Any(v => v.StatusId != InvoiceStatuses.Cancelled && (v.InvoicePayments ?? new())

@@ -78,7 +78,7 @@ public static class Invoicing
     /// </summary>
     public static InvoiceHeaderViewModel Create(Store s, Caller caller, InvoiceHeaderViewModel invoice, bool checkPending = true)
     {
-        var shiftUser = s.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId && v.StatusId == ShiftUserStatus.Started)
+        var shiftUser = s.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId && v.StatusId == (byte)ShiftUserStatusesEnum.enStarted)
             ?? throw new Refusal("User has no shifts!");
         if (checkPending && s.Invoices.Any(v => v.UserId == caller.UserId && v.ShiftUserId == shiftUser.Id && v.StatusId == InvoiceStatuses.Pending))
             throw new Refusal("User Has A Pending " + (invoice.StatusId == InvoiceStatuses.PerformaPending ? "Proforma" : "") + " Invoice");

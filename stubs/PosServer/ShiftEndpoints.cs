@@ -1,5 +1,6 @@
 // Stand-in for the back-office server, written for this project.
 // Sessions and shift users of the token's user; the rules mirror src/Services/ShiftsController.cs.
+using PointOfSale.Client.Enums;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
 
@@ -16,7 +17,7 @@ public static class ShiftEndpoints
             lock (store.Gate)
             {
                 var shiftUser = store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId
-                    && v.StatusId != ShiftUserStatus.Ended);
+                    && v.StatusId != (byte)StatusEnum.ReconsilationRequiredBalanced);
                 if (shiftUser == null) throw new Refusal("User has no shifts!");
                 var session = new UserSessionView
                 {
@@ -42,7 +43,7 @@ public static class ShiftEndpoints
             lock (store.Gate)
             {
                 var shiftUser = store.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId)
-                    ?? store.ShiftUsers.Where(v => v.UserId == caller.UserId && v.StatusId != ShiftUserStatus.Reconciled)
+                    ?? store.ShiftUsers.Where(v => v.UserId == caller.UserId && v.StatusId != (byte)StatusEnum.ReconsilationRequiredBalanced)
                                        .OrderByDescending(v => v.ShiftId).FirstOrDefault();
                 var current = shiftUser == null ? null : store.Sessions
                     .Where(s => s.EndDate == null && s.UserId == caller.UserId && s.ShiftId == shiftUser.ShiftId && s.ShiftUserId == shiftUser.Id)
@@ -118,8 +119,8 @@ public static class ShiftEndpoints
             bool pendingSale = Pending(1), pendingProforma = Pending(7);
             if (pendingSale || pendingProforma)
                 throw new Refusal($"User Has A Pending {(pendingSale ? "" : "Proforma")} Invoice");
-            if (shiftUser.StatusId == ShiftUserStatus.Pending) throw new Refusal("Session is pending");
-            shiftUser.StatusId = reconcile ? ShiftUserStatus.Reconciled : ShiftUserStatus.Ended;
+            if (shiftUser.StatusId == (byte)ShiftUserStatusesEnum.enPending) throw new Refusal("Session is pending");
+            shiftUser.StatusId = reconcile ? (byte)StatusEnum.ReconsilationRequiredUnbalanced : (byte)StatusEnum.ReconsilationRequiredBalanced;
             shiftUser.EndingDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             if (!reconcile)
                 foreach (var s in store.OpenSessions(caller.UserId)) s.EndDate = DateTime.Now;

@@ -2,6 +2,7 @@
 // The in-memory data of the stand-in, seeded from seed.json at start.
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using PointOfSale.Client.Enums;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
 
@@ -122,26 +123,9 @@ public class Store
     {
         var active = ActiveShiftIds();
         return ShiftUsers.OrderByDescending(s => s.Id)
-            .FirstOrDefault(s => s.UserId == userId && active.Contains(s.ShiftId) && s.StatusId == ShiftUserStatus.Started);
+            .FirstOrDefault(s => s.UserId == userId && active.Contains(s.ShiftId) && s.StatusId == (byte)ShiftUserStatusesEnum.enStarted);
     }
 
     public List<UserSessionView> OpenSessions(int userId) =>
         Sessions.Where(s => s.UserId == userId && s.EndDate == null).ToList();
-}
-
-/// <summary>Shift-user statuses: 1 pending, 2 started, 3 ended, 4 reconciled.</summary>
-public static class ShiftUserStatus
-{
-    public const byte Pending = 1;
-    public const byte Started = 2;
-    public const byte Ended = 3;
-    public const byte Reconciled = 4;
-}
-
-/// <summary>Policy numbers the stand-in's rules read (see src/Enums/Policies.cs).</summary>
-public static class Policy
-{
-    public const int AllowDifferentMachineLogin = 12;
-    public const int CashHandoverBasedOnCurrencyDenominations = 30;
-    public const int AllowingOpeningShiftFromThePOS = 36;
 }
