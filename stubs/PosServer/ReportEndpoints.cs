@@ -5,9 +5,7 @@ using System.Globalization;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.Shared.ViewModels.POS;
 using PointOfSale.ViewModels;
-using UglyToad.PdfPig.Core;
-using UglyToad.PdfPig.Fonts.Standard14Fonts;
-using UglyToad.PdfPig.Writer;
+using static ReportRenderer.ReceiptRenderer;
 
 namespace PosServer;
 
@@ -241,20 +239,4 @@ public static class ReportEndpoints
 
     static string Money(decimal value) => value.ToString("0.000", CultureInfo.InvariantCulture);
     static string Money(double value) => value.ToString("0.000", CultureInfo.InvariantCulture);
-
-    /// <summary>The lines as text on an A4-wide page (Helvetica; characters beyond ASCII become '?').</summary>
-    static byte[] Pdf(List<string> lines)
-    {
-        const double width = 420, margin = 24, lineHeight = 14, fontSize = 10;
-        var builder = new PdfDocumentBuilder();
-        var font = builder.AddStandard14Font(Standard14Font.Helvetica);
-        var page = builder.AddPage(width, margin * 2 + lineHeight * (lines.Count + 1));
-        var y = page.PageSize.Height - margin - lineHeight;
-        foreach (var line in lines)
-        {
-            page.AddText(new string(line.Select(c => c < 127 ? c : '?').ToArray()), line == lines[0] ? fontSize + 4 : fontSize, new PdfPoint(margin, y), font);
-            y -= lineHeight;
-        }
-        return builder.Build();
-    }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the report designer's renderer behind ReportService.GetReportData, written for this
 // project: it writes the data sources a template names, as plain text lines, into a PDF (PdfPig).
+// The server stand-in writes its reports with the same Pdf(lines).
 using System.Collections;
 using System.Globalization;
 using UglyToad.PdfPig.Core;
@@ -29,7 +30,15 @@ public static class ReceiptRenderer
             var items = source is IEnumerable list and not string ? list.Cast<object?>() : new[] { source };
             lines.AddRange(items.Where(i => i != null).Select(i => Describe(i!, fields)).Where(l => l.Length > 0));
         }
+        return Pdf(lines, trueTypeFont);
+    }
 
+    /// <summary>
+    /// The lines as text on a receipt-wide page, wrapped at spaces; without a TrueType font,
+    /// Helvetica, and characters beyond ASCII become '?'.
+    /// </summary>
+    public static byte[] Pdf(IEnumerable<string> lines, byte[]? trueTypeFont = null)
+    {
         var builder = new PdfDocumentBuilder();
         var font = trueTypeFont is { Length: > 0 } ? builder.AddTrueTypeFont(trueTypeFont) : builder.AddStandard14Font(Standard14Font.Helvetica);
         var wrapped = lines.SelectMany(Wrap).ToList();
