@@ -173,8 +173,6 @@ public static class InvoiceEndpoints
                 var held = s.Invoices.FirstOrDefault(i => i.Barcode == code && i.StatusId == InvoiceStatuses.Hold && i.InvoiceDate.Date == DateTime.Today);
                 if (held == null || s.HasBeenCalled(held.InvoiceGuid)) throw new Refusal("No Holded Invoice is Found");
                 var copy = CopyForNew(held);
-                copy.CalledInvoiceGuid = held.InvoiceGuid;
-                copy.StatusId = InvoiceStatuses.Pending;
                 var created = Create(s, caller, copy);
                 SetStatus(held, InvoiceStatuses.Called);
                 return new TwoInvoicesResponeDto { CalledInvoice = Answer(s, held), NewInvoice = Answer(s, created) };
@@ -196,8 +194,6 @@ public static class InvoiceEndpoints
                 var proforma = matches.FirstOrDefault(i => !s.HasBeenCalled(i.InvoiceGuid))
                                ?? throw new Refusal("Performa Invoice has already been called");
                 var copy = CopyForNew(proforma);
-                copy.CalledInvoiceGuid = proforma.InvoiceGuid;
-                copy.StatusId = InvoiceStatuses.Pending;
                 return Answer(s, Create(s, caller, copy));
             }
         });

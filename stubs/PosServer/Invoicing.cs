@@ -170,11 +170,16 @@ public static class Invoicing
         return copy;
     }
 
-    /// <summary>A copy of an invoice with no ids on it or its rows, for making a new invoice from it.</summary>
+    /// <summary>
+    /// A copy of an invoice with no ids on it or its rows, for making a new open invoice that calls
+    /// it (Pending, CalledInvoiceGuid the source's).
+    /// </summary>
     public static InvoiceHeaderViewModel CopyForNew(InvoiceHeaderViewModel source)
     {
         var copy = source.Clone();
         copy.Id = 0;
+        copy.CalledInvoiceGuid = source.InvoiceGuid;
+        copy.StatusId = InvoiceStatuses.Pending;
         foreach (var d in copy.InvoiceDetails) { d.Id = 0; d.InvoiceHeaderId = 0; }
         foreach (var p in copy.InvoicePayments ?? new()) { p.Id = 0; p.InvoiceHeaderId = 0; }
         foreach (var d in copy.InvoiceDeliveryDetail ?? new()) { d.Id = 0; d.InvoiceHeaderId = 0; }
