@@ -4,20 +4,18 @@ using System.Globalization;
 namespace ISO3166
 {
     /// <summary>
-    /// A country, with its ISO 3166 codes, built from .NET's own region data.
+    /// A country, with its ISO 3166 two-letter code, built from .NET's own region data.
     /// </summary>
     public class Country
     {
-        public Country(string name, string twoLetterCode, string threeLetterCode)
+        public Country(string name, string twoLetterCode)
         {
             Name = name;
             TwoLetterCode = twoLetterCode;
-            ThreeLetterCode = threeLetterCode;
         }
 
         public string Name { get; }
         public string TwoLetterCode { get; }
-        public string ThreeLetterCode { get; }
 
         /// <summary>
         /// The countries of the specific cultures known to .NET, one per two-letter code, by name.
@@ -41,7 +39,7 @@ namespace ISO3166
                 // Regions such as "001" (World) or "419" (Latin America) are not countries.
                 if (region.TwoLetterISORegionName.Length != 2 || !char.IsLetter(region.TwoLetterISORegionName[0]))
                     continue;
-                countries.TryAdd(region.TwoLetterISORegionName, new Country(region.EnglishName, region.TwoLetterISORegionName, region.ThreeLetterISORegionName));
+                countries.TryAdd(region.TwoLetterISORegionName, new Country(region.EnglishName, region.TwoLetterISORegionName));
             }
             return countries.Values.OrderBy(c => c.Name, StringComparer.Ordinal).ToArray();
         }

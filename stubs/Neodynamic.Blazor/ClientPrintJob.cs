@@ -13,26 +13,16 @@ namespace Neodynamic.Blazor
     /// </summary>
     public class InstalledPrinter : ClientPrinter
     {
-        public InstalledPrinter()
-        {
-        }
-
-        public InstalledPrinter(string printerName)
-        {
-            PrinterName = printerName;
-        }
-
         public string PrinterName { get; set; } = string.Empty;
     }
 
     public enum FileSourceType
     {
-        Base64,
-        Text
+        Base64
     }
 
     /// <summary>
-    /// A file to print. FileContent is read as FileContentType says.
+    /// A file to print; FileContent is base64.
     /// </summary>
     public class PrintFile
     {
@@ -41,11 +31,7 @@ namespace Neodynamic.Blazor
         public string FileContent { get; set; } = string.Empty;
         public int Copies { get; set; } = 1;
 
-        internal byte[] GetContentBytes() => FileContentType switch
-        {
-            FileSourceType.Base64 => Convert.FromBase64String(FileContent ?? string.Empty),
-            _ => System.Text.Encoding.UTF8.GetBytes(FileContent ?? string.Empty)
-        };
+        internal byte[] GetContentBytes() => Convert.FromBase64String(FileContent ?? string.Empty);
     }
 
     public class PrintFilePDF : PrintFile
