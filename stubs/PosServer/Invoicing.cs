@@ -78,7 +78,7 @@ public static class Invoicing
     /// </summary>
     public static InvoiceHeaderViewModel Create(Store s, Caller caller, InvoiceHeaderViewModel invoice, bool checkPending = true)
     {
-        var shiftUser = s.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId && v.StatusId == ShiftUserStatus.Started)
+        var shiftUser = s.ShiftUsers.FirstOrDefault(v => v.Id == caller.ShiftUserId && v.UserId == caller.UserId && v.StatusId == (byte)ShiftUserStatusesEnum.enStarted)
             ?? throw new Refusal("User has no shifts!");
         if (checkPending && s.Invoices.Any(v => v.UserId == caller.UserId && v.ShiftUserId == shiftUser.Id && v.StatusId == InvoiceStatuses.Pending))
             throw new Refusal("User Has A Pending " + (invoice.StatusId == InvoiceStatuses.PerformaPending ? "Proforma" : "") + " Invoice");
@@ -170,11 +170,16 @@ public static class Invoicing
         return copy;
     }
 
-    /// <summary>A copy of an invoice with no ids on it or its rows, for making a new invoice from it.</summary>
+    /// <summary>
+    /// A copy of an invoice with no ids on it or its rows, for making a new open invoice that calls
+    /// it (Pending, CalledInvoiceGuid the source's).
+    /// </summary>
     public static InvoiceHeaderViewModel CopyForNew(InvoiceHeaderViewModel source)
     {
         var copy = source.Clone();
         copy.Id = 0;
+        copy.CalledInvoiceGuid = source.InvoiceGuid;
+        copy.StatusId = InvoiceStatuses.Pending;
         foreach (var d in copy.InvoiceDetails) { d.Id = 0; d.InvoiceHeaderId = 0; }
         foreach (var p in copy.InvoicePayments ?? new()) { p.Id = 0; p.InvoiceHeaderId = 0; }
         foreach (var d in copy.InvoiceDeliveryDetail ?? new()) { d.Id = 0; d.InvoiceHeaderId = 0; }
