@@ -37,9 +37,8 @@ public class PosPageMinTests : OnlineTerminal
 
     static async Task ScanAsync(IRenderedComponent<PosPageMin> page, string code, int linesAfter)
     {
-        var barcode = page.Find("#Barcode-line");
-        barcode.Input(code);
-        await barcode.KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        page.Find("#Barcode-line").Input(code);
+        await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
         page.WaitForAssertion(() => Assert.Equal(linesAfter, page.FindAll("#lines tbody tr").Count), Wait);
     }
 
