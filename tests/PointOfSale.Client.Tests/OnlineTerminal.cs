@@ -12,10 +12,14 @@ namespace PointOfSale.Client.Tests;
 /// The client's services as Program registers them, online (getOnlineStatus answers true), against
 /// the back-office stand-in started in the test process on a loopback port; the local copy starts
 /// empty. Browser storage keeps what the client writes: localStorage/sessionStorage getItem and
-/// hasOwnProperty answer with the last setItem of the key, or as absent after a later removeItem.
+/// hasOwnProperty answer with the last setItem of the key, or as absent after a later removeItem;
+/// before any, localStorage holds the device name Device under "Machine", as Login's Configure leaves it.
 /// </summary>
 public abstract class OnlineTerminal : OfflineTerminal
 {
+    /// <summary>The seeded machine the supervisor's open shift is on.</summary>
+    protected const string Device = "POS-01";
+
     protected readonly WebApplication PosServer = PosServerHost.Create(["--urls", "http://127.0.0.1:0"]);
 
     protected OnlineTerminal() : base(seed: false)
@@ -55,7 +59,9 @@ public abstract class OnlineTerminal : OfflineTerminal
             var storage = invocation.Identifier[..invocation.Identifier.IndexOf('.')];
             var written = js.Invocations.LastOrDefault(i => (i.Identifier == $"{storage}.setItem" || i.Identifier == $"{storage}.removeItem")
                 && Equals(i.Arguments[0], invocation.Arguments[0]));
-            return Task.FromResult(answer(written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
+            var configured = storage == "localStorage" && Equals(invocation.Arguments[0], "Machine") ? $"\"{Device}\"" : null;
+            return Task.FromResult(answer(written.Identifier == null ? configured
+                : written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
         }
     }
 }

@@ -9,7 +9,7 @@ public class SQlitePopulatorHelperTests : OnlineTerminal
     [Fact]
     public async Task AnOnlineLoginFillsTheLocalCopyWithTheServersCompanyProfileUsersAndProducts()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
 
         await using var db = await Db();
         Assert.Equal("Sample Trading Co.", (await db.Company.SingleAsync()).CompanyName);

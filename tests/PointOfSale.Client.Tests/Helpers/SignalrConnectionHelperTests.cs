@@ -15,7 +15,7 @@ public class SignalrConnectionHelperTests : OnlineTerminal
 {
     server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
 
-    Task LogInOnline() => Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+    Task LogInOnline() => Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
 
     [Fact]
     public async Task InitiateLogoutEndsTheSessionAndClearsTheToken()

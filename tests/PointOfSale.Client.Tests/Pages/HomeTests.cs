@@ -20,7 +20,7 @@ public class HomeTests : OnlineTerminal
         return RenderHome();
     }
 
-    Task LogIn(string password) => Get<AuthService>().Login(new userAuth { Id = "1", Password = password, DeviceInfo = "GalneZa POS" });
+    Task LogIn(string password) => Get<AuthService>().Login(new userAuth { Id = "1", Password = password, DeviceInfo = Device });
 
     IRenderedComponent<Home> RenderHome()
     {

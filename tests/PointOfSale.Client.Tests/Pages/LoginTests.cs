@@ -66,13 +66,13 @@ public class LoginTests : OnlineTerminal
         Assert.Equal("http://localhost/Login", Navigation.Uri);
 
         await SubmitAsync(page, "1", "1111");
-        AssertLoggedInAs("1", "GalneZa POS");
+        AssertLoggedInAs("1", Device);
     }
 
     [Fact]
     public async Task OfflineTheLocalCopyOfAnOnlineLoginLogsInAndAWrongPasswordIsRefused()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         SetOnline(false);
         var page = RenderLogin();
 
@@ -81,14 +81,14 @@ public class LoginTests : OnlineTerminal
         Assert.Equal("http://localhost/Login", Navigation.Uri);
 
         await SubmitAsync(page, "1", "1111");
-        AssertLoggedInAs("1", "GalneZa POS");
+        AssertLoggedInAs("1", Device);
         Assert.Equal(2, JSInterop.Invocations["sessionStorage.setItem"].Count(i => (string?)i.Arguments[0] == "token"));
     }
 
     [Fact]
     public async Task ASessionActiveElsewhereIsEndedOnConfirmAndTheUserLoggedIn()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         await Get<PosUserShiftService>().StartUserSession();
         var page = RenderLogin();
 
@@ -97,7 +97,7 @@ public class LoginTests : OnlineTerminal
         Assert.Equal("http://localhost/Login", Navigation.Uri);
 
         await ClickAsync(page, "Ok");
-        AssertLoggedInAs("1", "GalneZa POS");
+        AssertLoggedInAs("1", Device);
         Assert.NotNull(Assert.Single(Store.Sessions).EndDate); // the session elsewhere was ended
     }
 

@@ -12,7 +12,7 @@ public class OfflinePageTests : OnlineTerminal
     [Fact]
     public async Task TheOfflinePageStaysWhileOfflineAndReturnsHomeWhenTheConnectionIsBack()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         var connectivity = Get<ConnectivityHelper>();
         SetOnline(false);
         _ = connectivity.StartMonitoringConnectionState(); // as Home starts it; polls every 5 s

@@ -33,7 +33,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         Configuration["PrintManager:OutputFolder"] = jobs;
         if (printer) Get<JSPrintManager>().Start("", 27443, "127.0.0.1");
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         var page = Render<PosPageMin>();

@@ -22,7 +22,7 @@ public class PosPageMinTests : OnlineTerminal
 
     async Task<IRenderedComponent<PosPageMin>> OpenAsync(bool startSession = true)
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         if (startSession) await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         return RenderPage();

@@ -42,7 +42,7 @@ public class PosPageTests : OnlineTerminal
         var folder = Directory.CreateTempSubdirectory("pos-jobs-").FullName;
         Configuration["PrintManager:OutputFolder"] = folder;
         Store.Profile.PosProfilePolicies.Single(p => p.PolicyId == 17).IsActive = false;
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         Get<NavigationManager>().NavigateTo("/");
         var home = Render<Home>();
         home.WaitForElement(".nav-card", TimeSpan.FromSeconds(10));

@@ -20,7 +20,7 @@ public class ProFormaPageTests : OnlineTerminal
     /// <summary>Logs in, opens the page (no pending pro-forma: the stand-in refuses), scans a line and fills step one.</summary>
     async Task<IRenderedComponent<ProFormaPage>> StepOneAsync(string phone)
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/ProFormaPage");
         var page = Render<ProFormaPage>();

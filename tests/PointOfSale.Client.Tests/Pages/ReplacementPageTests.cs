@@ -17,7 +17,7 @@ public class ReplacementPageTests : OnlineTerminal
     /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax) sold and paid in cash. Returns the bill's code.</summary>
     async Task<string> SellThreeRiceAsync()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         await Get<PosUserShiftService>().StartUserSession();
         var invoices = Get<PosShiftInvoiceService>();
         var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel

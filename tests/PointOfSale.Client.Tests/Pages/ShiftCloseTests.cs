@@ -24,7 +24,7 @@ public class ShiftCloseTests : OnlineTerminal
         InvoicePayments = [new() { PaymentTypeId = 1, Amount = 30m }, new() { PaymentTypeId = 2, Amount = 20m }],
     });
 
-    async Task LogInAsync() => await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+    async Task LogInAsync() => await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
 
     async Task<IRenderedComponent<Home>> CloseFromDashboardAsync()
     {

@@ -14,7 +14,7 @@ public class SyncControllerTests : OnlineTerminal
     [Fact]
     public async Task AnInvoiceMadeOfflineReachesTheServerOnceHoweverOftenItIsSynced()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
         SetOnline(false);
         await Get<ShiftsController>().StartSession();
         await using (var db = await Db())
