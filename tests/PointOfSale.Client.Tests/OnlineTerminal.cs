@@ -4,6 +4,8 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Auth;
+using PointOfSale.Shared.ViewModels;
 using PosServerHost = server::PosServer.PosServerHost;
 
 namespace PointOfSale.Client.Tests;
@@ -31,6 +33,10 @@ public abstract class OnlineTerminal : OfflineTerminal
         JSInterop.AddInvocationHandler(new BrowserStorage<string?>(JSInterop, "getItem", value => value));
         JSInterop.AddInvocationHandler(new BrowserStorage<bool>(JSInterop, "hasOwnProperty", value => value != null));
     }
+
+    /// <summary>Logs the seeded supervisor (user 1) in online on Device, as the Login page does.</summary>
+    protected Task LogInOnlineAsync(string password = "1111") =>
+        Get<AuthService>().Login(new userAuth { Id = "1", Password = password, DeviceInfo = Device });
 
     /// <summary>Waits (up to 10 s) for what a push or the connectivity monitor does in the background.</summary>
     protected static async Task Eventually(Func<Task<bool>> done)

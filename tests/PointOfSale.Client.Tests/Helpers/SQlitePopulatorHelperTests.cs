@@ -1,6 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using PointOfSale.Client.Auth;
-using PointOfSale.Shared.ViewModels;
 
 namespace PointOfSale.Client.Tests.Helpers;
 
@@ -9,7 +7,7 @@ public class SQlitePopulatorHelperTests : OnlineTerminal
     [Fact]
     public async Task AnOnlineLoginFillsTheLocalCopyWithTheServersCompanyProfileUsersAndProducts()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
 
         await using var db = await Db();
         Assert.Equal("Sample Trading Co.", (await db.Company.SingleAsync()).CompanyName);

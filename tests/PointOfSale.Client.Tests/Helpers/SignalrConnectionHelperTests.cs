@@ -4,9 +4,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using RemoteLogoutHub = server::PosServer.RemoteLogoutHub;
 
 namespace PointOfSale.Client.Tests.Helpers;
@@ -15,12 +13,10 @@ public class SignalrConnectionHelperTests : OnlineTerminal
 {
     server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
 
-    Task LogInOnline() => Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
-
     [Fact]
     public async Task InitiateLogoutEndsTheSessionAndClearsTheToken()
     {
-        await LogInOnline();
+        await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
 
         bool? signedOutAtReload = null;
@@ -37,7 +33,7 @@ public class SignalrConnectionHelperTests : OnlineTerminal
     [Fact]
     public async Task UpdateProductsBringsAChangedPriceIntoTheLocalCopy()
     {
-        await LogInOnline();
+        await LogInOnlineAsync();
 
         var changed = await new HttpClient { BaseAddress = new Uri(Configuration["ApplicationSettings:BaseAddress"]!) }
             .PostAsync("api/StandIn/ProductPrice/1?price=3.75", null);

@@ -2,8 +2,6 @@ extern alias server;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
-using PointOfSale.Shared.ViewModels;
 using Home = PointOfSale.Client.Pages.Home;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -16,11 +14,9 @@ public class HomeTests : OnlineTerminal
     /// <summary>Logs user 1 in online on the seeded device and renders the dashboard.</summary>
     async Task<IRenderedComponent<Home>> LogInAndRenderHome()
     {
-        await LogIn("1111");
+        await LogInOnlineAsync();
         return RenderHome();
     }
-
-    Task LogIn(string password) => Get<AuthService>().Login(new userAuth { Id = "1", Password = password, DeviceInfo = Device });
 
     IRenderedComponent<Home> RenderHome()
     {
@@ -81,8 +77,8 @@ public class HomeTests : OnlineTerminal
 
         await Submit("1111");
         Assert.Empty(page.FindAll(".e-dialog input[type=password]")); // the dialog closed
-        await Assert.ThrowsAnyAsync<Exception>(() => LogIn("1111"));
-        await LogIn("4321");
+        await Assert.ThrowsAnyAsync<Exception>(() => LogInOnlineAsync("1111"));
+        await LogInOnlineAsync("4321");
     }
 
     [Fact]
@@ -126,7 +122,7 @@ public class HomeTests : OnlineTerminal
     {
         var yesterday = DateTime.Today.AddDays(-1);
         Store.Sessions.Add(new server::PointOfSale.Shared.ViewModels.UserSessionView { Id = 1, UserId = 1, ShiftId = 1, ShiftUserId = 1, StartDate = yesterday.AddHours(9), EndDate = yesterday.AddHours(10) });
-        await LogIn("1111");
+        await LogInOnlineAsync("1111");
         await Get<PointOfSale.Client.Services.PosUserShiftService>().StartUserSession();
 
         var page = RenderHome();

@@ -3,10 +3,8 @@ using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Authentication;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using Login = PointOfSale.Client.Pages.Login;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -72,7 +70,7 @@ public class LoginTests : OnlineTerminal
     [Fact]
     public async Task OfflineTheLocalCopyOfAnOnlineLoginLogsInAndAWrongPasswordIsRefused()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         SetOnline(false);
         var page = RenderLogin();
 
@@ -88,7 +86,7 @@ public class LoginTests : OnlineTerminal
     [Fact]
     public async Task ASessionActiveElsewhereIsEndedOnConfirmAndTheUserLoggedIn()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         var page = RenderLogin();
 

@@ -1,9 +1,7 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Pages;
-using PointOfSale.Shared.ViewModels;
 
 namespace PointOfSale.Client.Tests.Pages;
 
@@ -12,7 +10,7 @@ public class OfflinePageTests : OnlineTerminal
     [Fact]
     public async Task TheOfflinePageStaysWhileOfflineAndReturnsHomeWhenTheConnectionIsBack()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         var connectivity = Get<ConnectivityHelper>();
         SetOnline(false);
         _ = connectivity.StartMonitoringConnectionState(); // as Home starts it; polls every 5 s

@@ -5,11 +5,10 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Neodynamic.Blazor;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
 using PointOfSale.Client.Services.HttpClients;
-using PointOfSale.Shared.ViewModels;
 using UglyToad.PdfPig;
+using PointOfSale.Shared.ViewModels;
 using PosPageMin = PointOfSale.Client.Pages.PosPageMin;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -33,7 +32,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         Configuration["PrintManager:OutputFolder"] = jobs;
         if (printer) Get<JSPrintManager>().Start("", 27443, "127.0.0.1");
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         var page = Render<PosPageMin>();

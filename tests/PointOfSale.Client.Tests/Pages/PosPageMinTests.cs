@@ -5,10 +5,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using PosPageMin = PointOfSale.Client.Pages.PosPageMin;
+using PointOfSale.Shared.ViewModels;
 using ServerInvoice = server::PointOfSale.Shared.ViewModels.InvoiceHeaderViewModel;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -22,7 +21,7 @@ public class PosPageMinTests : OnlineTerminal
 
     async Task<IRenderedComponent<PosPageMin>> OpenAsync(bool startSession = true)
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         if (startSession) await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         return RenderPage();

@@ -6,8 +6,6 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
-using PointOfSale.Shared.ViewModels;
 using UglyToad.PdfPig;
 using Home = PointOfSale.Client.Pages.Home;
 using PosPage = PointOfSale.Client.Pages.PosPage;
@@ -42,7 +40,7 @@ public class PosPageTests : OnlineTerminal
         var folder = Directory.CreateTempSubdirectory("pos-jobs-").FullName;
         Configuration["PrintManager:OutputFolder"] = folder;
         Store.Profile.PosProfilePolicies.Single(p => p.PolicyId == 17).IsActive = false;
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         Get<NavigationManager>().NavigateTo("/");
         var home = Render<Home>();
         home.WaitForElement(".nav-card", TimeSpan.FromSeconds(10));

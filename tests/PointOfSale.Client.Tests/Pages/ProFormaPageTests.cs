@@ -4,9 +4,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using ProFormaPage = PointOfSale.Client.Pages.ProFormaPage;
 using Server = server::PointOfSale.Shared.ViewModels;
 
@@ -20,7 +18,7 @@ public class ProFormaPageTests : OnlineTerminal
     /// <summary>Logs in, opens the page (no pending pro-forma: the stand-in refuses), scans a line and fills step one.</summary>
     async Task<IRenderedComponent<ProFormaPage>> StepOneAsync(string phone)
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/ProFormaPage");
         var page = Render<ProFormaPage>();

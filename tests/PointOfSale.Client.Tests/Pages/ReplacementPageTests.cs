@@ -2,11 +2,10 @@ extern alias server;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Pages;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using PosPageMin = PointOfSale.Client.Pages.PosPageMin;
+using PointOfSale.Shared.ViewModels;
 
 namespace PointOfSale.Client.Tests.Pages;
 
@@ -17,7 +16,7 @@ public class ReplacementPageTests : OnlineTerminal
     /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax) sold and paid in cash. Returns the bill's code.</summary>
     async Task<string> SellThreeRiceAsync()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         var invoices = Get<PosShiftInvoiceService>();
         var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel

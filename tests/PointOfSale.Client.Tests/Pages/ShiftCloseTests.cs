@@ -2,10 +2,8 @@ extern alias server;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Components;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using UglyToad.PdfPig;
 using Home = PointOfSale.Client.Pages.Home;
 
@@ -24,11 +22,9 @@ public class ShiftCloseTests : OnlineTerminal
         InvoicePayments = [new() { PaymentTypeId = 1, Amount = 30m }, new() { PaymentTypeId = 2, Amount = 20m }],
     });
 
-    async Task LogInAsync() => await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
-
     async Task<IRenderedComponent<Home>> CloseFromDashboardAsync()
     {
-        await LogInAsync();
+        await LogInOnlineAsync();
         var home = Render<Home>();
         home.WaitForElement(".lock-button", TimeSpan.FromSeconds(5));
         await home.FindAll(".pos-button").Single(b => b.QuerySelector(".lock-button") != null).ClickAsync(new());
@@ -40,7 +36,7 @@ public class ShiftCloseTests : OnlineTerminal
     public async Task APendingInvoiceRefusesTheClose()
     {
         Sell(1);
-        await LogInAsync();
+        await LogInOnlineAsync();
 
         var refusal = await Assert.ThrowsAnyAsync<Exception>(() => Get<PosUserShiftService>().EndUserShiftFromTheErp());
         Assert.Contains("User Has A Pending  Invoice", refusal.Message);
@@ -74,7 +70,7 @@ public class ShiftCloseTests : OnlineTerminal
     public async Task AReconciliationSavedTwiceKeepsItsRowIdsAndDifferences()
     {
         Sell(2);
-        await LogInAsync();
+        await LogInOnlineAsync();
         var page = Render<PosConcilReportUser>(p => p.Add(c => c.Id, 1).Add(c => c.ShiftId, 1).Add(c => c.ShiftUserId, 1));
         page.WaitForAssertion(() => Assert.Contains("Total Difference", page.Markup), TimeSpan.FromSeconds(5)); // loaded
         var card = () => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Card")).QuerySelector("input:not([disabled])")!;

@@ -1,4 +1,3 @@
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 
@@ -15,7 +14,7 @@ public class PosShiftInvoiceServiceTests : OnlineTerminal
     [Fact]
     public async Task AnOnlineSaleWithAVoidedLinePaidInCashGivesTheTotalsTheChangeAndPaid()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         var invoices = Get<PosShiftInvoiceService>();
 
         var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { Line(1, "6001000000011", 2.5m, 10, 2) } }, null, "Billing page");

@@ -1,10 +1,9 @@
 extern alias server;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 
+using PointOfSale.Shared.ViewModels;
 namespace PointOfSale.Client.Tests.Services;
 
 public class SyncControllerTests : OnlineTerminal
@@ -14,7 +13,7 @@ public class SyncControllerTests : OnlineTerminal
     [Fact]
     public async Task AnInvoiceMadeOfflineReachesTheServerOnceHoweverOftenItIsSynced()
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = Device });
+        await LogInOnlineAsync();
         SetOnline(false);
         await Get<ShiftsController>().StartSession();
         await using (var db = await Db())
