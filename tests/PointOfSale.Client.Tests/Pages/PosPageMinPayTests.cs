@@ -42,9 +42,8 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
     internal static async Task Type(IRenderedComponent<PosPageMin> page, string text)
     {
-        var box = page.Find("#Barcode-line");
-        box.Input(text);
-        await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        await page.InvokeAsync(() => page.Find("#Barcode-line").Input(text));
+        await page.InvokeAsync(() => page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" }));
     }
 
     /// <summary>Scans the lines, then types the tendered amount, presses PAY and picks the payment type.</summary>

@@ -36,8 +36,9 @@ public class PosPageMinTests : OnlineTerminal
 
     static async Task ScanAsync(IRenderedComponent<PosPageMin> page, string code, int linesAfter)
     {
-        page.Find("#Barcode-line").Input(code);
-        await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        // on the renderer's thread, so a render of the still-loading page cannot come between Find and the event
+        await page.InvokeAsync(() => page.Find("#Barcode-line").Input(code));
+        await page.InvokeAsync(() => page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" }));
         page.WaitForAssertion(() => Assert.Equal(linesAfter, page.FindAll("#lines tbody tr").Count), Wait);
     }
 
