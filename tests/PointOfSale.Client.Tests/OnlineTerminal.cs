@@ -4,6 +4,8 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Auth;
+using PointOfSale.Shared.ViewModels;
 using PosServerHost = server::PosServer.PosServerHost;
 
 namespace PointOfSale.Client.Tests;
@@ -12,10 +14,14 @@ namespace PointOfSale.Client.Tests;
 /// The client's services as Program registers them, online (getOnlineStatus answers true), against
 /// the back-office stand-in started in the test process on a loopback port; the local copy starts
 /// empty. Browser storage keeps what the client writes: localStorage/sessionStorage getItem and
-/// hasOwnProperty answer with the last setItem of the key, or as absent after a later removeItem.
+/// hasOwnProperty answer with the last setItem of the key, or as absent after a later removeItem;
+/// before any, localStorage holds the device name Device under "Machine", as Login's Configure leaves it.
 /// </summary>
 public abstract class OnlineTerminal : OfflineTerminal
 {
+    /// <summary>The seeded machine the supervisor's open shift is on.</summary>
+    protected const string Device = "POS-01";
+
     protected readonly WebApplication PosServer = PosServerHost.Create(["--urls", "http://127.0.0.1:0"]);
 
     protected OnlineTerminal() : base(seed: false)
@@ -27,6 +33,10 @@ public abstract class OnlineTerminal : OfflineTerminal
         JSInterop.AddInvocationHandler(new BrowserStorage<string?>(JSInterop, "getItem", value => value));
         JSInterop.AddInvocationHandler(new BrowserStorage<bool>(JSInterop, "hasOwnProperty", value => value != null));
     }
+
+    /// <summary>Logs the seeded supervisor (user 1) in online on Device, as the Login page does.</summary>
+    protected Task LogInOnlineAsync(string password = "1111") =>
+        Get<AuthService>().Login(new userAuth { Id = "1", Password = password, DeviceInfo = Device });
 
     /// <summary>Waits (up to 10 s) for what a push or the connectivity monitor does in the background.</summary>
     protected static async Task Eventually(Func<Task<bool>> done)
@@ -55,7 +65,9 @@ public abstract class OnlineTerminal : OfflineTerminal
             var storage = invocation.Identifier[..invocation.Identifier.IndexOf('.')];
             var written = js.Invocations.LastOrDefault(i => (i.Identifier == $"{storage}.setItem" || i.Identifier == $"{storage}.removeItem")
                 && Equals(i.Arguments[0], invocation.Arguments[0]));
-            return Task.FromResult(answer(written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
+            var configured = storage == "localStorage" && Equals(invocation.Arguments[0], "Machine") ? $"\"{Device}\"" : null;
+            return Task.FromResult(answer(written.Identifier == null ? configured
+                : written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
         }
     }
 }

@@ -5,10 +5,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using PointOfSale.Client.Auth;
 using PointOfSale.Client.Services;
-using PointOfSale.Shared.ViewModels;
 using PosPageMin = PointOfSale.Client.Pages.PosPageMin;
+using PointOfSale.Shared.ViewModels;
 using ServerInvoice = server::PointOfSale.Shared.ViewModels.InvoiceHeaderViewModel;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -22,7 +21,7 @@ public class PosPageMinTests : OnlineTerminal
 
     async Task<IRenderedComponent<PosPageMin>> OpenAsync(bool startSession = true)
     {
-        await Get<AuthService>().Login(new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" });
+        await LogInOnlineAsync();
         if (startSession) await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
         return RenderPage();
@@ -37,9 +36,9 @@ public class PosPageMinTests : OnlineTerminal
 
     static async Task ScanAsync(IRenderedComponent<PosPageMin> page, string code, int linesAfter)
     {
-        var barcode = page.Find("#Barcode-line");
-        barcode.Input(code);
-        await barcode.KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        // on the renderer's thread, so a render of the still-loading page cannot come between Find and the event
+        await page.InvokeAsync(() => page.Find("#Barcode-line").Input(code));
+        await page.InvokeAsync(() => page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" }));
         page.WaitForAssertion(() => Assert.Equal(linesAfter, page.FindAll("#lines tbody tr").Count), Wait);
     }
 
