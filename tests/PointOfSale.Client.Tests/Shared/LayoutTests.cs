@@ -12,7 +12,7 @@ public class LayoutTests : OnlineTerminal
     [Fact]
     public async Task AfterASignOutALoginWhileTheServerIsDownConnectsTheHubOnceTheServerIsBack()
     {
-        var credentials = new userAuth { Id = "1", Password = "1111", DeviceInfo = "GalneZa POS" };
+        var credentials = new userAuth { Id = "1", Password = "1111", DeviceInfo = Device };
         await Get<AuthService>().Login(credentials);
         var hub = Get<SignalrConnectionHelper>();
         await hub.DisconnectConnection(); // as signing out does
