@@ -10,7 +10,7 @@ using System.Net.Http;
 namespace PointOfSale.Client.Helpers
 {
 
-    public class SignalrConnectionHelper
+    public class SignalrConnectionHelper : IDisposable
     {
 
         private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
@@ -171,6 +171,9 @@ namespace PointOfSale.Client.Helpers
             {
             }
         }
+
+        /// <summary>The tab's circuit ends its scoped services: the hub connection ends with them.</summary>
+        public void Dispose() => _ = DisconnectConnection();
 
         /// <summary>A hub that is connected or reconnecting; not one that was stopped or never started.</summary>
         public bool HasConnection() => _hubConnecation is { State: not HubConnectionState.Disconnected };

@@ -21,7 +21,7 @@ using System.Timers;
 using Syncfusion.Blazor.Buttons;
 namespace PointOfSale.Client.Pages
 {
-    public class CommonPOSFunctions : ComponentBase
+    public class CommonPOSFunctions : ComponentBase, IDisposable
     {
         #region service injection
         [Inject] public PrintingService PrintingService { get; set; }
@@ -1156,6 +1156,9 @@ namespace PointOfSale.Client.Pages
             DictionaryService.ChangeLanguage();
             ShowOptions = false;
         }
+        /// <summary>The idle timer goes with the page, whether it is left through HandleExit or its tab is closed.</summary>
+        public void Dispose() => _timer?.Dispose();
+
         public async void CheckIdle(object state)
         {
             DateTime lastActivity = await sessionStorage.GetItemAsync<DateTime>("LastActivity");

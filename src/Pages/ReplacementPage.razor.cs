@@ -23,7 +23,7 @@ namespace PointOfSale.Client.Pages
     [Route("/ReplacementPage")]
     [Authorize]
     [Layout(typeof(PointOfSale.Shared.Layout))]
-    public class ReplacementPage : ComponentBase
+    public class ReplacementPage : ComponentBase, IDisposable
     {
         private const string CssScope = "b-x2iqdcamrc";
         private int NumpadkeyPressCount;
@@ -1153,6 +1153,8 @@ namespace PointOfSale.Client.Pages
                 NavigationManager.NavigateTo("/");
             }
         }
+
+        public void Dispose() => _timer?.Dispose();
 
         /// <summary>
         /// Runs on a timer thread as async void, so exceptions here are not observed by the page.

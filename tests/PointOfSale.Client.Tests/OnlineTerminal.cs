@@ -1,9 +1,11 @@
 extern alias server;
+using System.Collections.Concurrent;
 using Bunit;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop.Infrastructure;
 using PointOfSale.Client.Auth;
 using PointOfSale.Shared.ViewModels;
 using PosServerHost = server::PosServer.PosServerHost;
@@ -22,6 +24,9 @@ public abstract class OnlineTerminal : OfflineTerminal
     /// <summary>The seeded machine the supervisor's open shift is on.</summary>
     protected const string Device = "POS-01";
 
+    /// <summary>Browser storage by "storage.key"; written and read on whichever thread invokes, so not bunit's invocation list.</summary>
+    readonly ConcurrentDictionary<string, string?> storage = new() { ["localStorage.Machine"] = $"\"{Device}\"" };
+
     protected readonly WebApplication PosServer = PosServerHost.Create(["--urls", "http://127.0.0.1:0"]);
 
     protected OnlineTerminal() : base(seed: false)
@@ -30,8 +35,9 @@ public abstract class OnlineTerminal : OfflineTerminal
         var address = PosServer.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
         Configuration["ApplicationSettings:BaseAddress"] = address.TrimEnd('/') + "/";
         SetOnline(true);
-        JSInterop.AddInvocationHandler(new BrowserStorage<string?>(JSInterop, "getItem", value => value));
-        JSInterop.AddInvocationHandler(new BrowserStorage<bool>(JSInterop, "hasOwnProperty", value => value != null));
+        JSInterop.AddInvocationHandler(new BrowserStorageWrite(storage));
+        JSInterop.AddInvocationHandler(new BrowserStorage<string?>(storage, "getItem", value => value));
+        JSInterop.AddInvocationHandler(new BrowserStorage<bool>(storage, "hasOwnProperty", value => value != null));
     }
 
     /// <summary>Logs the seeded supervisor (user 1) in online on Device, as the Login page does.</summary>
@@ -56,18 +62,30 @@ public abstract class OnlineTerminal : OfflineTerminal
         PosServer.DisposeAsync().AsTask().GetAwaiter().GetResult();
     }
 
-    sealed class BrowserStorage<T>(BunitJSInterop js, string method, Func<string?, T> answer)
+    static string Key(JSRuntimeInvocation invocation) =>
+        $"{invocation.Identifier[..invocation.Identifier.IndexOf('.')]}.{invocation.Arguments[0]}";
+
+    sealed class BrowserStorage<T>(ConcurrentDictionary<string, string?> storage, string method, Func<string?, T> answer)
         : JSRuntimeInvocationHandlerBase<T>(i => i.Identifier == $"localStorage.{method}" || i.Identifier == $"sessionStorage.{method}", isCatchAllHandler: false)
     {
         protected override Task<T> HandleAsync(JSRuntimeInvocation invocation)
         {
             base.HandleAsync(invocation);
-            var storage = invocation.Identifier[..invocation.Identifier.IndexOf('.')];
-            var written = js.Invocations.LastOrDefault(i => (i.Identifier == $"{storage}.setItem" || i.Identifier == $"{storage}.removeItem")
-                && Equals(i.Arguments[0], invocation.Arguments[0]));
-            var configured = storage == "localStorage" && Equals(invocation.Arguments[0], "Machine") ? $"\"{Device}\"" : null;
-            return Task.FromResult(answer(written.Identifier == null ? configured
-                : written.Identifier == $"{storage}.setItem" ? (string?)written.Arguments[1] : null));
+            return Task.FromResult(answer(storage.GetValueOrDefault(Key(invocation))));
+        }
+    }
+
+    sealed class BrowserStorageWrite(ConcurrentDictionary<string, string?> storage)
+        : JSRuntimeInvocationHandlerBase<IJSVoidResult>(i => i.Identifier is "localStorage.setItem" or "sessionStorage.setItem"
+            or "localStorage.removeItem" or "sessionStorage.removeItem", isCatchAllHandler: false)
+    {
+        public override bool IsVoidResultHandler => true;
+
+        protected override Task<IJSVoidResult> HandleAsync(JSRuntimeInvocation invocation)
+        {
+            base.HandleAsync(invocation);
+            storage[Key(invocation)] = invocation.Identifier.EndsWith(".setItem") ? (string?)invocation.Arguments[1] : null;
+            return Task.FromResult<IJSVoidResult>(null!);
         }
     }
 }
