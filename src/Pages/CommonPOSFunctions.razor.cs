@@ -1029,55 +1029,52 @@ namespace PointOfSale.Client.Pages
                         (commandName == null || v.CommandName.ToUpper() == commandName));
             if (KeyFunction != null)
             {
-                // Actions are looked up on the running page by name. Button-backed actions go through their
-                // PosButton so any permission dialog runs; all others are invoked with no
-                // arguments, so they must be parameterless.
+                // Button-backed actions go through their PosButton so any permission dialog runs, and
+                // the quantity actions share one method; all others are looked up on the running page
+                // by name and invoked with no arguments, so they must be parameterless.
                 var method = GetType().GetMethod(KeyFunction.Action);
-                if (method != null)
+                switch (KeyFunction.Action)
                 {
-                    switch (KeyFunction.Action)
-                    {
-                        case nameof(VoidClicked):
-                            await VoidButton.ButtonClicked();
-                            break;
-                        case nameof(Hold):
-                            await HoldButton.ButtonClicked();
-                            break;
-                        case nameof(ReplaceClicked):
-                            await ReplaceButton.ButtonClicked();
-                            break;
-                        case nameof(Cancel):
-                            await CancelButton.ButtonClicked();
-                            break;
-                        case "DrawerButtonClicked":
-                            await DrawerButton.ButtonClicked();
-                            break;
-                        case nameof(DiscountClicked):
-                            await DiscountButton.ButtonClicked();
-                            break;
-                        case nameof(RefundClicked):
-                            await RefundButton.ButtonClicked();
-                            break;
-                        case nameof(HandleRetrieveClicked):
-                            await RetrieveRefundButton.ButtonClicked();
-                            break;
-                        case nameof(HandleRetrievePerformaClicked):
-                            await RetrievePerformaButton.ButtonClicked();
-                            break;
-                        case "AddQtyOperationClicked":
-                            QtyOperationClicked(1);
-                            break;
-                        case "MinusQtyOperationClicked":
-                            QtyOperationClicked(-1);
-                            break;
-                        default:
-                            method.Invoke(this, null);
-                            break;
-                    }
-                    // The barcode box is cleared after any matched shortcut, so stray typed keys
-                    // do not remain.
-                    BarcodeLine = string.Empty;
+                    case nameof(VoidClicked):
+                        await VoidButton.ButtonClicked();
+                        break;
+                    case nameof(Hold):
+                        await HoldButton.ButtonClicked();
+                        break;
+                    case nameof(ReplaceClicked):
+                        await ReplaceButton.ButtonClicked();
+                        break;
+                    case nameof(Cancel):
+                        await CancelButton.ButtonClicked();
+                        break;
+                    case "DrawerButtonClicked":
+                        await DrawerButton.ButtonClicked();
+                        break;
+                    case nameof(DiscountClicked):
+                        await DiscountButton.ButtonClicked();
+                        break;
+                    case nameof(RefundClicked):
+                        await RefundButton.ButtonClicked();
+                        break;
+                    case nameof(HandleRetrieveClicked):
+                        await RetrieveRefundButton.ButtonClicked();
+                        break;
+                    case nameof(HandleRetrievePerformaClicked):
+                        await RetrievePerformaButton.ButtonClicked();
+                        break;
+                    case "AddQtyOperationClicked":
+                        QtyOperationClicked(1);
+                        break;
+                    case "MinusQtyOperationClicked":
+                        QtyOperationClicked(-1);
+                        break;
+                    default:
+                        method?.Invoke(this, null);
+                        break;
                 }
+                // The barcode box is cleared after any matched shortcut, so stray typed keys
+                // do not remain.
+                BarcodeLine = string.Empty;
             }
         }
         public void ShowAddNewCustomer()

@@ -411,11 +411,14 @@ namespace PointOfSale.Client.Pages
 		private void HandleException(Exception e)
 		{
 			// A failed browser fetch surfaces as an exception whose text contains "TypeError:
-			// Failed to fetch". Only that case replaces Message. Other errors leave the previous
-			// Message on screen.
+			// Failed to fetch" and shows the network message; any other error shows its own text.
 			if (e.Message.Contains("TypeError: Failed to fetch"))
 			{
 				Message = DictionaryService.ChosenDictionary.GetValueOrDefault("Server is unavailable due to the absence of network connectivity.");
+			}
+			else
+			{
+				Message = e.Message;
 			}
 
 			Console.WriteLine($" Handle Exception : {e.Message}");

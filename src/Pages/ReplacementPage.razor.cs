@@ -495,6 +495,9 @@ namespace PointOfSale.Client.Pages
             if (!string.IsNullOrEmpty(SelectedDetail.Quantity))
             {
                 var Qty = decimal.Parse(SelectedDetail.Quantity);
+                // The line's points follow its quantity: 2 of 3 units keep two thirds of them.
+                if (Qty != decimal.Zero)
+                    SelectedDetail.RoyaltyPts = SelectedDetail.RoyaltyPts / Qty * Num;
             }
 
             // Per-unit discount is the line's total discount divided by its original quantity, so

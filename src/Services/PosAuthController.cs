@@ -688,6 +688,10 @@ namespace PointOfSale.Client.Services
                         throw new JsonException(false, false, "Machine Allocation Does Not Match.");
                     }
 
+                    // EndSession reads the user from the stored token, so the token is stored first.
+                    string token = await GenerateToken(userExist, shift);
+
+                    await _sessionStorageService.SetItemAsync("token", token);
                     var posActiveSession = await CheckActiveSession(userExist.UserId);
                     if (posActiveSession != null)
                     {
@@ -699,9 +703,6 @@ namespace PointOfSale.Client.Services
                             throw;
                         }
                     }
-                    string token = await GenerateToken(userExist, shift);
-
-                    await _sessionStorageService.SetItemAsync("token", token);
                     _httpClient.DefaultRequestHeaders.Remove("token");
                     _httpClient.DefaultRequestHeaders.Add("token", token);
 

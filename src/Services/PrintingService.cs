@@ -71,8 +71,10 @@ public class PrintingService
         }
         catch (Exception ex)
         {
-            // Errors are only logged, so callers get no exception and the old settings remain.
+            // Errors are only logged, so callers get no exception; offline, the local copy that an
+            // earlier load wrote stands in for the server's settings.
             WriteErrorInConsole.WriteToConsole("PopulatePrinterSettings", "PopulatePrinterSettings", ex.Message, ex.InnerException);
+            await GetPrinterSettings();
         }
     }
     

@@ -1,5 +1,6 @@
 extern alias server;
 using Blazored.LocalStorage;
+using Blazored.SessionStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
@@ -62,6 +63,8 @@ public class LoginTests : OnlineTerminal
         await SubmitAsync(page, "1", "9999");
         Assert.Equal("Invalid Id or Password!", Message(page));
         Assert.Equal("http://localhost/Login", Navigation.Uri);
+        await SubmitAsync(page, "one", "1111");
+        Assert.Equal("Invalid Credentials", Message(page));
 
         await SubmitAsync(page, "1", "1111");
         AssertLoggedInAs("1", Device);
@@ -97,6 +100,23 @@ public class LoginTests : OnlineTerminal
         await ClickAsync(page, "Ok");
         AssertLoggedInAs("1", Device);
         Assert.NotNull(Assert.Single(Store.Sessions).EndDate); // the session elsewhere was ended
+    }
+
+    [Fact]
+    public async Task OfflineConfirmingEndsTheActiveSessionAndLogsTheUserIn()
+    {
+        await LogInOnlineAsync();
+        await Get<PosUserShiftService>().StartUserSession();
+        await Get<ISessionStorageService>().RemoveItemAsync("token"); // the session is another tab's
+        var page = RenderLogin();
+        await SubmitAsync(page, "1", "1111");
+        SetOnline(false);
+
+        await ClickAsync(page, "Ok");
+
+        AssertLoggedInAs("1", Device);
+        await using var db = await Db();
+        Assert.NotNull(Assert.Single(db.UserSessions).EndDate);
     }
 
     [Fact]

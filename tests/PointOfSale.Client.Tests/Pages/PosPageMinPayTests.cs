@@ -91,6 +91,13 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         Assert.Contains("Cash Amount: 7.5 ExtraAmount: 2.5", receipt);
         Assert.Contains("Balance: -2.5", receipt);
         Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")); // the drawer opened
+
+        Get<PrintingService>().PrinterSettings = null; // as in another tab of this device
+        SetOnline(false);
+        await PosServer.StopAsync();
+        await Sell(page, "6001000000028");
+        await Pay(page, "1");
+        page.WaitForAssertion(() => Assert.Equal(2, Directory.GetFiles(jobs, "*.pdf").Length), Wait); // printed from the local copy
     }
 
     [Fact]

@@ -115,6 +115,20 @@ public class PosPageMinTests : OnlineTerminal
         Assert.Contains("void", page.FindAll("#lines tbody tr")[0].ClassName);
     }
 
+    [Fact]
+    public async Task CtrlArrowUpAndDownChangeTheSelectedLinesQuantity()
+    {
+        var page = await OpenAsync();
+        await ScanAsync(page, "6001000000011", 1);
+        await page.Find("#lines tbody tr").ClickAsync(new());
+
+        foreach (var key in new[] { "ArrowUp", "ArrowUp", "ArrowDown" })
+            await page.Find("#MainScreen").KeyDownAsync(new KeyboardEventArgs { Key = key, CtrlKey = true });
+        await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+
+        page.WaitForAssertion(() => Assert.Equal("2", Assert.Single(Invoice.InvoiceDetails).Quantity), Wait);
+    }
+
     /// <summary>Scans rice, 3 water and bread, voids bread by its line number, then gives 10 % off.</summary>
     static async Task SellAsync(IRenderedComponent<PosPageMin> page)
     {

@@ -13,7 +13,7 @@ public class ReplacementPageTests : OnlineTerminal
 {
     server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
 
-    /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax) sold and paid in cash. Returns the bill's code.</summary>
+    /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax, 0.075 points) sold and paid in cash. Returns the bill's code.</summary>
     async Task<string> SellThreeRiceAsync()
     {
         await LogInOnlineAsync();
@@ -21,7 +21,7 @@ public class ReplacementPageTests : OnlineTerminal
         var invoices = Get<PosShiftInvoiceService>();
         var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel
         {
-            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "3", Amount = 7.5m, Tax = 0.75m, TaxPercentage = 10 } },
+            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "3", Amount = 7.5m, Tax = 0.75m, TaxPercentage = 10, RoyaltyPts = 0.075m } },
         }, null, "Billing page");
         await invoices.AddPayment(new InvoicePaymentView { InvoiceHeaderId = invoice.Id, PaymentTypeId = 1, PaymentTypeName = "Cash", Amount = 10m });
         return (await invoices.GetInvoiceByGuid(invoice.InvoiceGuid!))!.Barcode!;
@@ -97,5 +97,20 @@ public class ReplacementPageTests : OnlineTerminal
         await ClickAsync(page, "div.button:has(.fa-plus)");
 
         Assert.Equal(["3"], Quantities(page, "2"));
+    }
+
+    [Fact]
+    public async Task APartialReturnTakesBackThePointsOfTheUnitsReturned()
+    {
+        var page = await FindBillAsync(await SellThreeRiceAsync());
+        page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
+
+        await ClickAsync(page, "div.tool:has(.fa-angles-right)");
+        await ClickAsync(page, "[id='2'] tbody tr");
+        await page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new());
+        page.Find("input[placeholder='Reason for replacement']").Input("Too many");
+        await ClickAsync(page, "div.final-button.replace");
+
+        page.WaitForAssertion(() => Assert.Equal(0.05m, Assert.Single(Store.Invoices.Single(v => v.StatusId == 6).InvoiceDetails).RoyaltyPts), TimeSpan.FromSeconds(5));
     }
 }
