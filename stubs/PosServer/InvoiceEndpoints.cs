@@ -356,7 +356,8 @@ public static class InvoiceEndpoints
                     .Where(d => !string.IsNullOrEmpty(PhoneNumber) && d.Phone == PhoneNumber.Trim()).OrderByDescending(d => d.Id).FirstOrDefault()?.Clone());
         });
 
-        // Deliveries of invoices not cancelled whose time is in [start, end).
+        // Deliveries of invoices not cancelled whose time is in [start, end); a called invoice's
+        // delivery is counted on the invoice that called it.
         app.MapGet(Route + "/OldReservations", (string start, string end, HttpContext c, Store s) =>
         {
             c.Caller();
@@ -364,7 +365,7 @@ public static class InvoiceEndpoints
                 ? d : throw new Refusal("Invalid date: " + v);
             var (from, to) = (Read(start), Read(end));
             lock (s.Gate)
-                return s.Invoices.Where(i => i.StatusId != InvoiceStatuses.Cancelled).SelectMany(i => i.InvoiceDeliveryDetail ?? new())
+                return s.Invoices.Where(i => i.StatusId != InvoiceStatuses.Cancelled && !s.HasBeenCalled(i.InvoiceGuid)).SelectMany(i => i.InvoiceDeliveryDetail ?? new())
                     .Where(d => d.DeliveryDateTime >= from && d.DeliveryDateTime < to).Select(d => d.Clone()).ToList();
         });
     }

@@ -25,7 +25,7 @@ public static class Invoicing
         guid == null ? null : s.Invoices.FirstOrDefault(i => i.InvoiceGuid == guid);
 
     /// <summary>True when any invoice names this guid as its called invoice (InvoiceHasBeenCalled).</summary>
-    public static bool HasBeenCalled(this Store s, string guid) => s.Invoices.Any(i => i.CalledInvoiceGuid == guid);
+    public static bool HasBeenCalled(this Store s, string? guid) => guid != null && s.Invoices.Any(i => i.CalledInvoiceGuid == guid);
 
     public static bool IsPaid(this Store s, int id) => s.Invoices.Any(i => i.Id == id && i.StatusId == InvoiceStatuses.Paid);
 

@@ -166,6 +166,8 @@ public class SfNumericTextBox<TValue> : ComponentBase
         b.AddAttribute(10, "disabled", !Enabled);
         b.AddAttribute(11, "value", Display());
         b.AddAttribute(12, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleChange));
+        // The typed text counts as the box's value, so a page that corrects it is shown anew.
+        b.SetUpdatesAttributeName("value");
         if (OnBlur.HasDelegate) b.AddAttribute(13, "onblur", OnBlur);
         if (onkeypress.HasDelegate) b.AddAttribute(14, "onkeypress", onkeypress);
         b.CloseElement();

@@ -87,6 +87,22 @@ public class ProFormaPageTests : OnlineTerminal
     }
 
     [Fact]
+    public async Task AProFormaCalledForPaymentHasItsDeliveryCountedOnce()
+    {
+        Store.Invoices.Add(new Server.InvoiceHeaderViewModel
+        {
+            StatusId = 8, InvoiceGuid = "issued", Barcode = "P-1",
+            InvoiceDeliveryDetail = [new() { DeliveryDateTime = DateTime.Today.AddDays(1).AddHours(10) }],
+        });
+        var page = await StepOneAsync("+20 100 123 4567");
+        Assert.NotNull(await Get<PosShiftInvoiceService>().CallPerformaInvoice("P-1"));
+
+        var starts = MorningSlots(page).Select(s => s.QuerySelector("h5")!.TextContent).ToList();
+
+        Assert.Equal(["9:00 AM", "10:00 AM", "11:00 AM"], starts); // one of two drivers still free at ten
+    }
+
+    [Fact]
     public async Task AnInvalidPhoneStopsStepOneWithItsMessage()
     {
         var page = await StepOneAsync("0100 123");
