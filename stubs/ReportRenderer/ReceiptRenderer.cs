@@ -16,7 +16,10 @@ public static class ReceiptRenderer
     /// <summary>
     /// A template is plain text: its first line is the title, each further line
     /// "source|heading|Field,Field" prints that data source under the heading, with the fields
-    /// named (every simple property when none is named). A list prints a line per item.
+    /// named (every simple property when none is named; a name that is no property, such as "-",
+    /// prints nothing, so the heading stands alone). A list prints a line per item. An optional
+    /// fourth part "|Flag" names a boolean of data source root2, the receipt's print settings: the
+    /// line prints only when it is true.
     /// </summary>
     public static byte[] Render(string template, IDictionary<string, object?> data, byte[]? trueTypeFont)
     {
@@ -25,6 +28,8 @@ public static class ReceiptRenderer
         foreach (var section in templateLines.Skip(1).Select(l => l.Split('|')))
         {
             if (!data.TryGetValue(section[0], out var source) || source == null) continue;
+            if (section.Length > 3 && !(data.TryGetValue("root2", out var settings)
+                && settings?.GetType().GetProperty(section[3])?.GetValue(settings) is true)) continue;
             var fields = section.Length > 2 && section[2].Length > 0 ? section[2].Split(',') : null;
             if (section.Length > 1 && section[1].Length > 0) lines.Add("-- " + section[1] + " --");
             var items = source is IEnumerable list and not string ? list.Cast<object?>() : new[] { source };

@@ -2,6 +2,8 @@ extern alias server;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Components;
+using PointOfSale.Shared.ViewModels;
 using Home = PointOfSale.Client.Pages.Home;
 
 namespace PointOfSale.Client.Tests.Pages;
@@ -98,6 +100,22 @@ public class HomeTests : OnlineTerminal
 
         await Check("999");
         Assert.Contains("could not be found", page.Find(".e-dialog").TextContent);
+    }
+
+    [Fact]
+    public async Task PriceCheckShowsTheStockOnlyUnderItsPolicy()
+    {
+        await LogInOnlineAsync();
+        foreach (var on in new[] { false, true })
+        {
+            var check = Render<PriceCheck>(p => p.Add(c => c.Visible, true)
+                .Add(c => c.posProfile, new PosProfileView { PosProfilePolicies = { new() { PolicyId = 6, IsActive = on } } }));
+            check.Find("#price-check-code").Input("6001000000011");
+            await check.FindAll(".e-dialog button").Single(b => b.TextContent.Trim() == "Enter").ClickAsync(new());
+
+            Assert.Contains("Rice 1 kg", check.Find(".e-dialog").TextContent);
+            Assert.Equal(on, check.Find(".e-dialog").TextContent.Contains("QTY: 200"));
+        }
     }
 
     [Fact]

@@ -55,16 +55,16 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
     static async Task Pay(IRenderedComponent<PosPageMin> page, string amount, string type = "Cash")
     {
-        page.Find("#Barcode-line").Input(amount);
-        await page.Find(".final-button.pay").ClickAsync(new MouseEventArgs());
+        await page.InvokeAsync(() => page.Find("#Barcode-line").Input(amount));
+        await page.InvokeAsync(() => page.Find(".final-button.pay").ClickAsync(new MouseEventArgs()));
         page.WaitForElement(".payment-type", Wait);
         await page.FindAll(".payment-type").Single(e => e.TextContent.Trim() == type).ClickAsync(new MouseEventArgs());
     }
 
     /// <summary>Clicks the page's button, option or dialog button whose text is the one given.</summary>
     internal static Task Click(IRenderedComponent<PosPageMin> page, string text) =>
-        page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
-            .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs());
+        page.InvokeAsync(() => page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
+            .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs()));
 
     string Receipt()
     {
@@ -91,13 +91,18 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         Assert.Contains("Cash Amount: 7.5 ExtraAmount: 2.5", receipt);
         Assert.Contains("Balance: -2.5", receipt);
         Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")); // the drawer opened
+        Assert.DoesNotContain("REPRINT", receipt);
+        await Click(page, "OPTIONS");
+        await Click(page, "Print Invoice");
+        page.WaitForAssertion(() => Assert.Contains("REPRINT", Receipt()), Wait);
+        await page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs())); // options closed again
 
         Get<PrintingService>().PrinterSettings = null; // as in another tab of this device
         SetOnline(false);
         await PosServer.StopAsync();
         await Sell(page, "6001000000028");
         await Pay(page, "1");
-        page.WaitForAssertion(() => Assert.Equal(2, Directory.GetFiles(jobs, "*.pdf").Length), Wait); // printed from the local copy
+        page.WaitForAssertion(() => Assert.Equal(3, Directory.GetFiles(jobs, "*.pdf").Length), Wait); // printed from the local copy
     }
 
     [Fact]
