@@ -85,15 +85,21 @@ public class ReplacementPageTests : OnlineTerminal
         Assert.Equal((note.InvoiceGuid, 3m, 2.5m), (payment.ReturnInvoiceBarcode, payment.Amount, payment.ExtraAmount));
     }
 
-    [Fact]
-    public async Task AReturnedQuantityAboveTheOneSoldIsRefused()
+    /// <summary>Sells three rice, finds the bill, moves its line to the return and types a quantity key on the numeric pad.</summary>
+    async Task<IRenderedComponent<ReplacementPage>> ReturnAllAsync(string quantityKey)
     {
         var page = await FindBillAsync(await SellThreeRiceAsync());
         page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
-
         await ClickAsync(page, "div.tool:has(.fa-angles-right)");
         await ClickAsync(page, "[id='2'] tbody tr");
-        await page.FindAll("div.num").Single(d => d.TextContent == "4").ClickAsync(new());
+        await page.FindAll("div.num").Single(d => d.TextContent == quantityKey).ClickAsync(new());
+        return page;
+    }
+
+    [Fact]
+    public async Task AReturnedQuantityAboveTheOneSoldIsRefused()
+    {
+        var page = await ReturnAllAsync("4");
         await ClickAsync(page, "div.button:has(.fa-plus)");
 
         Assert.Equal(["3"], Quantities(page, "2"));
@@ -102,12 +108,7 @@ public class ReplacementPageTests : OnlineTerminal
     [Fact]
     public async Task APartialReturnTakesBackThePointsOfTheUnitsReturned()
     {
-        var page = await FindBillAsync(await SellThreeRiceAsync());
-        page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
-
-        await ClickAsync(page, "div.tool:has(.fa-angles-right)");
-        await ClickAsync(page, "[id='2'] tbody tr");
-        await page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new());
+        var page = await ReturnAllAsync("2");
         page.Find("input[placeholder='Reason for replacement']").Input("Too many");
         await ClickAsync(page, "div.final-button.replace");
 
