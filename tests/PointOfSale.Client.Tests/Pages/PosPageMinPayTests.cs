@@ -97,7 +97,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.WaitForAssertion(() => Assert.Contains("REPRINT", Receipt()), Wait);
         await page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs())); // options closed again
 
-        Get<PrintingService>().PrinterSettings = null; // as in another tab of this device
+        Get<PrintingService>().PrinterSettings = null!; // as in another tab of this device
         SetOnline(false);
         await PosServer.StopAsync();
         await Sell(page, "6001000000028");
