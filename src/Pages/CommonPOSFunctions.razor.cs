@@ -346,7 +346,7 @@ namespace PointOfSale.Client.Pages
             try
             {
                 if (PosInvoice is null || string.IsNullOrEmpty(PosInvoice?.Barcode)) { return; }
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued)
+                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
                 {
                     if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive))
                     {
@@ -398,6 +398,10 @@ namespace PointOfSale.Client.Pages
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
+                }
+                if (PrintingService.PrinterSettings == null)
+                {
+                    await PrintingService.PopulatePrinterSettings();
                 }
                 if (!OpenDrawer())
                 {
@@ -681,9 +685,9 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                // Only Opened or IssuedPerforma invoices can be cancelled, and only once they
+                // Only Opened or pending pro-forma invoices can be cancelled, and only once they
                 // exist on the server (Id not 0).
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -691,7 +695,7 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                // IssuedPerforma passes the first check but still reaches this throw when its
+                // A pending pro-forma passes the first check but still reaches this throw when its
                 // status value is above Opened.
                 if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
                 {
@@ -836,7 +840,7 @@ namespace PointOfSale.Client.Pages
         }
         public void MoveDown()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued || _HelperMethods.Invoices.Count == 0)
+            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending || _HelperMethods.Invoices.Count == 0)
             {
                 return;
             }
@@ -936,7 +940,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -1190,7 +1194,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Retrieving a held receipt is refused while an open invoice with a GUID is in
                 // progress, so the current sale is not abandoned.
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaIssued)
+                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1237,7 +1241,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                // Unlike HandleRetrieveClicked, an IssuedPerforma invoice in progress does not
+                // Unlike HandleRetrieveClicked, a pending pro-forma in progress does not
                 // block this retrieval.
                 if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending)
                 {
@@ -1473,7 +1477,7 @@ namespace PointOfSale.Client.Pages
             Quantity = 1;
             // A custom service entered while viewing a closed invoice starts a new invoice, and
             // Index moves past the stored invoices to the "new invoice" slot.
-            if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
+            if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
                 Index = _HelperMethods.Invoices.Count();
@@ -1484,7 +1488,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaIssued)
+                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }

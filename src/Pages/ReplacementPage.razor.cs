@@ -1117,6 +1117,10 @@ namespace PointOfSale.Client.Pages
                     }
                 }
 
+                if (PrintingService.PrinterSettings == null)
+                {
+                    await PrintingService.PopulatePrinterSettings();
+                }
                 if (!OpenDrawer())
                 {
                     ShowPrinterDialogBox = true;

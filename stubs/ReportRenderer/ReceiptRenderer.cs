@@ -17,7 +17,8 @@ public static class ReceiptRenderer
     /// A template is plain text: its first line is the title, each further line
     /// "source|heading|Field,Field" prints that data source under the heading, with the fields
     /// named (every simple property when none is named; a name that is no property, such as "-",
-    /// prints nothing, so the heading stands alone). A list prints a line per item. An optional
+    /// prints nothing, so the heading stands alone). A list prints a line per item, and nothing,
+    /// heading included, when it is empty. An optional
     /// fourth part "|Flag" names a boolean of data source root2, the receipt's print settings: the
     /// line prints only when it is true.
     /// </summary>
@@ -30,9 +31,10 @@ public static class ReceiptRenderer
             if (!data.TryGetValue(section[0], out var source) || source == null) continue;
             if (section.Length > 3 && !(data.TryGetValue("root2", out var settings)
                 && settings?.GetType().GetProperty(section[3])?.GetValue(settings) is true)) continue;
+            var items = source is IEnumerable list and not string ? list.Cast<object?>().ToList() : new List<object?> { source };
+            if (!items.Any(i => i != null)) continue;
             var fields = section.Length > 2 && section[2].Length > 0 ? section[2].Split(',') : null;
             if (section.Length > 1 && section[1].Length > 0) lines.Add("-- " + section[1] + " --");
-            var items = source is IEnumerable list and not string ? list.Cast<object?>() : new[] { source };
             lines.AddRange(items.Where(i => i != null).Select(i => Describe(i!, fields)).Where(l => l.Length > 0));
         }
         return Pdf(lines, trueTypeFont);

@@ -106,6 +106,19 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     }
 
     [Fact]
+    public async Task OpenDrawerInAFreshTabSendsTheDrawerKick()
+    {
+        var page = await OpenPage();
+
+        await Click(page, "OPTIONS");
+        await Click(page, "Open Drawer");
+
+        page.WaitForAssertion(() => Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")), Wait);
+        Assert.False(page.Instance.ShowPrinterDialogBox);
+        await page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs()));
+    }
+
+    [Fact]
     public async Task DollarsPayAtTheirRateAndTheScannedCustomerEarnsThePoints()
     {
         var page = await OpenPage();

@@ -18,13 +18,7 @@ public class ProFormaPageTests : OnlineTerminal
     /// <summary>Logs in, opens the page (no pending pro-forma: the stand-in refuses), scans a line and fills step one.</summary>
     async Task<IRenderedComponent<ProFormaPage>> StepOneAsync(string phone)
     {
-        await LogInOnlineAsync();
-        await Get<PosUserShiftService>().StartUserSession();
-        Get<NavigationManager>().NavigateTo("/ProFormaPage");
-        var page = Render<ProFormaPage>();
-        var barcode = page.WaitForElement("#Barcode-line", Wait);
-        barcode.Input("2*6001000000011");
-        await barcode.KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        var page = await OpenAndScanAsync("2*6001000000011");
         page.WaitForAssertion(() => Assert.Contains("Rice 1 kg", page.Find("#lines tbody").TextContent), Wait);
 
         page.Find(".final-button.issue").Click();
@@ -34,6 +28,22 @@ public class ProFormaPageTests : OnlineTerminal
         country.Change(country.QuerySelectorAll("option").Single(o => o.TextContent == "Egypt").GetAttribute("value"));
         page.Find(".customer-details-grid").QuerySelectorAll("input")[1].Input(phone);
         Button(page, "Next").Click();
+        return page;
+    }
+
+    async Task<IRenderedComponent<ProFormaPage>> OpenAndScanAsync(params string[] codes)
+    {
+        await LogInOnlineAsync();
+        await Get<PosUserShiftService>().StartUserSession();
+        Get<NavigationManager>().NavigateTo("/ProFormaPage");
+        var page = Render<ProFormaPage>();
+        for (var i = 0; i < codes.Length; i++)
+        {
+            var barcode = page.WaitForElement("#Barcode-line", Wait);
+            barcode.Input(codes[i]);
+            await barcode.KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+            page.WaitForAssertion(() => Assert.Equal(i + 1, page.FindAll("#lines tbody tr").Count), Wait);
+        }
         return page;
     }
 
@@ -68,6 +78,18 @@ public class ProFormaPageTests : OnlineTerminal
         Assert.Equal(DateTime.Today.AddDays(1).AddHours(9), delivery.DeliveryDateTime);
         Assert.EndsWith("8", Store.Invoices[0].Barcode);
         page.WaitForAssertion(() => Assert.Contains("Selected Delivery Slot", page.Find("#lines").TextContent), Wait);
+    }
+
+    [Fact]
+    public async Task ALineOfAPendingProFormaCanBeSelectedAndVoided()
+    {
+        var page = await OpenAndScanAsync("6001000000011", "6001000000028");
+
+        page.FindAll("#lines tbody tr")[1].Click();
+        await page.FindAll(".pos-button").Single(b => b.TextContent.Contains("VOID")).ClickAsync(new());
+
+        page.WaitForAssertion(() => Assert.Contains("void", page.FindAll("#lines tbody tr")[1].ClassName), Wait);
+        Assert.DoesNotContain("void", page.FindAll("#lines tbody tr")[0].ClassName);
     }
 
     [Fact]
