@@ -31,11 +31,11 @@ public static class ReceiptRenderer
             if (!data.TryGetValue(section[0], out var source) || source == null) continue;
             if (section.Length > 3 && !(data.TryGetValue("root2", out var settings)
                 && settings?.GetType().GetProperty(section[3])?.GetValue(settings) is true)) continue;
-            var items = source is IEnumerable list and not string ? list.Cast<object?>().ToList() : new List<object?> { source };
-            if (!items.Any(i => i != null)) continue;
+            var items = (source is IEnumerable list and not string ? list.Cast<object?>() : new[] { source }).OfType<object>().ToList();
+            if (items.Count == 0) continue;
             var fields = section.Length > 2 && section[2].Length > 0 ? section[2].Split(',') : null;
             if (section.Length > 1 && section[1].Length > 0) lines.Add("-- " + section[1] + " --");
-            lines.AddRange(items.Where(i => i != null).Select(i => Describe(i!, fields)).Where(l => l.Length > 0));
+            lines.AddRange(items.Select(i => Describe(i, fields)).Where(l => l.Length > 0));
         }
         return Pdf(lines, trueTypeFont);
     }

@@ -66,6 +66,10 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.InvokeAsync(() => page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
             .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs()));
 
+    /// <summary>Closes the options dialog, whose visibility the pages share, so it does not reach the next test.</summary>
+    static Task CloseOptions(IRenderedComponent<PosPageMin> page) =>
+        page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs()));
+
     string Receipt()
     {
         var file = Directory.GetFiles(jobs, "*.pdf").OrderBy(f => f).Last();
@@ -95,7 +99,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         await Click(page, "OPTIONS");
         await Click(page, "Print Invoice");
         page.WaitForAssertion(() => Assert.Contains("REPRINT", Receipt()), Wait);
-        await page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs())); // options closed again
+        await CloseOptions(page);
 
         Get<PrintingService>().PrinterSettings = null!; // as in another tab of this device
         SetOnline(false);
@@ -115,7 +119,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
         page.WaitForAssertion(() => Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")), Wait);
         Assert.False(page.Instance.ShowPrinterDialogBox);
-        await page.InvokeAsync(() => page.Find(".e-dialog:has(.option-type) [title=Close]").ClickAsync(new MouseEventArgs()));
+        await CloseOptions(page);
     }
 
     [Fact]
