@@ -20,7 +20,7 @@ namespace PointOfSale.Client.Pages
 	/// </summary>
 	[Layout(typeof(Shared.EmptyLayout))]
 	[Route("/Login")]
-	public class Login : ComponentBase
+	public class Login : ComponentBase, IDisposable
 	{
 
 		#region Injections
@@ -185,6 +185,8 @@ namespace PointOfSale.Client.Pages
 
 			StateHasChanged();
 		}
+
+		public void Dispose() => _ConnectivityHelper.OnConnect -= Refresh;
 
 		/// <summary>
 		/// Editing happens on TempDeviceInfo so that Cancel in the configuration dialog leaves
@@ -700,7 +702,7 @@ namespace PointOfSale.Client.Pages
 			builder.OpenElement(100, "div");
 			builder.AddAttribute(101, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CheckNameChangepermission));
 			builder.AddAttribute(102, "class", "d-flex justify-content-center Machine");
-			builder.AddMarkupContent(104, "<i class=\"fa-solid fa-gear\" style=\"padding: 0 8px; var(--sn-primary)\"></i>");
+			builder.AddMarkupContent(104, "<i class=\"fa-solid fa-gear\" style=\"padding: 0 8px; color: var(--sn-primary)\"></i>");
 			builder.AddContent(105, DictionaryService.ChosenDictionary.GetValueOrDefault("Configure"));
 			builder.CloseElement();
 			builder.CloseElement();

@@ -5,6 +5,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using PointOfSale.Client.Authentication;
+using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using Login = PointOfSale.Client.Pages.Login;
 
@@ -135,6 +136,17 @@ public class LoginTests : OnlineTerminal
         var shiftUser = Store.ShiftUsers.Single(s => s.UserId == 2);
         Assert.Equal(("POS-02", TokenClaims()["shiftUserId"]), (shiftUser.MachineName, shiftUser.Id.ToString()));
         Assert.Equal(50m, shiftUser.OpeningBalance); // the profile's denominations: 3 x 10 + 1 x 20
+    }
+
+    [Fact]
+    public async Task EachVisitToTheLoginPageLeavesOneConnectivityHandler()
+    {
+        RenderLogin();
+        await DisposeComponentsAsync();
+
+        RenderLogin();
+
+        Assert.Single(Get<ConnectivityHelper>().OnConnect!.GetInvocationList());
     }
 
     [Fact]
