@@ -127,7 +127,15 @@ namespace PointOfSale.Client.Pages
 
             }
             catch (Exception)
-            { }
+            {
+                // No pending pro-forma is refused too and the page opens empty; a session or
+                // permission check that fails sends the user home like a failed check.
+                if (!Perms.ContainsKey("Pro Forma Page"))
+                {
+                    NavigationManager.NavigateTo("/", false ,false);
+                    return;
+                }
+            }
             Currencies = await PosProfileService.GetCurrencies();
             posProfile = await PosProfileService.GetProfile();
             CompanyInfo = await CompanyService.GetCompanyInfo();
@@ -353,7 +361,17 @@ namespace PointOfSale.Client.Pages
                 // invoice is then replaced with an empty one, so only the service's result matters
                 // afterwards.
                 PosInvoice.StatusId = 4;
-                var updatedInvoice = await PosInvoiceService.CancelInvoice(PosInvoice, userAuth);
+                InvoiceHeaderViewModel updatedInvoice;
+                try
+                {
+                    updatedInvoice = await PosInvoiceService.CancelInvoice(PosInvoice, userAuth);
+                }
+                catch
+                {
+                    // Not cancelled: the invoice stays open.
+                    PosInvoice.StatusId = 7;
+                    throw;
+                }
                 PosInvoice.Barcode = updatedInvoice.Barcode;
                 PosInvoice = new InvoiceHeaderViewModel();
                 ShowCustomerDetailsDialog = false;
@@ -464,9 +482,9 @@ namespace PointOfSale.Client.Pages
                 }
                 StateHasChanged();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                CustomerDetailsError = DictionaryService.ChosenDictionary["Name, Phone, And Countries Fields Are Required!"];
+                CustomerDetailsError = ex.Message;
                 StateHasChanged();
             }
         }
@@ -539,7 +557,17 @@ namespace PointOfSale.Client.Pages
             ShowSpinnerDialogBox = true;
             // Printing happens after the invoice is already recorded as issued. A failed print
             // only raises the printer-offline dialog and does not undo the issue.
-            var printed = await PrintPerformaInvoice(PosInvoice);
+            bool printed;
+            try
+            {
+                printed = await PrintPerformaInvoice(PosInvoice);
+            }
+            catch (Exception ex)
+            {
+                // Thrown out of this async void it would end the circuit.
+                Console.WriteLine(ex.Message);
+                printed = false;
+            }
             ShowSpinnerDialogBox = false;
             if (!printed)
             {
@@ -1203,9 +1231,7 @@ namespace PointOfSale.Client.Pages
                         builder2.AddAttribute(315, "style", "text-align: left;");
                         builder2.AddAttribute(316, CssScope);
                         builder2.AddMarkupContent(317, "\n\t\t\t\t\t\t\t\t\t\tSelected Delivery Slot: ");
-                        // The slot shown is the one in the form, not one read from the delivery
-                        // record.
-                        builder2.AddContent(318, NewDeliveryLine.DeliveryDateTime);
+                        builder2.AddContent(318, delivery.DeliveryDateTime);
                         builder2.CloseElement();
                         if (LinesHaveDicounts)
                         {

@@ -125,6 +125,19 @@ public class ProFormaPageTests : OnlineTerminal
     }
 
     [Fact]
+    public async Task APageWhoseSessionCheckFailsSendsTheUserHome()
+    {
+        await LogInOnlineAsync();
+        await Get<PosUserShiftService>().StartUserSession();
+        await Get<Blazored.SessionStorage.ISessionStorageService>().SetItemAsync("token", "expired"); // the server no longer takes it
+        Get<NavigationManager>().NavigateTo("/ProFormaPage");
+
+        var page = Render<ProFormaPage>();
+
+        page.WaitForAssertion(() => Assert.Equal("http://localhost/", Get<NavigationManager>().Uri), Wait);
+    }
+
+    [Fact]
     public async Task AnInvalidPhoneStopsStepOneWithItsMessage()
     {
         var page = await StepOneAsync("0100 123");
