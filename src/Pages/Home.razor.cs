@@ -306,6 +306,7 @@ public partial class Home : ComponentBase, IDisposable
             Console.WriteLine("---------------------------------");
             Console.WriteLine("Error Starting Session");
             Console.WriteLine("---------------------------------");
+            SetError(ex.Message);
         }
     }
 
@@ -314,7 +315,7 @@ public partial class Home : ComponentBase, IDisposable
         string machine = await localStorageService.GetItemAsync<string>("Machine");
         DeviceInfo = machine;
 
-        string deviceInfoUpper = DeviceInfo.ToUpperInvariant();
+        string? deviceInfoUpper = DeviceInfo?.ToUpperInvariant();
         // Returns are allowed when policy 16 is active or the stored machine name matches a
         // customer service device, compared without regard to case.
         if (posProfile.PosProfilePolicies.FirstOrDefault(policy => policy.PolicyId == 16 && policy.IsActive) == null &&
@@ -325,16 +326,30 @@ public partial class Home : ComponentBase, IDisposable
             return;
         }
 
-        await posShiftService!.StartUserSession();
-        NavManager!.NavigateTo("ReplacementPage", false);
+        try
+        {
+            await posShiftService!.StartUserSession();
+            NavManager!.NavigateTo("ReplacementPage", false);
+        }
+        catch (Exception ex)
+        {
+            SetError(ex.Message);
+        }
     }
 
     public async Task StartAProFormaSession()
     {
         if (await _ConnectivityHelper.IsOnline())
         {
-            await posShiftService!.StartUserSession();
-            NavManager!.NavigateTo("ProFormaPage", false);
+            try
+            {
+                await posShiftService!.StartUserSession();
+                NavManager!.NavigateTo("ProFormaPage", false);
+            }
+            catch (Exception ex)
+            {
+                SetError(ex.Message);
+            }
         }
         else
         {

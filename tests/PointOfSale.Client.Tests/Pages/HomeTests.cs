@@ -151,6 +151,37 @@ public class HomeTests : OnlineTerminal
     }
 
     [Fact]
+    public async Task TheReturnCardOnADeviceWithNoStoredNameSaysItIsNotAuthorized()
+    {
+        Store.Profile.PosProfilePolicies.Single(p => p.PolicyId == 16).IsActive = false;
+        var page = await LogInAndRenderHome();
+        await Get<Blazored.LocalStorage.ILocalStorageService>().RemoveItemAsync("Machine");
+        page.WaitForAssertion(() => Assert.Contains("Return", CardTitles(page)), TimeSpan.FromSeconds(10)); // online
+
+        await ClickCard(page, "Return");
+
+        Assert.Contains("The device is not authorized to access returns", page.Find(".e-dialog").TextContent);
+        Assert.Equal("http://localhost/", Navigation.Uri);
+    }
+
+    [Fact]
+    public async Task TheReturnAndProformaCardsShowTheServersRefusalToStartASession()
+    {
+        var page = await LogInAndRenderHome();
+        page.WaitForAssertion(() => Assert.Contains("Return", CardTitles(page)), TimeSpan.FromSeconds(10)); // online
+        Store.ShiftUsers.Single(s => s.Id == 1).StatusId = (byte)PointOfSale.Client.Enums.StatusEnum.ReconsilationRequiredBalanced; // closed elsewhere
+
+        foreach (var card in new[] { "Return", "Proforma" })
+        {
+            await ClickCard(page, card);
+
+            Assert.Contains("User has no shifts!", page.Find(".e-dialog").TextContent);
+            Assert.Equal("http://localhost/", Navigation.Uri);
+            await page.Find(".e-dialog .e-dlg-closeicon-btn").ClickAsync(new());
+        }
+    }
+
+    [Fact]
     public async Task SignOutRemovesTheTokenAndGoesBackToLogin()
     {
         var page = await LogInAndRenderHome();
