@@ -126,15 +126,17 @@ namespace PointOfSale.Client.Helpers
                     List<MachineView> Machines = await httpClientHelper.Get<List<MachineView>>("api/Machines/GetAllMachines");
                     List<MachineView> Exisit_Machines = await dbContext.Machines.ToListAsync();
 
-                    // The old machines are removed before the download is checked. A null result
-                    // makes Any() throw, so the table is left empty and the error is only logged.
-                    dbContext.Machines.RemoveRange(Exisit_Machines);
-                    await dbContext.SaveChangesAsync();
-
-                    if (Machines.Any())
+                    // Only a downloaded list replaces the old machines; a null result keeps them.
+                    if (Machines != null)
                     {
-                        await dbContext.Machines.AddRangeAsync(Machines);
+                        dbContext.Machines.RemoveRange(Exisit_Machines);
                         await dbContext.SaveChangesAsync();
+
+                        if (Machines.Any())
+                        {
+                            await dbContext.Machines.AddRangeAsync(Machines);
+                            await dbContext.SaveChangesAsync();
+                        }
                     }
 
                 }
@@ -239,9 +241,12 @@ namespace PointOfSale.Client.Helpers
                 await using var dbContext = await _POSDbContext.CreateDbContextAsync();
 
                 var response = await httpClientHelper.Get<IEnumerable<PaymentType>>("api/PosProfile/PaymentTypes");
-                // The table is cleared before the response is checked. An empty or null list
-                // leaves no payment types.
-                await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosPaymentTypes");
+                // Only a non-null response replaces the payment types. An empty list still clears
+                // them.
+                if (response != null)
+                {
+                    await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosPaymentTypes");
+                }
 
                 if (!response.IsNullOrEmpty())
                 {
@@ -263,14 +268,15 @@ namespace PointOfSale.Client.Helpers
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<Currency>>("api/PosCurrency");
 
-                // Denominations are deleted before currencies so rows pointing at a currency are
-                // gone before their parent is.
-                await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosCurrencyDenominations");
-                await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosCurrencies");
-                await dbContext.SaveChangesAsync();
-
+                // Only a downloaded list replaces the currencies; a null or empty one keeps them.
                 if (!response.IsNullOrEmpty())
                 {
+                    // Denominations are deleted before currencies so rows pointing at a currency are
+                    // gone before their parent is.
+                    await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosCurrencyDenominations");
+                    await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM PosCurrencies");
+                    await dbContext.SaveChangesAsync();
+
                     await dbContext.PosCurrencies.AddRangeAsync(response);
                     await dbContext.SaveChangesAsync();
                 }
@@ -384,13 +390,15 @@ namespace PointOfSale.Client.Helpers
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<UserSessionView>>("api/Shifts/ShiftSessions");
 
-                // A null response makes ToList throw after the DELETE has run, so no sessions stay
-                // stored.
-                await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM UserSessions");
-                // Sessions that come from the server are marked as not started offline.
-                response.ToList().ForEach(item => item.StartedOffline = false);
-                await dbContext.UserSessions.AddRangeAsync(response);
-                await dbContext.SaveChangesAsync();
+                // Only a non-null response replaces the stored sessions.
+                if (response != null)
+                {
+                    await dbContext.Database.ExecuteSqlRawAsync("DELETE FROM UserSessions");
+                    // Sessions that come from the server are marked as not started offline.
+                    response.ToList().ForEach(item => item.StartedOffline = false);
+                    await dbContext.UserSessions.AddRangeAsync(response);
+                    await dbContext.SaveChangesAsync();
+                }
             }
             catch (Exception ex)
             {
@@ -411,6 +419,9 @@ namespace PointOfSale.Client.Helpers
                 {
                     var Customers = await httpClientHelper.Get<IEnumerable<PosCustomerView>>("api/PosCustomer/Customers");
                     var InvoicesReceived = await httpClientHelper.Get<IEnumerable<InvoiceHeaderViewModel>>($"api/PosInvoices/GetAllInvoices/{shiftUserId}");
+                    // A null download fails like an error, before anything is cleared.
+                    if (Customers == null || InvoicesReceived == null)
+                        throw new Exception("Customers or invoices could not be downloaded");
 
                     // Customers, invoice children and invoices are all removed and then saved in
                     // one call, so the clear either happens in full or not at all.
