@@ -66,14 +66,14 @@ namespace PointOfSale.Client.Helpers
             _hubConnecation.HandshakeTimeout = TimeSpan.FromSeconds(15);
             _hubConnecation.KeepAliveInterval = TimeSpan.FromSeconds(15);
 
-            // Order matters here: LogoutPing invokes through the hub, so it must run before
-            // DisconnectConnection stops and disposes it. Failures in EndUserSession are swallowed
-            // so that the local logout still runs. The forced reload comes last, once the token is gone.
+            // Order matters here: LogoutPing invokes through the hub and EndUserSession runs only
+            // while it is connected, so both must run before DisconnectConnection stops and disposes
+            // it. Failures in EndUserSession are swallowed so that the local logout still runs. The
+            // forced reload comes last, once the token is gone.
             _hubConnecation.On("InitiateLogout", async () =>
             {
                 Console.WriteLine("Received Logout message from API - InitiateLogout");
                 await LogoutPing();
-                await DisconnectConnection();
                 try
                 {
                     await EndUserSession();
@@ -81,6 +81,7 @@ namespace PointOfSale.Client.Helpers
                 catch (Exception)
                 {
                 }
+                await DisconnectConnection();
                 await _LogoutService.Logout();
                 navigationManager.NavigateTo("/", forceLoad: true);
             });
@@ -199,11 +200,12 @@ namespace PointOfSale.Client.Helpers
                 {
                     var response = await httpClientHelper.Update<UserSessionView>("api/Shifts/EndSession");
 
-                    // Changes are saved only when a local session row matches the server's user,
-                    // shift and shift-user ids.
+                    // The open local session row that matches the server's user, shift and
+                    // shift-user ids takes the server's end date.
                     if (response != null && await dbContext.UserSessions
-                           .Where(v => v.UserId == response.UserId && v.ShiftId == response.ShiftId && v.ShiftUserId == response.ShiftUserId).FirstOrDefaultAsync() != null)
+                           .Where(v => v.UserId == response.UserId && v.ShiftId == response.ShiftId && v.ShiftUserId == response.ShiftUserId && v.EndDate == null).FirstOrDefaultAsync() is UserSessionView session)
                     {
+                        session.EndDate = response.EndDate;
                         await dbContext.SaveChangesAsync();
                     }
                     return response ?? new UserSessionView();

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using RemoteLogoutHub = server::PosServer.RemoteLogoutHub;
 
@@ -44,5 +45,18 @@ public class SignalrConnectionHelperTests : OnlineTerminal
             await using var db = await Db();
             return (await db.PosProducts.SingleOrDefaultAsync(p => p.Id == 1))?.Price == 3.75m; // absent while the list is replaced
         });
+    }
+
+    [Fact]
+    public async Task EndUserSessionEndsTheLocalCopyOfTheSessionTheServerEnded()
+    {
+        await LogInOnlineAsync();
+        await Get<PosUserShiftService>().StartUserSession();
+
+        await Get<SignalrConnectionHelper>().EndUserSession();
+
+        var ended = Assert.Single(Store.Sessions);
+        await using var db = await Db();
+        Assert.Equal(ended.EndDate, (await db.UserSessions.SingleAsync(s => s.Id == ended.Id)).EndDate);
     }
 }
