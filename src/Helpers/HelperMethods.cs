@@ -228,8 +228,8 @@ namespace PointOfSale.Client.Helpers
             {
                 if (!string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    queryParams.Add($"UserName={userAuth.Username}");
-                    queryParams.Add($"Password={userAuth.Password}");
+                    queryParams.Add($"UserName={Uri.EscapeDataString(userAuth.Username)}");
+                    queryParams.Add($"Password={Uri.EscapeDataString(userAuth.Password)}");
                 }
             }
 

@@ -54,12 +54,10 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
-                // Like subdomain, langcode is set only the first time; switching language
-                // afterwards keeps sending the first value.
-                if (!HttpClient.DefaultRequestHeaders.Contains("langcode"))
-                {
-                    HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                }
+                // Like the token, langcode is replaced on every call, so a language switch
+                // reaches the next request.
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
                 var response = await HttpClient.GetAsync(Route);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -119,10 +117,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
-                if (!HttpClient.DefaultRequestHeaders.Contains("langcode"))
-                {
-                    HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
 
                 var response = await HttpClient.GetAsync(Route);
                 if (!response.IsSuccessStatusCode)
@@ -180,10 +176,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
-                if (!HttpClient.DefaultRequestHeaders.Contains("langcode"))
-                {
-                    HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
                 var response = await HttpClient.PostAsJsonAsync(Route, requestDto);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -236,10 +230,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
-                if (!HttpClient.DefaultRequestHeaders.Contains("langcode"))
-                {
-                    HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
                 // Sent as a JSON string literal with a JSON content type.
                 var response = await HttpClient.PostAsJsonAsync(Route, "");
                 if (!response.IsSuccessStatusCode)
@@ -257,8 +249,7 @@ namespace PointOfSale.Client.Helpers
 
 
         /// <summary>
-        /// Sends DELETE; only subdomain and token are set here, so langcode is present only if an
-        /// earlier call already added it.
+        /// Sends DELETE with the same subdomain, token and langcode headers as Get.
         /// </summary>
         public async Task<ResultDto> Delete<ResultDto>(string Route)
         {
@@ -280,6 +271,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
                 // A DELETE carries no request body.
                 var response = await HttpClient.DeleteAsync(Route);
                 if (!response.IsSuccessStatusCode)
@@ -295,7 +288,7 @@ namespace PointOfSale.Client.Helpers
             }
         }
         /// <summary>
-        /// PUTs requestDto as JSON; like Delete, it does not set langcode itself.
+        /// PUTs requestDto as JSON, with the same headers as Get.
         /// </summary>
         public async Task<ResultDto> Update<ResultDto, RequestDto>(string Route, RequestDto requestDto)
         {
@@ -317,6 +310,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
                 var response = await HttpClient.PutAsJsonAsync(Route, requestDto);
                 if (!response.IsSuccessStatusCode)
                 {
@@ -354,6 +349,8 @@ namespace PointOfSale.Client.Helpers
                 {
                     HttpClient.DefaultRequestHeaders.Add("token", token);
                 }
+                HttpClient.DefaultRequestHeaders.Remove("langcode");
+                HttpClient.DefaultRequestHeaders.Add("langcode", langCode);
 				// A null content sends the PUT with no body at all.
 				var response = await HttpClient.PutAsync(Route, null);
                 if (!response.IsSuccessStatusCode)

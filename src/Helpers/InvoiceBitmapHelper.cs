@@ -204,7 +204,7 @@ namespace PointOfSale.Client.Helpers
                 { "root3", InvoiceHeader.InvoiceDetails.ToList() },
                 { "root4", CompanyInfo },
                 { "root5", summarySetting },
-                { "root6", InvoiceHeader.InvoicePayments.ToList() },
+                { "root6", InvoiceHeader.InvoicePayments?.ToList() ?? new List<InvoicePaymentView>() },
                 { "root7", this.CalculatePaymentSummary(InvoiceHeader) },
                 { "root8", CalculateTaxDetails(InvoiceHeader) },
                 { "root9", footerSetting },
@@ -370,7 +370,7 @@ namespace PointOfSale.Client.Helpers
                 PrintDelivery = profile.EnableDelivery,
                 PrintLoyaltyProgram = profile.PosProfilePolicies.Any(p => p.PolicyId == 31 && p.IsActive),
                 IsRePrint = invoiceHeader.IsRePrint,
-                TotalDiscount = invoiceHeader.InvoiceDetails.Any(item => item.DiscountAmount.HasValue && item.DiscountAmount.Value > 0) ? (double)invoiceHeader.InvoiceDetails.Sum(item => item.DiscountAmount.GetValueOrDefault()) : 0
+                TotalDiscount = invoiceHeader.InvoiceDetails.Any(item => item.DiscountAmount.HasValue && item.DiscountAmount.Value > 0) ? (double)invoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).Sum(item => item.DiscountAmount.GetValueOrDefault()) : 0
             };
         }
 

@@ -3,6 +3,8 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using PointOfSale.Client.Components;
+using PointOfSale.Client.Helpers;
+using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using Home = PointOfSale.Client.Pages.Home;
 
@@ -190,5 +192,21 @@ public class HomeTests : OnlineTerminal
 
         Assert.Contains(JSInterop.Invocations["sessionStorage.removeItem"], i => (string?)i.Arguments[0] == "token");
         Assert.Equal("http://localhost/Login", Navigation.Uri);
+    }
+
+    [Fact]
+    public async Task AfterTheLanguageSwitchTheNextRequestsAskForTheNewLanguage()
+    {
+        var page = await LogInAndRenderHome(); // the login asked in English
+        var http = Get<HttpClientHelper>();
+        string LangCode() => http.HttpClient.DefaultRequestHeaders.GetValues("langcode").Single();
+
+        await page.Find(".language-button").ClickAsync(new());
+        await http.Get<bool>("api/Shifts/CheckSession");
+        Assert.Equal("ar", LangCode());
+
+        await page.Find(".language-button").ClickAsync(new());
+        await Get<PosUserShiftService>().StartUserSession(); // a PUT
+        Assert.Equal("en", LangCode());
     }
 }

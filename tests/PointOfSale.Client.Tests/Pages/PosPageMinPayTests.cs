@@ -229,6 +229,40 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         Assert.Equal((note.InvoiceGuid, 3m, 2.5m), (payment.ReturnInvoiceBarcode, payment.Amount, payment.ExtraAmount));
     }
 
+    [Fact]
+    public async Task ACreditNoteWithoutAPaymentListPrintsItsReceipt()
+    {
+        var page = await OpenPage();
+        var note = await Get<PosShiftInvoiceService>().CreateReplacement(new InvoiceHeaderViewModel { InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", ProductDescription = "Rice 1 kg", Price = 2.5m, Quantity = "1", Amount = 2.5m, Tax = 0.25m, TaxPercentage = 10 } } });
+        note.InvoicePayments = null;
+
+        Assert.True(await page.InvokeAsync(() => page.Instance.PrintReplacementReceipt(note)));
+        Assert.Contains("CREDIT NOTE", Receipt());
+    }
+
+    [Fact]
+    public async Task WithVoidedLinesPrintedTheReceiptsTotalDiscountLeavesThemOut()
+    {
+        Store.Profile.PosProfilePolicies.Add(new() { Id = 98, PolicyId = 13, IsActive = true }); // voided lines printed
+        var page = await OpenPage();
+        await using (var db = await Db()) // an invoice design that prints the total discount
+        {
+            db.PosInvoiceTemplates.Add(new() { ReportName = "POSInvoice.en.txt", PdfData = "TAX INVOICE\nroot2|Discount|TotalDiscount"u8.ToArray() });
+            await db.SaveChangesAsync();
+        }
+        var invoice = new InvoiceHeaderViewModel
+        {
+            InvoiceDetails =
+            {
+                new() { ProductDescription = "Rice 1 kg", Price = 2.5m, Quantity = "1", DiscountAmount = 0.25m, Amount = 2.25m, Tax = 0.225m, TaxPercentage = 10 },
+                new() { ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "1", DiscountAmount = 0.03m, Amount = 0.27m, IsVoided = true },
+            },
+        };
+
+        Assert.True(await page.InvokeAsync(() => page.Instance.Print(invoice)));
+        Assert.Contains("-- Discount -- 0.25", Receipt());
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

@@ -271,4 +271,24 @@ public class PosPageMinTests : OnlineTerminal
         Assert.Equal(online, (offline.GrandTotal, offline.TaxAmount, offline.TaxInclusiveDiscountAmt));
         Assert.Equal((3.285m, 0.225m, 0.365m), online);
     }
+
+    [Fact]
+    public async Task ADiscountApprovedByAUserWhosePasswordHasAnAmpersandIsSaved()
+    {
+        Store.Seed.Roles.Single(r => r.Name == "Supervisor").Permissions.Remove("Discount");
+        Store.Seed.Roles.Single(r => r.Name == "Cashier").Permissions.Add("Discount");
+        Store.Users.Single(u => u.Id == 2).Password = "2&2";
+        var page = await OpenAsync();
+        await ScanAsync(page, "6001000000011", 1);
+
+        await Button(page, ".pos-button", "DISCOUNT").ClickAsync(new());
+        page.Find(".e-dialog input[placeholder=ID]").Input("2");
+        page.Find(".e-dialog input[placeholder=Password]").Input("2&2");
+        await page.FindAll(".e-dialog button").Single(b => b.TextContent.Contains("Submit")).ClickAsync(new());
+        await page.FindAll("#Discount button.md-button")[1].ClickAsync(new()); // by percentage
+        await page.Find("#Discount .discount-input").ClickAsync(new());
+        await DiscountAsync(page, "1", "0");
+
+        page.WaitForAssertion(() => Assert.Equal(0.25m, Assert.Single(Invoice.InvoiceDetails).DiscountAmount), Wait);
+    }
 }
