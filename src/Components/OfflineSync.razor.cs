@@ -19,7 +19,7 @@ namespace PointOfSale.Client.Components
     /// Modal shown while offline sales are waiting. It either uploads them and signs the user back
     /// in, or signs out.
     /// </summary>
-    public class OfflineSync : ComponentBase
+    public class OfflineSync : ComponentBase, IDisposable
     {
         [Inject]
         public SyncController _SyncController { get; set; } = default!;
@@ -191,10 +191,9 @@ namespace PointOfSale.Client.Components
         }
 
         /// <summary>
-        /// This runs in order: upload, then switch to login mode, then try a silent re-login using
-        /// the stored password for the user id in the claims. If the silent login fails, the auth
-        /// dialog is opened for a manual login. The exception is rethrown so the user still sees
-        /// the failure toast.
+        /// This runs in order: upload, then switch to login mode, then open the auth dialog, where
+        /// the user signs in again with their password; no stored password is read for this. A
+        /// successful sign-in there comes back through the lock button's OnClick into ReLogin.
         /// </summary>
         public async Task SyncData()
         {
@@ -202,27 +201,11 @@ namespace PointOfSale.Client.Components
             {
                 ShowSpinnerDialogBox = true;
                 await _SyncController.SyncOfflineData();
-                // Set before the silent re-login, so a failed attempt leaves the dialog on the
-                // Login/Sign Out buttons rather than SYNC.
+                // Set once the upload is done, so the dialog moves to the Login/Sign Out buttons
+                // rather than SYNC.
                 NeedToLogin = true;
                 ShowSpinnerDialogBox = false;
-                try
-                {
-                    var DeviceInfo = await _HelperMethods.GetDeviceInfo();
-                    var shiftIdAndUserId = await _HelperMethods.GetShiftIdAndUserIdFromClaimsAsync();
-                    var UserID = shiftIdAndUserId.Item2.ToString();
-                    var Password = await _HelperMethods.GetPassword(UserID);
-                    // ByPassSessionValidation lets the same user take the shift back after a sync
-                    // without being blocked by their existing session.
-                    userAuth _userAuth = new userAuth { Username = UserID, Id = UserID, DeviceInfo = DeviceInfo, Password = Password, ByPassSessionValidation = true };
-                    await _authService.ReLogin(_userAuth);
-                    await this.ReLogin();
-                }
-                catch (Exception)
-                {
-                    ReloginButton?.OpenAuthDialog();
-                    throw;
-                }
+                ReloginButton?.OpenAuthDialog();
                 Console.WriteLine("Syncing data: Successful");
             }
             catch (Exception e)
@@ -255,8 +238,9 @@ namespace PointOfSale.Client.Components
         }
 
         /// <summary>
-        /// Local data is updated and the server is pinged before the session is torn down. Any
-        /// failure still ends in a success toast and navigation to the login page.
+        /// Local data is updated and the server is pinged before the session is torn down. A
+        /// failure shows its error and leaves the dialog open; only a completed sign-out shows the
+        /// success toast and goes to the login page.
         /// </summary>
         public async Task HandleLogout()
         {
@@ -271,6 +255,7 @@ namespace PointOfSale.Client.Components
             catch (Exception ex)
             {
                 _toastService.ShowError(ex.Message);
+                return;
             }
 
             _toastService.ShowSuccess(DictionaryService.ChosenDictionary.GetValueOrDefault("Logout Successful!"));
@@ -294,6 +279,11 @@ namespace PointOfSale.Client.Components
             }
             StateHasChanged();
 
+        }
+
+        public void Dispose()
+        {
+            _ConnectivityHelper.OnConnect -= Refresh;
         }
     }
 }

@@ -1,6 +1,9 @@
 extern alias server;
+using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using PointOfSale.Client.Components;
+using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 
 using PointOfSale.Shared.ViewModels;
@@ -35,5 +38,22 @@ public class SyncControllerTests : OnlineTerminal
         Assert.Equal((shiftUser.ShiftId, shiftUser.Id), (stored.ShiftId, stored.ShiftUserId));
         var session = Assert.Single(Store.Sessions);
         Assert.Equal((true, shiftUser.Id), (session.StartedOffline, session.ShiftUserId));
+    }
+
+    [Fact]
+    public async Task AfterTheUploadTheSyncDialogAsksForThePasswordToSignBackIn()
+    {
+        await LogInOnlineAsync();
+        await Get<HelperMethods>().AddSyncLog();
+        var dialog = Render<OfflineSync>();
+
+        await dialog.FindAll(".e-dialog button").Single(b => b.TextContent.Contains("SYNC")).ClickAsync(new());
+
+        dialog.WaitForAssertion(() => Assert.Contains("Re-Login to continue Shift", dialog.Markup), TimeSpan.FromSeconds(5));
+        Assert.All(await Get<HelperMethods>().GetAllSyncLogs(), log => Assert.True(log.IsSynced));
+        dialog.Find("input[placeholder='User ID']").Input("1");
+        dialog.Find("input[type=password]").Input("1111");
+        await dialog.FindAll(".e-dialog button").Single(b => b.TextContent.Contains("Submit")).ClickAsync(new());
+        dialog.WaitForAssertion(() => Assert.Empty(dialog.FindAll(".e-dialog")), TimeSpan.FromSeconds(10));
     }
 }
