@@ -1,6 +1,7 @@
 #pragma warning disable
 
 using PointOfSale.Shared.ViewModels.POS;
+using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using PointOfSale.Client.Helpers;
@@ -105,6 +106,9 @@ namespace PointOfSale.Client.Components
 
 		[Inject]
 		public CompanyService? companyService { get; set; }
+
+		[Inject]
+		public IToastService? toastService { get; set; }
 
 		public bool PopulateActualValue { get; set; } = true;
 
@@ -229,7 +233,8 @@ namespace PointOfSale.Client.Components
 
 			catch (Exception ex)
 			{
-				// Errors are swallowed. IsRender is only set after a full load.
+				// The error is shown to the user. IsRender is only set after a full load.
+				toastService?.ShowError(ex.Message);
 			}
 		}
 
@@ -304,8 +309,8 @@ namespace PointOfSale.Client.Components
 
 		public async Task FundsSave()
 		{
-			// If the data is not saved yet, save it first
-			if (!SavedStatus)
+			// If the data is not saved yet, or was changed since, save it first
+			if (!SavedStatus || ChangeOccured)
 			{
 				await ConfirmSave();
 			}

@@ -92,4 +92,22 @@ public class ShiftCloseTests : OnlineTerminal
         Assert.Equal((20d, 18d, -2d), rows.Where(r => r.PaymentTypeId == 2).Select(r => (r.BookValue, r.ActualValue, r.GainLoss)).Single());
         Assert.Contains("Cash Handover Fields Saved", page.Markup);
     }
+
+    [Fact]
+    public async Task SaveAndCloseSavesAChangeMadeAfterAnEarlierSave()
+    {
+        Sell(2);
+        await LogInOnlineAsync();
+        var page = Render<PosConcilReportUser>(p => p.Add(c => c.Id, 1).Add(c => c.ShiftId, 1).Add(c => c.ShiftUserId, 1).Add(c => c.ShiftUser, _ => { }));
+        page.WaitForAssertion(() => Assert.Contains("Total Difference", page.Markup), TimeSpan.FromSeconds(5)); // loaded
+        var card = () => page.FindAll("tbody tr").Single(r => r.TextContent.Contains("Card")).QuerySelector("input:not([disabled])")!;
+        var saveAndClose = () => page.FindAll("button").Single(b => b.TextContent.Contains("Save and Close User Shift")).ClickAsync(new());
+
+        await card().ChangeAsync(new ChangeEventArgs { Value = "15" });
+        await saveAndClose();
+        await card().ChangeAsync(new ChangeEventArgs { Value = "18" }); // the report stays open beside the page
+        await saveAndClose();
+
+        Assert.Equal(18d, Store.Reconciliations.Single().Header.UserReconciliations.Single(r => r.PaymentTypeId == 2).ActualValue);
+    }
 }
