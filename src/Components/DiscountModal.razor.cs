@@ -258,7 +258,8 @@ namespace PointOfSale.Client.Components
 
         /// <summary>
         /// Turns the amount into a percent of the current ceiling. For example, 25 against a
-        /// ceiling of 200 gives 12.5. A zero ceiling gives 0 so there is no division by zero.
+        /// ceiling of 200 gives 12.5. A zero ceiling gives 0 so there is no division by zero. The
+        /// discount is also marked as amount-based.
         /// </summary>
         public void FindPercentageFromAmount()
         {
@@ -267,6 +268,7 @@ namespace PointOfSale.Client.Components
 
             InvoiceDiscount.Percent = MaxAmount == 0 ? 0 : (InvoiceDiscount.Amount / MaxAmount) * 100;
             InvoiceDiscount.PercentInString = InvoiceDiscount.Percent.ToString();
+            InvoiceDiscount.ByPercent = false;
         }
 
         /// <summary>

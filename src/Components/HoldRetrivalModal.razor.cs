@@ -67,7 +67,7 @@ public class HoldRetrivalModal : ComponentBase
             }
 
             //Send back the Hold Invoice with its info
-            InvoiceChosen.InvokeAsync(result);
+            await InvoiceChosen.InvokeAsync(result);
 
             //Close the retrieval modal
             CloseDialog();

@@ -137,9 +137,9 @@ namespace PointOfSale.Client.Components
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Please enter a barcode or phone number"));
                 }
                 var PerformaInvoice = await posInvoiceService.CallPerformaInvoice(Barcode, UserAuth, "Get Performa Invoice");
-                // The invoice is passed on without awaiting the parent's handler, and the dialog
-                // closes immediately after.
-                _ = InvoiceChosen.InvokeAsync(PerformaInvoice);
+                // The parent's handler is awaited, so its failure reaches SetError below and the
+                // dialog then stays open.
+                await InvoiceChosen.InvokeAsync(PerformaInvoice);
                 CloseDialog();
             }
             catch (Exception e)

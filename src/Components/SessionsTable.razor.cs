@@ -1,3 +1,4 @@
+using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using PointOfSale.Client.Services;
@@ -67,6 +68,9 @@ namespace PointOfSale.Client.Components
 
         [Inject]
         public DictionaryService DictionaryService { get; set; }
+
+        [Inject]
+        public IToastService toastService { get; set; }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -210,9 +214,10 @@ namespace PointOfSale.Client.Components
             }
             catch (Exception e)
             {
-                // Any failure in the loading steps is only logged; RenderSessions stays false and
-                // the total keeps its last value, zero at first.
+                // Any failure in the loading steps is logged and shown; RenderSessions stays false
+                // and the total keeps its last value, zero at first.
                 Console.WriteLine(e);
+                toastService.ShowError(e.Message);
             }
         }
 
