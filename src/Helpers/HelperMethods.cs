@@ -14,6 +14,7 @@ using PointOfSale.ViewModels;
 using SqliteWasmHelper;
 using System.Data;
 using System.Security.Claims;
+using System.Security.Cryptography;
 
 namespace PointOfSale.Client.Helpers
 {
@@ -151,7 +152,7 @@ namespace PointOfSale.Client.Helpers
                 throw new Exception("You must login at least Once Online to be able to work Offline Mode");
             }
 
-            if (password == dbPassword.PasswordHash)
+            if (HashPassword(password, dbPassword.PasswordHash) == dbPassword.PasswordHash)
             {
                 return false;
             }
@@ -171,15 +172,27 @@ namespace PointOfSale.Client.Helpers
                 await dbContext.OfflinePaswords.AddAsync(new OfflinePassword
                 {
                     PosUserId = UserId,
-                    PasswordHash = password
+                    PasswordHash = HashPassword(password)
                 });
             }
             else
             {
-                passwordEntity.PasswordHash = password;
+                passwordEntity.PasswordHash = HashPassword(password);
             }
 
             await dbContext.SaveChangesAsync();
+        }
+
+        /// <summary>
+        /// The offline copy keeps only a salted PBKDF2 hash, as "salt:hash" in base64. With a stored
+        /// value its salt is reused, so the result equals it only for the same password.
+        /// </summary>
+        static string HashPassword(string password, string? stored = null)
+        {
+            var parts = stored?.Split(':');
+            var salt = parts?.Length == 2 ? Convert.FromBase64String(parts[0]) : RandomNumberGenerator.GetBytes(16);
+            var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
+            return $"{Convert.ToBase64String(salt)}:{Convert.ToBase64String(hash)}";
         }
         public async Task<string> GetPassword(string UserId)
         {

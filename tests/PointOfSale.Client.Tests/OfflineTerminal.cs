@@ -4,6 +4,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using PointOfSale.Client.Data;
+using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
@@ -70,7 +71,6 @@ public abstract class OfflineTerminal : BunitContext
         });
         db.Machines.Add(new MachineView { Id = 1, MachineName = Machine });
         db.PosUsers.Add(new PosUser { UserId = UserId, UserName = "cashier", Email = "cashier@shop.test" });
-        db.OfflinePaswords.Add(new OfflinePassword { PosUserId = UserId.ToString(), PasswordHash = Password });
         db.UserPermissins.Add(new UserPermissions { UserId = UserId, PermName = "Billing page" });
         db.Shifts.Add(new Shift { Id = ShiftId, StartingDate = ShiftStart, PosProfileId = 1 });
         db.ShiftUsers.Add(new ShiftUserView { Id = ShiftUserId, ShiftId = ShiftId, UserId = UserId, MachineId = 1, MachineName = Machine, StatusId = 2 });
@@ -78,6 +78,7 @@ public abstract class OfflineTerminal : BunitContext
             new ProductView { Id = 1, Barcode = "6221000000017", ProductName = "Tea", Price = 10m, Tax = 14m },
             new ProductView { Id = 2, Barcode = "6221000000024", ProductName = "Sugar", Price = 25m, Tax = 14m });
         await db.SaveChangesAsync();
+        await Get<HelperMethods>().SavePassword(UserId.ToString(), Password); // as an online login leaves it
     }
 
     protected override void Dispose(bool disposing)

@@ -77,6 +77,8 @@ public class LoginTests : OnlineTerminal
         await LogInOnlineAsync();
         SetOnline(false);
         var page = RenderLogin();
+        await using (var db = await Db())
+            Assert.DoesNotContain("1111", db.OfflinePaswords.Single(p => p.PosUserId == "1").PasswordHash); // no plain password kept
 
         await SubmitAsync(page, "1", "9999");
         Assert.Equal("Invalid Id or Password!", Message(page));
