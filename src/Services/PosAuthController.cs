@@ -66,7 +66,7 @@ namespace PointOfSale.Client.Services
             try
             {
                 int.TryParse(checkPermDto.Id, out var id);
-                return await _helperMethods.CheckUserPerms(checkPermDto.Claim, id);
+                return !await _helperMethods.WrongPassword(checkPermDto.Id, checkPermDto.Password ?? "") && await _helperMethods.CheckUserPerms(checkPermDto.Claim, id);
             }
             catch (Exception ex)
             {
@@ -80,7 +80,7 @@ namespace PointOfSale.Client.Services
             {
 
                 var user = await _helperMethods.ValidateUser(userAuth.Id);
-                if (user == null)
+                if (user == null || await _helperMethods.WrongPassword(userAuth.Id, userAuth.Password ?? ""))
                 {
                 throw new JsonException(false, false, "Invalid Id or Password!");
                 }
@@ -127,7 +127,7 @@ namespace PointOfSale.Client.Services
                 {
                     throw new JsonException(false, false, "Invalid user Id");
                 }
-                if (userExist == null)
+                if (userExist == null || await _helperMethods.WrongPassword(credentials.Id, credentials.Password ?? ""))
                 {
                 throw new JsonException(false, false, "Invalid Id or Password!");
                 }
@@ -427,7 +427,7 @@ namespace PointOfSale.Client.Services
             catch(Exception ex)
             {
                 WriteErrorInConsole.WriteToConsole("GetUserIfExists", "PosAuthController", ex.Message, ex.InnerException);
-                return null;
+                throw;
             }
            
         }

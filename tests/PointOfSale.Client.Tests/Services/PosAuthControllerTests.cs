@@ -1,4 +1,5 @@
 using PointOfSale.Client.Authentication;
+using PointOfSale.Client.Data;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
@@ -16,6 +17,24 @@ public class PosAuthControllerTests : OfflineTerminal
 
         Assert.Equal("Invalid Id or Password!", error.Message);
         Assert.Empty(JSInterop.Invocations["sessionStorage.setItem"]);
+    }
+
+    [Fact]
+    public async Task OfflineTheDeviceNameTheOpeningBalanceAndASupervisorCheckRefuseAWrongPassword()
+    {
+        await using (var db = await Db())
+        {
+            db.UserPermissins.Add(new UserPermissions { UserId = UserId, PermName = "Change POS Device Name" });
+            await db.SaveChangesAsync();
+        }
+        var auth = Get<PosAuthController>();
+        var wrong = new userAuth { Id = UserId.ToString(), Password = "wrong" };
+
+        Assert.Equal("Invalid Id or Password!", (await Assert.ThrowsAsync<JsonException>(() => auth.CheckNamePermission(wrong))).Message);
+        Assert.Equal("Invalid Id or Password!", (await Assert.ThrowsAsync<JsonException>(() => auth.GetUserProfileOpeningBalance(wrong))).Message);
+        Assert.False(await auth.CheckPerm(new CheckPermView { Id = UserId.ToString(), Password = "wrong", Claim = "Billing page" }));
+        Assert.True((await auth.CheckNamePermission(new userAuth { Id = UserId.ToString(), Password = Password })).HasPermission);
+        Assert.True(await auth.CheckPerm(new CheckPermView { Id = UserId.ToString(), Password = Password, Claim = "Billing page" }));
     }
 
     [Fact]
