@@ -242,8 +242,8 @@ namespace PointOfSale.Client.Services
                     LineEdit.Tax = invoiceDetail.Tax;
                     LineEdit.Amount = invoiceDetail.Amount;
                     LineEdit.Price = invoiceDetail.Price;
-                    // Header totals are not recomputed here, unlike AddDetail and VoidDetail.
                     await dbContext.SaveChangesAsync();
+                    await _helperMethods.UpdateinvoiceHeaderSummary(LineEdit.InvoiceHeaderId);
                     return LineEdit;
                 }
                 else
@@ -378,9 +378,7 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("Can't Perform Cancel Action");
                 }
-                // FindAsync does not load InvoicePayments. The payment check below sees only what
-                // the context already tracks.
-                InvoiceHeaderViewModel Invoice = await dbContext.Invoices.FindAsync(invoice.Id);
+                InvoiceHeaderViewModel Invoice = await dbContext.Invoices.Include(v => v.InvoicePayments).FirstOrDefaultAsync(v => v.Id == invoice.Id);
                 if (Invoice == null)
                 {
                     throw new Exception("Invoice Couldn't be Cancelled Successfully");
@@ -572,14 +570,14 @@ namespace PointOfSale.Client.Services
                     throw new Exception("Credit note is already used");
                 }
                 // The payment carries the note's guid, not its barcode, in ReturnInvoiceBarcode.
-                // Its amount is the note's full value, summed over all lines including voided
-                // ones.
+                // Its amount is the note's full value, summed over its lines that are not voided.
                 InvoicePaymentView newPayment = new InvoicePaymentView()
                 {
                     InvoiceHeaderId = ReqDetail.Id,
                     ReturnInvoiceBarcode = Invoice.InvoiceGuid,
                     PaymentTypeId = 21,
-                    Amount = Invoice.InvoiceDetails.Sum(x => x.Amount + x.Tax),
+                    PaymentTypeName = "Credit Note",
+                    Amount = Invoice.InvoiceDetails.Where(x => !x.IsVoided).Sum(x => x.Amount + x.Tax),
                 };
 
                 // With Id 0 nothing is stored. The caller gets a preview of the credit-note
@@ -729,8 +727,8 @@ namespace PointOfSale.Client.Services
                     throw new Exception("No Holded Invoice is Found");
                 }
                 invoice.CalledInvoiceGuid = invoice.InvoiceGuid;
-                // Zeroing the header and child ids makes CreateInvoice insert new rows. The held
-                // original stays unchanged in the database.
+                // Zeroing the header and child ids makes CreateInvoice insert new rows, and the
+                // customer is kept by its id only. The held original stays unchanged in the database.
                 invoice.Id = 0;
                 invoice.StatusId = 1;
                
@@ -756,6 +754,8 @@ namespace PointOfSale.Client.Services
 						Deliverydetail.Id = 0;
 					}
 				}
+				invoice.PosCustomer = null;
+				invoice.PtsDistribution = null;
 				return await CreateInvoice(dbContext, invoice, userId);
             }
             catch (Exception ex)
@@ -866,6 +866,8 @@ namespace PointOfSale.Client.Services
                         Deliverydetail.Id = 0;
                     }
                 }
+                invoice.PosCustomer = null;
+                invoice.PtsDistribution = null;
                 return await CreateInvoice(dbContext, invoice, userId);
             }
             catch (Exception ex)
@@ -914,10 +916,8 @@ namespace PointOfSale.Client.Services
             }
             catch (Exception ex)
             {
-                // Errors, including the already-called exception, are swallowed here. The caller
-                // then reports them as "not found".
                 WriteErrorInConsole.WriteToConsole("GetCallPerformaInvoice", "PosInvoicesController", ex.Message, ex.InnerException);
-                return null;
+                throw;
             }
         }
 
@@ -1062,7 +1062,7 @@ namespace PointOfSale.Client.Services
 
         /// <summary>
         /// Finds a held invoice (status 3) by exact barcode, and only if it was created today by
-        /// local date. Calling returns null on any error, including when the invoice was already
+        /// local date. It returns null when there is none and throws when the invoice was already
         /// called.
         /// </summary>
         private async Task<InvoiceHeaderViewModel?> CallInvoice(string Barcode)
@@ -1094,7 +1094,7 @@ namespace PointOfSale.Client.Services
             catch (Exception ex)
             {
                 WriteErrorInConsole.WriteToConsole("GetCallPerformaInvoice", "PosInvoicesController", ex.Message, ex.InnerException);
-                return null;
+                throw;
             }
         }
 
@@ -1148,12 +1148,8 @@ namespace PointOfSale.Client.Services
             {
                 return null;
             }
-            // Status 2 is saved here before PayInvoice runs. PayInvoice then only confirms it and
-            // rewrites the barcode status digit when payments cover the total.
-            invoice.StatusId = 2;
-            await dbContext.SaveChangesAsync();
-
-
+            // PayInvoice sets status 2 and rewrites the barcode status digit when payments cover
+            // the total.
             await PayInvoice(line.InvoiceHeaderId);
             return line;
         }

@@ -262,7 +262,7 @@ public static class InvoiceEndpoints
             }
         });
 
-        // A credit note as a payment (policy 8): type 21 for its whole value; stored when Id is set.
+        // A credit note as a payment (policy 8): type 21 for the value of its unvoided lines; stored when Id is set.
         app.MapPut(Route + "/Replacement", (ReplacementReqView request, HttpContext c, Store s) =>
         {
             var caller = c.Caller();
@@ -281,7 +281,7 @@ public static class InvoiceEndpoints
                     ReturnInvoiceBarcode = note.InvoiceGuid,
                     PaymentTypeId = 21,
                     PaymentTypeName = "Credit Note",
-                    Amount = note.InvoiceDetails.Sum(x => x.Amount + x.Tax),
+                    Amount = note.InvoiceDetails.Where(x => !x.IsVoided).Sum(x => x.Amount + x.Tax),
                 };
                 if (request.Id != 0)
                     payment = Invoicing.AddPayment(s, payment) ?? throw new Refusal("Invoice is Already Paid");
@@ -303,7 +303,7 @@ public static class InvoiceEndpoints
         });
 
         // Pays out the excess of a credit-note payment: the refund expiry period applies to a
-        // positive excess; the invoice is then paid.
+        // positive excess; the invoice is then paid when its payments cover it.
         app.MapPut(Route + "/ConfirmRefund", (InvoicePaymentView line, HttpContext c, Store s) =>
         {
             c.Caller();
@@ -325,7 +325,6 @@ public static class InvoiceEndpoints
                     saved.ExtraAmount = extra;
                     saved.Amount -= extra;
                 }
-                invoice.StatusId = InvoiceStatuses.Paid;
                 Pay(s, invoice);
                 return Results.Json(saved.Clone());
             }

@@ -23,6 +23,13 @@ public class PosInvoicesControllerTests : OfflineTerminal
         return await db.Invoices.AsNoTracking().SingleAsync(i => i.Id == invoiceId);
     }
 
+    async Task Allow(int policyId)
+    {
+        await using var db = await Db();
+        db.PosProfilePolicies.Add(new PosProfilePolicyView { PosProfileId = 1, PolicyId = policyId, IsActive = true });
+        await db.SaveChangesAsync();
+    }
+
     [Fact]
     public async Task AnInvoiceOpenedWithALineAndGivenASecondTotalsBothUnderA16DigitBarcode()
     {
@@ -52,5 +59,72 @@ public class PosInvoicesControllerTests : OfflineTerminal
         var stored = await Stored(invoice.Id);
         Assert.Equal(11.40m, stored.GrandTotal);
         Assert.Equal(1.40m, stored.TaxAmount);
+    }
+
+    [Fact]
+    public async Task ALinesNewQuantityIsInTheTotals()
+    {
+        await LogInAsync();
+        var invoices = Get<PosInvoicesController>();
+        var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(1) } }, null!, "Billing page");
+        var tea = invoice.InvoiceDetails.Single();
+        (tea.Quantity, tea.Amount, tea.Tax) = ("2", 20m, 2.80m);
+
+        await invoices.UpdateDetail(tea, null!, "Billing page");
+
+        var stored = await Stored(invoice.Id);
+        Assert.Equal((22.80m, 2.80m), (stored.GrandTotal, stored.TaxAmount));
+    }
+
+    [Fact]
+    public async Task APaidInvoiceIsNotCancelled()
+    {
+        await LogInAsync();
+        await Allow(3);
+        var invoices = Get<PosInvoicesController>();
+        var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(1) } }, null!, "Billing page");
+        await invoices.AddPayment(new InvoicePaymentView { InvoiceHeaderId = invoice.Id, PaymentTypeId = 1, Amount = 11.40m });
+
+        await invoices.CancelInvoice(invoice, null!);
+
+        Assert.Equal(2, (await Stored(invoice.Id)).StatusId);
+    }
+
+    [Fact]
+    public async Task ACreditNoteIsWorthItsLinesThatAreNotVoidedAndARefundLeavesAnInvoiceItDoesNotCoverOpen()
+    {
+        await LogInAsync();
+        await Allow(8);
+        var invoices = Get<PosInvoicesController>();
+        var sugar = await LineOf(2);
+        sugar.IsVoided = true;
+        var note = await invoices.CreateReplacement(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(1), sugar } });
+        var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(2) } }, null!, "Billing page");
+
+        var payment = await invoices.AddCreditNotePayment(new ReplacementReqView { Id = invoice.Id, Barcode = note.Barcode });
+        await invoices.ConfirmRefund(payment);
+
+        Assert.Equal(11.40m, payment.Amount);
+        var stored = await Stored(invoice.Id);
+        Assert.Equal((1, '1'), (stored.StatusId, stored.Barcode![^1]));
+    }
+
+    [Fact]
+    public async Task AHeldInvoiceWithACustomerIsRecalledWithIt()
+    {
+        await LogInAsync();
+        await Allow(7);
+        await using (var db = await Db())
+        {
+            db.PosCustomers.Add(new PosCustomerView { Id = 1, Name = "Layla", Contact = "55501234" });
+            await db.SaveChangesAsync();
+        }
+        var invoices = Get<PosInvoicesController>();
+        var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { PosCustomerId = 1, InvoiceDetails = { await LineOf(1) } }, null!, "Billing page");
+        var held = await invoices.HoldInvoice(invoice, null!);
+
+        var recalled = await invoices.CallHolded(held.Barcode!);
+
+        Assert.Equal(((byte)1, (int?)1, held.InvoiceGuid), (recalled.StatusId, recalled.PosCustomerId, recalled.CalledInvoiceGuid));
     }
 }
