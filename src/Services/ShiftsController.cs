@@ -22,9 +22,9 @@ public class ShiftsController
         {
             using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
             (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
-            // Any shift row for the user that is not ended (StatusId 3) is accepted; it is not
-            // checked against the shiftId taken from the claims.
-            ShiftUserView? checkUserInShift = dbContext.ShiftUsers.FirstOrDefault(v => v.UserId==userId && v.StatusId!=3);
+            // The user's row in the shift taken from the claims is accepted when it is not ended
+            // (StatusId 3).
+            ShiftUserView? checkUserInShift = dbContext.ShiftUsers.FirstOrDefault(v => v.UserId==userId && v.ShiftId==shiftId && v.StatusId!=3);
             if (checkUserInShift==null)
             {
                 throw new Exception("User has no shifts!");
@@ -152,10 +152,11 @@ public class ShiftsController
             {
                 ActiveShifts = new List<int>();
             }
-            // When several active shifts match, the one with the highest ShiftId is taken. If
-            // ActiveShifts returns null it becomes an empty list, so nothing matches and the
-            // method throws.
-            var currShift = await dbContext.ShiftUsers.Where(v => ActiveShifts.Contains(v.ShiftId) && v.UserId==userId && v.StatusId!=3).OrderByDescending(x=>x.ShiftId).FirstOrDefaultAsync();
+            // The shift row has just been ended (StatusId 3) or reconciled (4) by EndShift, so any
+            // status matches. When several active shifts match, the one with the highest ShiftId
+            // is taken. If ActiveShifts returns null it becomes an empty list, so nothing matches
+            // and the method throws.
+            var currShift = await dbContext.ShiftUsers.Where(v => ActiveShifts.Contains(v.ShiftId) && v.UserId==userId).OrderByDescending(x=>x.ShiftId).FirstOrDefaultAsync();
             
             if (currShift==null)
             {
@@ -221,9 +222,9 @@ public class ShiftsController
                 throw new Exception("Session is pending");
             }
 
-            // StatusId 4 marks a reconciled shift and 3 an ended one; StartSession and
-            // EndUserSession treat only 3 as finished, so a reconciled shift still counts as one
-            // the user can open a session on.
+            // StatusId 4 marks a reconciled shift and 3 an ended one; StartSession treats only 3
+            // as finished, so a reconciled shift still counts as one the user can open a session
+            // on.
             session.StatusId = isReconcile == true ? (byte)4 : (byte)3;
             // EndingDate is stored as text in the current culture's format, not as a DateTime.
             session.EndingDate =DateTime.Now.ToString();
