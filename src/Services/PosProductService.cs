@@ -53,14 +53,14 @@ namespace PointOfSale.Client.Services
         }
 
         /// <summary>
-        /// Online passes the code to the server unchanged; offline trims it and searches barcode
-        /// and stock code, with a weighed-item fallback.
+        /// Online passes the trimmed code to the server as one path segment; offline trims it and
+        /// searches barcode and stock code, with a weighed-item fallback.
         /// </summary>
         public async Task<ProductView> GetProduct(string Code)
         {
             if (await _connectivityHelper.IsOnline())
             {
-                return await httpClientHelper.Get<ProductView>("api/PosProducts/" + Code);
+                return await httpClientHelper.Get<ProductView>("api/PosProducts/" + Uri.EscapeDataString(Code.Trim()));
             }
             else
             {

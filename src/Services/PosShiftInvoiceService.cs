@@ -85,6 +85,7 @@ namespace PointOfSale.Client.Services
                 {
                     Console.WriteLine("SQLite Exception: " + sqlEx.Message);
                 }
+                throw;
             }
            
                 return new InvoiceHeaderViewModel();
@@ -174,7 +175,7 @@ namespace PointOfSale.Client.Services
         {
             if (await _connectivityHelper.IsOnline())
             {
-                var response = await httpClientHelper.Update<InvoiceHeaderViewModel, InvoiceHeaderViewModel>($"api/PosInvoices/Cancel?UserName={userAuth.Username}&Password={userAuth.Password}", invoice);
+                var response = await httpClientHelper.Update<InvoiceHeaderViewModel, InvoiceHeaderViewModel>($"api/PosInvoices/Cancel?UserName={HttpUtility.UrlEncode(userAuth.Username)}&Password={HttpUtility.UrlEncode(userAuth.Password)}", invoice);
                 if (response != null)
                     await _HelperMethods.UpdateInvoicesLists(response.Clone());
 
@@ -410,7 +411,7 @@ namespace PointOfSale.Client.Services
         {
             if (await _connectivityHelper.IsOnline())
             {
-                string queryParameters = userAuth != null ? $"Id={userAuth.Username}&Password={userAuth.Password}" : string.Empty;
+                string queryParameters = userAuth != null ? $"Id={HttpUtility.UrlEncode(userAuth.Username)}&Password={HttpUtility.UrlEncode(userAuth.Password)}" : string.Empty;
                 queryParameters += !string.IsNullOrEmpty(perms) ? ((string.IsNullOrEmpty(queryParameters) ? string.Empty : "&") + "perms=" + perms) : string.Empty;
 
                 var invoice = await httpClientHelper.Update<InvoiceHeaderViewModel>($"api/PosInvoices/CallPerformaInvoice/{Reference}?{queryParameters}");

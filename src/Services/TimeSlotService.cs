@@ -29,10 +29,10 @@ public class TimeSlotService
         string format = "yyyy-MM-dd HH:mm:ss.fff";
 
         // Format the start datetime using the desired format
-        string formattedStart = start.ToString(format);
+        string formattedStart = start.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 
         // Format the end datetime using the desired format
-        string formattedEnd = end.ToString(format);
+        string formattedEnd = end.ToString(format, System.Globalization.CultureInfo.InvariantCulture);
 
         // Send a GET request to the API endpoint that returns old reservations within the specified time range
         return await httpClientHelper.Get<List<InvoiceDeliveryDetailView>>($"api/PosInvoices/OldReservations?start={formattedStart}&end={formattedEnd}");

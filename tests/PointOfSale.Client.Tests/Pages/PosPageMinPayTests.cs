@@ -210,6 +210,23 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     }
 
     [Fact]
+    public async Task ASupervisorPasswordWithReservedCharactersCancelsAnInvoiceAndRecallsAProforma()
+    {
+        await LogInOnlineAsync();
+        var invoices = Get<PosShiftInvoiceService>();
+        var sale = await invoices.CreateInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "1", Amount = 0.3m } } });
+        Store.Invoices.Add(new server::PointOfSale.Shared.ViewModels.InvoiceHeaderViewModel { StatusId = 8, InvoiceGuid = "issued", Barcode = "P-1" });
+        Store.FindUser(1).Password = "1&1 #1";
+        var supervisor = new userAuth { Username = "1", Password = "1&1 #1" };
+
+        await invoices.CancelInvoice(sale, supervisor);
+        var recalled = await invoices.CallPerformaInvoice("P-1", supervisor, "Get Performa Invoice");
+
+        Assert.Equal(4, Store.Invoices.Single(i => i.Id == sale.Id).StatusId);
+        Assert.Equal("issued", recalled!.CalledInvoiceGuid);
+    }
+
+    [Fact]
     public async Task ACreditNoteWorthMoreThanTheSalePaysItAndTheExcessIsRefunded()
     {
         await OpenPage();

@@ -1,4 +1,5 @@
 extern alias server;
+using System.Globalization;
 using AngleSharp.Dom;
 using Bunit;
 using Microsoft.AspNetCore.Components;
@@ -135,6 +136,24 @@ public class ProFormaPageTests : OnlineTerminal
         var page = Render<ProFormaPage>();
 
         page.WaitForAssertion(() => Assert.Equal("http://localhost/", Get<NavigationManager>().Uri), Wait);
+    }
+
+    [Fact]
+    public async Task ReservationsAreFoundUnderACultureWithAnotherCalendar()
+    {
+        var tenOClock = DateTime.Today.AddDays(1).AddHours(10);
+        Store.Invoices.Add(new Server.InvoiceHeaderViewModel { StatusId = 8, InvoiceDeliveryDetail = [new() { DeliveryDateTime = tenOClock }] });
+        await LogInOnlineAsync();
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("ar-SA");
+        try
+        {
+            Assert.Single(await Get<TimeSlotService>().GetReservations(tenOClock, tenOClock.AddHours(1)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
