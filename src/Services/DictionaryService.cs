@@ -9,9 +9,7 @@ namespace PointOfSale.Client.Services
     /// <summary>
     /// Holds the on-screen text for English and Arabic and tracks which language is active. Screens
     /// read ChosenDictionary by key. Each key has to exist in both tables, because a Dictionary
-    /// indexer throws KeyNotFoundException for a missing key. The two tables do not hold the same
-    /// keys. For example, "Retail Product" and "CR NOTE" exist only in arabic, while
-    /// "DiscountV2"-style pairs such as "REPLACE" exist only in english.
+    /// indexer throws KeyNotFoundException for a missing key.
     /// </summary>
     public class DictionaryService
     {
@@ -241,7 +239,7 @@ namespace PointOfSale.Client.Services
             { "Point Of Sale Name", "Point Of Sale Name" },
             { "Device Configuration", "Device Configuration" },
             { "The Point of Sale is blocked by the Print Manager", "The Point of Sale is blocked by the Print Manager"},
-            { "Print Manager is not found. Contact IT Support", "Print Manager is not found. Contact IT Supported by the Print Manager"},
+            { "Print Manager is not found. Contact IT Support", "Print Manager is not found. Contact IT Support"},
             { "The Print Manager has been successfully established and connected", "The Print Manager has been successfully established and connected"},
             { "No Installed Printers Found", "No Printers Found" },
             { "Printing Invoice...", "Printing Invoice..." },
@@ -328,6 +326,9 @@ namespace PointOfSale.Client.Services
             { "Discount percentage is not valid", "Discount percentage is not valid" },
             { "The Invoice Has Been Processed", "The Invoice Has Been Processed" },
             { "Discount By Invoice line", "Discount By Invoice line" },
+            { "CR NOTE", "CR NOTE" },
+            { "Retail Product", "Retail Product" },
+            { "Points Cannot be Redeemed as Min Redeem Limit is Not Met", "Points Cannot be Redeemed as Min Redeem Limit is Not Met" },
             { "Retrieve Proforma Invoice", "Retrieve Proforma Invoice" },
             { "Gross Amount", "Gross Amount" },
             { "Tax Amount", "Tax Amount" },
@@ -548,7 +549,7 @@ namespace PointOfSale.Client.Services
             { "Edit", "تعديل" },
             { "Redeem", "استبدال" },
             { "Point", "نقطة"},
-            { "Should Not Apply Tax","تطبيق ضريبة الخدمات" },
+            { "Should Not Apply Tax","عدم تطبيق ضريبة الخدمات" },
             { "Is Percentage", "نسبة" },
             { "Save", "حفظ" },
             { "Change", "تغيير" },
@@ -675,6 +676,8 @@ namespace PointOfSale.Client.Services
             { "Grand Total", "المجموع الإجمالي" },
             { "Retail Product", "منتج تجزئة" },
             { "Points Cannot be Redeemed as Min Redeem Limit is Not Met", "لا يمكن استبدال النقاط حيث لم يتم استيفاء الحد الأدنى لاسترداد النقاط" },
+            { "Confirmation", "تأكيد العملية" },
+            { "REPLACE", "استبدال" },
         };
 
         /// <summary>
