@@ -727,8 +727,9 @@ namespace PointOfSale.Client.Services
                     throw new Exception("No Holded Invoice is Found");
                 }
                 invoice.CalledInvoiceGuid = invoice.InvoiceGuid;
-                // Zeroing the header and child ids makes CreateInvoice insert new rows, and the
-                // customer is kept by its id only. The held original stays unchanged in the database.
+                // Zeroing the header and child ids makes CreateInvoice insert new rows; the stored
+                // customer is attached, not inserted again, and the original's points distribution
+                // is not carried over. The held original stays unchanged in the database.
                 invoice.Id = 0;
                 invoice.StatusId = 1;
                
@@ -754,8 +755,8 @@ namespace PointOfSale.Client.Services
 						Deliverydetail.Id = 0;
 					}
 				}
-				invoice.PosCustomer = null;
 				invoice.PtsDistribution = null;
+				if (invoice.PosCustomer != null) dbContext.Attach(invoice.PosCustomer);
 				return await CreateInvoice(dbContext, invoice, userId);
             }
             catch (Exception ex)
@@ -866,8 +867,8 @@ namespace PointOfSale.Client.Services
                         Deliverydetail.Id = 0;
                     }
                 }
-                invoice.PosCustomer = null;
                 invoice.PtsDistribution = null;
+                if (invoice.PosCustomer != null) dbContext.Attach(invoice.PosCustomer);
                 return await CreateInvoice(dbContext, invoice, userId);
             }
             catch (Exception ex)

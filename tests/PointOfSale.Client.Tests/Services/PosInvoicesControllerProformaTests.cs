@@ -45,6 +45,6 @@ public class PosInvoicesControllerProformaTests : OfflineTerminal
 
         var recalled = (await invoices.CallPerformaInvoice("55501234"))!;
 
-        Assert.Equal(((byte)1, (int?)1, proforma.InvoiceGuid), (recalled.StatusId, recalled.PosCustomerId, recalled.CalledInvoiceGuid));
+        Assert.Equal(((byte)1, (int?)1, "Layla", proforma.InvoiceGuid), (recalled.StatusId, recalled.PosCustomerId, recalled.PosCustomer?.Name, recalled.CalledInvoiceGuid));
     }
 }

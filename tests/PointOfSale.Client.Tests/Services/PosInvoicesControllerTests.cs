@@ -125,6 +125,6 @@ public class PosInvoicesControllerTests : OfflineTerminal
 
         var recalled = await invoices.CallHolded(held.Barcode!);
 
-        Assert.Equal(((byte)1, (int?)1, held.InvoiceGuid), (recalled.StatusId, recalled.PosCustomerId, recalled.CalledInvoiceGuid));
+        Assert.Equal(((byte)1, (int?)1, "Layla", held.InvoiceGuid), (recalled.StatusId, recalled.PosCustomerId, recalled.PosCustomer?.Name, recalled.CalledInvoiceGuid));
     }
 }
