@@ -1149,6 +1149,14 @@ namespace PointOfSale.Client.Services
             {
                 return null;
             }
+            // The stored credit-note payment keeps what the invoice still owed, and the excess paid
+            // back becomes its ExtraAmount.
+            InvoicePaymentView refund = await RefundAmountValidation(line);
+            if (refund.Id != 0)
+            {
+                dbContext.InvoicePayments.Update(refund);
+                await dbContext.SaveChangesAsync();
+            }
             // PayInvoice sets status 2 and rewrites the barcode status digit when payments cover
             // the total.
             await PayInvoice(line.InvoiceHeaderId);

@@ -110,6 +110,25 @@ public class PosInvoicesControllerTests : OfflineTerminal
     }
 
     [Fact]
+    public async Task ARefundedCreditNoteIsStoredAtTheInvoicesTotalWithTheExcessPaidBack()
+    {
+        await LogInAsync();
+        await Allow(8);
+        var invoices = Get<PosInvoicesController>();
+        var note = await invoices.CreateReplacement(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(2) } });
+        var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(1) } }, null!, "Billing page");
+        var payment = await invoices.AddCreditNotePayment(new ReplacementReqView { Id = invoice.Id, Barcode = note.Barcode });
+
+        await invoices.ConfirmRefund(payment);
+
+        var stored = await Stored(invoice.Id);
+        Assert.Equal(2, stored.StatusId);
+        await using var db = await Db();
+        var saved = await db.InvoicePayments.SingleAsync(p => p.InvoiceHeaderId == invoice.Id);
+        Assert.Equal((11.40m, 17.10m), (saved.Amount, saved.ExtraAmount));
+    }
+
+    [Fact]
     public async Task AHeldInvoiceWithACustomerIsRecalledWithIt()
     {
         await LogInAsync();
