@@ -242,10 +242,8 @@ namespace PointOfSale.Client.Services
                     _httpClient.DefaultRequestHeaders.Add("token", token);
 
                     var langCode = _dictionaryService.IsEnglish ? "en" : "ar";
-                    if (!_httpClient.DefaultRequestHeaders.Contains("langcode"))
-                    {
-                        _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                    }
+                    _httpClient.DefaultRequestHeaders.Remove("langcode");
+                    _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
 
                     if (!string.IsNullOrEmpty(token))
                     {
@@ -376,10 +374,8 @@ namespace PointOfSale.Client.Services
                     _httpClient.DefaultRequestHeaders.Add("token", token);
 
                     var langCode = _dictionaryService.IsEnglish ? "en" : "ar";
-                    if (!_httpClient.DefaultRequestHeaders.Contains("langcode"))
-                    {
-                        _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                    }
+                    _httpClient.DefaultRequestHeaders.Remove("langcode");
+                    _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
 
                     if (!string.IsNullOrEmpty(token))
                     {
@@ -707,10 +703,8 @@ namespace PointOfSale.Client.Services
                     _httpClient.DefaultRequestHeaders.Add("token", token);
 
                     var langCode = _dictionaryService.IsEnglish ? "en" : "ar";
-                    if (!_httpClient.DefaultRequestHeaders.Contains("langcode"))
-                    {
-                        _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
-                    }
+                    _httpClient.DefaultRequestHeaders.Remove("langcode");
+                    _httpClient.DefaultRequestHeaders.Add("langcode", langCode);
 
                     if (!string.IsNullOrEmpty(token))
                     {
