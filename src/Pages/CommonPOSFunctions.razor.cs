@@ -287,7 +287,9 @@ namespace PointOfSale.Client.Pages
             // The discount is subtracted before tax, so tax applies to the discounted net amount.
             invoiceDetail.Amount = invoiceDetail.Amount - (invoiceDetail.DiscountAmount ?? 0);
             invoiceDetail.Tax = (invoiceDetail.Amount) * ((invoiceDetail.TaxPercentage / 100));
-            if (invoiceDetail.RoyaltyPts is not null && SelectedLineCopy is not null)
+            // Only the snapshot's own line is rescaled; other lines (an invoice discount, a
+            // discounted product being added) keep the points they have.
+            if (invoiceDetail.RoyaltyPts is not null && SelectedLineCopy is not null && SelectedLineCopy.Id == invoiceDetail.Id)
             {
                 // A zero original quantity is forced to 1 so the per-unit points division below
                 // cannot divide by zero.
@@ -370,6 +372,10 @@ namespace PointOfSale.Client.Pages
                         break;
                     case (byte)InvoiceStatuses.Return:
                         on = await PrintReplacementReceipt(PosInvoice);
+                        break;
+                    case (byte)InvoiceStatuses.PerformaPending:
+                    case (byte)InvoiceStatuses.PerformaIssued:
+                        on = await PrintPerformaInvoice(PosInvoice);
                         break;
                     default:
                         throw new Exception($"The Invoice with Status '{InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}' Cannot be Printed");
@@ -600,10 +606,10 @@ namespace PointOfSale.Client.Pages
                 else
                 {
                     // The first digit after selecting a line replaces the quantity; later digits
-                    // append. Round-tripping through double normalises leading zeros, for example
-                    // "05" becomes "5".
+                    // append. Round-tripping through decimal normalises leading zeros, for example
+                    // "05" becomes "5", and keeps zeros after the point, so "1.0" can go on to "1.05".
                     qty = NumpadkeyPressCount > 0 ? qty + value : value;
-                    if (!Double.TryParse(qty, out double _qty))
+                    if (!decimal.TryParse(qty, out decimal _qty))
                     {
                         return;
                     }
@@ -786,7 +792,8 @@ namespace PointOfSale.Client.Pages
                     await ProductLineClicked(Invoice);
                     BarcodeLine = string.Empty;
                 }
-                if (!LineIsSelected || SelectedLine == null)
+                // While the supervisor dialog holds the previous line, nothing is voided.
+                if (!LineIsSelected || SelectedLine == null || ShowProductAuthDialog)
                 {
                     return;
                 }
@@ -813,7 +820,8 @@ namespace PointOfSale.Client.Pages
         public void mousedown(int id)
         {
             // Each press creates a new repeating timer that scrolls the lines every 90 ms until
-            // mouseup; two presses without mouseup leave the first timer running unreferenced.
+            // mouseup; a timer left running by a release outside the arrow is stopped first.
+            aTimer?.Dispose();
             aTimer = new System.Timers.Timer
             {
                 Interval = 90
@@ -1157,8 +1165,16 @@ namespace PointOfSale.Client.Pages
             DictionaryService.ChangeLanguage();
             ShowOptions = false;
         }
-        /// <summary>The idle timer goes with the page, whether it is left through HandleExit or its tab is closed.</summary>
-        public void Dispose() => _timer?.Dispose();
+        /// <summary>
+        /// The idle timer, the scroll timer and the navigation handler go with the page, whether it
+        /// is left through HandleExit, for another page, or its tab is closed.
+        /// </summary>
+        public void Dispose()
+        {
+            _timer?.Dispose();
+            aTimer?.Dispose();
+            NavigationManager.LocationChanged -= HandleLocationChanged;
+        }
 
         public async void CheckIdle(object state)
         {
@@ -1277,7 +1293,7 @@ namespace PointOfSale.Client.Pages
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The invoice you are looking for could not be found."));
                 }
-                ShowHoldedInvoices = false;
+                ShowIssuedPerformaInvoices = false;
                 ShowOptions = false;
                 PosInvoice = invoiceHeaderView;
             }
@@ -1497,18 +1513,29 @@ namespace PointOfSale.Client.Pages
                     return;
                 }
                 // Switching lines saves the previous line first, so an unsaved quantity is not
-                // lost. An empty quantity blocks the switch.
+                // lost. An empty quantity blocks the switch; a quantity above the profile maximum
+                // keeps the previous line selected until the supervisor dialog settles it.
                 if (SelectedLine is not null && SelectedLine != line)
                 {
                     if (string.IsNullOrEmpty(SelectedLine.Quantity))
                     {
                         throw new Exception("The quantity entered is invalid.");
                     }
-                    await UpdateDetails();
+                    await UnFocusFromLine();
+                    if (ShowProductAuthDialog)
+                    {
+                        return;
+                    }
                 }
                 NumpadkeyPressCount = 0;
                 LineIsSelected = true;
                 SelectedLine = line;
+                // A line never edited before has no baseline yet: its saved quantity is the one it
+                // has when first selected.
+                if (line.OriginalQuantity == 0 && decimal.TryParse(line.Quantity, out decimal saved))
+                {
+                    line.OriginalQuantity = saved;
+                }
                 // The clone is the snapshot used for cancel and for per-unit points.
                 SelectedLineCopy = line.Clone();
             }

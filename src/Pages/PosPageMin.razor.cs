@@ -118,9 +118,10 @@ namespace PointOfSale.Client.Pages
                         // The timer is disposed before leaving so CheckIdle stops firing for this
                         // page.
                         _timer?.Dispose();
-                        // NavigateTo does not stop this method. The recent-invoice load below
-                        // still runs before the page is torn down.
+                        // NavigateTo does not stop this method, so it returns here: a rejected
+                        // user gets no invoice, idle timer, hub session or navigation handler.
                         NavigationManager.NavigateTo("/", false, false);
+                        return;
                     }
 
                     // A fresh invoice's Index is the count of invoices already held in

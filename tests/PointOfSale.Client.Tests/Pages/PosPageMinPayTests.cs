@@ -141,6 +141,23 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     }
 
     [Fact]
+    public async Task AnInvoiceDiscountAfterALineWasSelectedLeavesEachLinesPoints()
+    {
+        var page = await OpenPage();
+        await Sell(page, "3*6001000000011"); // 3 x Rice 2.500, 1 % points: 0.075
+        await Sell(page, "6001000000028"); // Water, no points
+        await page.InvokeAsync(() => page.Find("#lines tbody tr").ClickAsync(new MouseEventArgs()));
+        await Type(page, ""); // Enter leaves the line
+        await PosPageMinTests.DiscountAsync(page, "1", "0");
+        await Type(page, "100001PB01");
+
+        await Pay(page, "10");
+
+        page.WaitForAssertion(() => Assert.Equal(2, Assert.Single(Store.Invoices).StatusId), Wait);
+        Assert.Equal(0.075m, Store.Seed.Customers[0].PosCustomersPts.Last().PtsReceived);
+    }
+
+    [Fact]
     public async Task WithThePrintManagerClosedPayingShowsPrinterOffline()
     {
         var page = await OpenPage(printer: false);
@@ -173,13 +190,20 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.WaitForAssertion(() => Assert.Contains("Water 1 l", page.Find("#lines tbody").TextContent), Wait);
     }
 
+    /// <summary>A pro-forma of ten waters (3.000) issued with a delivery to phone 55509876.</summary>
+    async Task<InvoiceHeaderViewModel> IssueProformaAsync()
+    {
+        var invoices = Get<PosShiftInvoiceService>();
+        var proforma = await invoices.CreateInvoice(new InvoiceHeaderViewModel { StatusId = 7, InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "10", Amount = 3m } } });
+        await invoices.AddDelivery(new InvoiceDeliveryDetailView { InvoiceHeaderId = proforma.Id, Name = "Layla", Phone = "55509876", DeliveryDateTime = DateTime.Now.AddHours(2) });
+        return proforma;
+    }
+
     [Fact]
     public async Task ARecalledProformaIsPaidOnceAndCannotBeRecalledTwice()
     {
         await OpenPage();
-        var invoices = Get<PosShiftInvoiceService>();
-        var proforma = await invoices.CreateInvoice(new InvoiceHeaderViewModel { StatusId = 7, InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "10", Amount = 3m } } });
-        await invoices.AddDelivery(new InvoiceDeliveryDetailView { InvoiceHeaderId = proforma.Id, Name = "Layla", Phone = "55509876", DeliveryDateTime = DateTime.Now.AddHours(2) });
+        var proforma = await IssueProformaAsync();
         var page = Render<PosPageMin>();
         page.WaitForElement("#Barcode-line", Wait);
 
@@ -192,8 +216,26 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
         page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices[1].StatusId), Wait);
         Assert.Equal((proforma.InvoiceGuid, 3m), (Store.Invoices[1].CalledInvoiceGuid, Store.Invoices[1].InvoicePayments!.Sum(p => p.Amount)));
-        var again = await Assert.ThrowsAnyAsync<Exception>(() => invoices.CallPerformaInvoice("55509876"));
+        var again = await Assert.ThrowsAnyAsync<Exception>(() => Get<PosShiftInvoiceService>().CallPerformaInvoice("55509876"));
         Assert.Contains("already been called", again.Message);
+    }
+
+    [Fact]
+    public async Task AnIssuedProformaBrowsedToOnTheBillingPagePrintsAsAProforma()
+    {
+        await OpenPage();
+        var invoices = Get<PosShiftInvoiceService>();
+        await invoices.AddInvoiceToList((await invoices.GetInvoiceByGuid((await IssueProformaAsync()).InvoiceGuid!))!); // kept as the pro-forma page keeps an issued one
+        var page = Render<PosPageMin>();
+        page.WaitForElement("#Barcode-line", Wait);
+
+        await page.InvokeAsync(() => page.Find(".button.extra-large:has(i.fa-chevron-up)").ClickAsync(new MouseEventArgs()));
+        await Click(page, "OPTIONS");
+        await Click(page, "Print Invoice");
+
+        page.WaitForAssertion(() => Assert.Contains("PRO FORMA INVOICE", Receipt()), Wait);
+        Assert.Contains("Water 1 l", Receipt());
+        await CloseOptions(page);
     }
 
     [Fact]

@@ -45,6 +45,23 @@ public class PosPageMinTests : OnlineTerminal
     static IElement Button(IRenderedComponent<PosPageMin> page, string selector, string text) =>
         page.FindAll(selector).First(e => e.TextContent.Contains(text));
 
+    static void Keys(IRenderedComponent<PosPageMin> page, params string[] keys)
+    {
+        foreach (var key in keys)
+            page.FindAll(".num-pad .num").First(k => k.TextContent == key).Click();
+    }
+
+    /// <summary>Scans rice and the water code, selects the water line and types 150 on the numeric pad: the profile allows 100.</summary>
+    async Task<IRenderedComponent<PosPageMin>> TypeAboveTheMaximumAsync(string water)
+    {
+        var page = await OpenAsync();
+        await ScanAsync(page, "6001000000011", 1);
+        await ScanAsync(page, water, 2);
+        await page.FindAll("#lines tbody tr")[1].ClickAsync(new());
+        Keys(page, "1", "5", "0");
+        return page;
+    }
+
     [Fact]
     public async Task OpeningResumesTheOpenInvoiceWithCategoriesAndFocusOnTheBarcodeLine()
     {
@@ -116,6 +133,45 @@ public class PosPageMinTests : OnlineTerminal
     }
 
     [Fact]
+    public async Task ADecimalQuantityOnTheNumericPadKeepsTheZeroAfterThePoint()
+    {
+        var page = await OpenAsync();
+        await ScanAsync(page, "6001000000011", 1);
+
+        await page.Find("#lines tbody tr").ClickAsync(new());
+        Keys(page, "1", ".", "0", "5");
+        await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+
+        page.WaitForAssertion(() => Assert.Equal("1.05", Assert.Single(Invoice.InvoiceDetails).Quantity), Wait);
+    }
+
+    [Fact]
+    public async Task AQuantityAboveTheMaximumLeftForAnotherLineWaitsForTheSupervisorAndCancelPutsItBack()
+    {
+        var page = await TypeAboveTheMaximumAsync("3*6001000000028");
+
+        await page.FindAll("#lines tbody tr")[0].ClickAsync(new());
+
+        Assert.Contains("a supervisor must confirm it", page.Markup);
+        Assert.Equal("3", Invoice.InvoiceDetails[1].Quantity);
+        await Button(page, ".e-dialog:has(#quantity-supervisor-id) button", "Cancel").ClickAsync(new());
+        var water = page.Instance.PosInvoice.InvoiceDetails[1];
+        Assert.Equal(("3", 0.9m), (water.Quantity, water.Amount));
+    }
+
+    [Fact]
+    public async Task AVoidByLineNumberWhileALineWaitsForTheSupervisorVoidsNothing()
+    {
+        var page = await TypeAboveTheMaximumAsync("6001000000028");
+
+        page.Find("#Barcode-line").Input("1");
+        await Button(page, ".pos-button", "VOID").ClickAsync(new());
+
+        Assert.Contains("a supervisor must confirm it", page.Markup);
+        Assert.DoesNotContain(Invoice.InvoiceDetails, d => d.IsVoided);
+    }
+
+    [Fact]
     public async Task CtrlArrowUpAndDownChangeTheSelectedLinesQuantity()
     {
         var page = await OpenAsync();
@@ -141,7 +197,7 @@ public class PosPageMinTests : OnlineTerminal
         await DiscountAsync(page, "1", "0");
     }
 
-    static async Task DiscountAsync(IRenderedComponent<PosPageMin> page, params string[] percentKeys)
+    internal static async Task DiscountAsync(IRenderedComponent<PosPageMin> page, params string[] percentKeys)
     {
         if (page.FindAll("#Discount").Count == 0)
         {
