@@ -491,20 +491,23 @@ namespace PointOfSale.Client.Pages
                 return;
 
             var SelectedDetail = SelectedLine;
+            // The quantity the line's points and discount are now held for; with the quantity
+            // cleared, the original one.
+            var Qty = SelectedDetail.OriginalQuantity;
 
             if (!string.IsNullOrEmpty(SelectedDetail.Quantity))
             {
-                var Qty = decimal.Parse(SelectedDetail.Quantity);
+                Qty = decimal.Parse(SelectedDetail.Quantity);
                 // The line's points follow its quantity: 2 of 3 units keep two thirds of them.
                 if (Qty != decimal.Zero)
                     SelectedDetail.RoyaltyPts = SelectedDetail.RoyaltyPts / Qty * Num;
             }
 
-            // Per-unit discount is the line's total discount divided by its original quantity, so
-            // a partial quantity carries its share of the discount. For example, a discount of 6
-            // on an original quantity of 3 gives 2 per unit. A zero original quantity gives a null
-            // discount, which the amount step below treats as 0.
-            var UnitDisc = SelectedDetail.OriginalQuantity == decimal.Zero ? default(decimal?) : (SelectedDetail.DiscountAmount / SelectedDetail.OriginalQuantity);
+            // Per-unit discount is the line's discount divided by the quantity it is held for, so
+            // a partial quantity carries its share of the discount and a later edit does not shrink
+            // it again. For example, a discount of 6 on a quantity of 3 gives 2 per unit. A zero
+            // quantity gives a null discount, which the amount step below treats as 0.
+            var UnitDisc = Qty == decimal.Zero ? default(decimal?) : (SelectedDetail.DiscountAmount / Qty);
 
             SelectedDetail.Quantity = Num.ToString();
 
@@ -561,8 +564,10 @@ namespace PointOfSale.Client.Pages
 
                 if (intQty >= 1)
                 {
-                    SelectedLine.Quantity = intQty.ToString();
+                    // The quantity changes after CalculateSelectedLine has read the one the line's
+                    // points and discount are held for.
                     CalculateSelectedLine(intQty);
+                    SelectedLine.Quantity = intQty.ToString();
                 }
             }
         }
@@ -612,7 +617,9 @@ namespace PointOfSale.Client.Pages
                             }
                             else
                             { 
-                                InvoicesList = new List<InvoiceHeaderViewModel> { Invoice };
+                                // An empty answer is a bill the server does not know: an error, not a
+                                // list with an empty row.
+                                InvoicesList = new List<InvoiceHeaderViewModel> { Invoice ?? throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("No Invoice with Matching Barcode Found")) };
                                 ShowInvoicesListDialog = true;
                             }
                         }
@@ -661,7 +668,7 @@ namespace PointOfSale.Client.Pages
         {
             var Invoice = recordClickEventArgs.RowData;
             OriginalBill = Invoice;
-            ReplacementBill = new InvoiceHeaderViewModel { CalledInvoiceGuid = Invoice.InvoiceGuid, PosCustomer = Invoice.PosCustomer };
+            ReplacementBill = new InvoiceHeaderViewModel { CalledInvoiceGuid = Invoice.InvoiceGuid, PosCustomerId = Invoice.PosCustomerId, PosCustomer = Invoice.PosCustomer };
             ShowInvoicesListDialog = false;
             BillCode = string.Empty;
         }
@@ -691,13 +698,21 @@ namespace PointOfSale.Client.Pages
                 if (ExpiryPeriod <= default(int))
                     throw new Exception(DictionaryService.ChosenDictionary["Invoice Replacement is Disabled."]);
 
-                // The reason is copied onto the bill and the input is cleared before the save, so
-                // the next exchange starts empty.
+                // The reason is copied onto the bill; the input is cleared once the save succeeded,
+                // so the next exchange starts empty and a refused one keeps it.
                 ReplacementBill.Comment = Reason;
-                Reason = string.Empty;
+
+                if (!ReplacementBill.InvoiceDetails.IsNullOrEmpty())
+                {
+                    UpdateinvoiceHeaderSummary(ReplacementBill);
+                }
+
+                var response = await PosInvoiceService.CreateReplacement(ReplacementBill);
+                response.PosCustomer = ReplacementBill.PosCustomer;
+                await PosInvoiceService.AddInvoiceToList(response, posProfile!.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                 // Points are updated only for a customer that has a barcode. They are posted
-                // before the replacement itself is created.
+                // once the replacement exists, so a refused save records none.
                 if (ReplacementBill.PosCustomer != null && !string.IsNullOrEmpty(ReplacementBill.PosCustomer.Barcode))
                 {
                     // Customer points are recorded as the net amount of the non-voided replacement
@@ -719,15 +734,6 @@ namespace PointOfSale.Client.Pages
                     await posCustomerService.AddCustomerPoints(posCustomerPts);
                 }
 
-                if (!ReplacementBill.InvoiceDetails.IsNullOrEmpty())
-                {
-                    UpdateinvoiceHeaderSummary(ReplacementBill);
-                }
-
-                var response = await PosInvoiceService.CreateReplacement(ReplacementBill);
-                response.PosCustomer = ReplacementBill.PosCustomer;
-                await PosInvoiceService.AddInvoiceToList(response, posProfile!.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
-
                 if (!string.IsNullOrEmpty(Referrer) && !string.IsNullOrEmpty(response.Barcode))
                 {
                     // The credit-note barcode goes into session storage under "CreditNoteBarcode"
@@ -736,10 +742,11 @@ namespace PointOfSale.Client.Pages
                     await jSRuntime.InvokeVoidAsync("sessionStorage.setItem", "CreditNoteBarcode", response.Barcode);
                 }
 
-                // Both bills are reset only after the server accepted the replacement, so a
-                // failure keeps the cashier's lines on screen.
+                // Both bills and the reason are reset only after the server accepted the
+                // replacement, so a failure keeps the cashier's lines on screen.
                 ReplacementBill = new InvoiceHeaderViewModel();
                 OriginalBill = new InvoiceHeaderViewModel();
+                Reason = string.Empty;
                 Message = DictionaryService.ChosenDictionary["Replacement Completed"];
                 ShowSpinnerDialogBox = true;
                 // The spinner covers the print wait. A false result means JSPrintManager was not
@@ -1045,6 +1052,8 @@ namespace PointOfSale.Client.Pages
         /// </summary>
         public void mousedown(int id)
         {
+            // A timer left running by a release outside the arrow is stopped first.
+            aTimer?.Dispose();
             aTimer = new System.Timers.Timer();
             aTimer.Interval = 90;
 
@@ -1055,20 +1064,36 @@ namespace PointOfSale.Client.Pages
         }
         public void mouseup()
         {
-            aTimer.Stop();
-            aTimer.Dispose();
+            aTimer?.Stop();
+            aTimer?.Dispose();
         }
+        /// <summary>
+        /// Timer event handlers, so async void: a failed scroll (a closed tab) is swallowed, since
+        /// an exception here would end the whole program.
+        /// </summary>
         public async void ScrollUp(object source, System.Timers.ElapsedEventArgs e)
         {
             // "2" targets the replacement table and "1" the original, matching the Id given to
             // each BillTable.
             var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
-            await jSRuntime.InvokeVoidAsync("ScrollTop", j);
+            try
+            {
+                await jSRuntime.InvokeVoidAsync("ScrollTop", j);
+            }
+            catch (Exception)
+            {
+            }
         }
         public async void ScrollDown(object source, System.Timers.ElapsedEventArgs e)
         {
             var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
-            await jSRuntime.InvokeVoidAsync("ScrollDown", j);
+            try
+            {
+                await jSRuntime.InvokeVoidAsync("ScrollDown", j);
+            }
+            catch (Exception)
+            {
+            }
         }
         /// <summary>
         /// Toggles the on-screen keyboard and moves focus to it, or back to the main screen.
@@ -1161,7 +1186,16 @@ namespace PointOfSale.Client.Pages
             }
         }
 
-        public void Dispose() => _timer?.Dispose();
+        /// <summary>
+        /// The idle timer, the scroll timer and the navigation handler go with the page, however it
+        /// is left.
+        /// </summary>
+        public void Dispose()
+        {
+            _timer?.Dispose();
+            aTimer?.Dispose();
+            NavigationManager.LocationChanged -= HandleLocationChanged;
+        }
 
         /// <summary>
         /// Runs on a timer thread as async void, so exceptions here are not observed by the page.

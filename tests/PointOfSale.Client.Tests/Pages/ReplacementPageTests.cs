@@ -13,15 +13,16 @@ public class ReplacementPageTests : OnlineTerminal
 {
     server::PosServer.Store Store => PosServer.Services.GetRequiredService<server::PosServer.Store>();
 
-    /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax, 0.075 points) sold and paid in cash. Returns the bill's code.</summary>
-    async Task<string> SellThreeRiceAsync()
+    /// <summary>Signed in with a session; three units of rice (2.500 + 10% tax, 0.075 points), less the discount, sold to the customer and paid in cash. Returns the bill's code.</summary>
+    async Task<string> SellThreeRiceAsync(decimal discount = 0m, int? customerId = null)
     {
         await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         var invoices = Get<PosShiftInvoiceService>();
         var invoice = await invoices.CreateInvoice(new InvoiceHeaderViewModel
         {
-            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "3", Amount = 7.5m, Tax = 0.75m, TaxPercentage = 10, RoyaltyPts = 0.075m } },
+            PosCustomerId = customerId,
+            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "3", DiscountAmount = discount, Amount = 7.5m - discount, Tax = (7.5m - discount) / 10, TaxPercentage = 10, RoyaltyPts = 0.075m } },
         }, null, "Billing page");
         await invoices.AddPayment(new InvoicePaymentView { InvoiceHeaderId = invoice.Id, PaymentTypeId = 1, PaymentTypeName = "Cash", Amount = 10m });
         return (await invoices.GetInvoiceByGuid(invoice.InvoiceGuid!))!.Barcode!;
@@ -86,9 +87,9 @@ public class ReplacementPageTests : OnlineTerminal
     }
 
     /// <summary>Sells three rice, finds the bill, moves its line to the return and types a quantity key on the numeric pad.</summary>
-    async Task<IRenderedComponent<ReplacementPage>> ReturnAllAsync(string quantityKey)
+    async Task<IRenderedComponent<ReplacementPage>> ReturnAllAsync(string quantityKey, decimal discount = 0m)
     {
-        var page = await FindBillAsync(await SellThreeRiceAsync());
+        var page = await FindBillAsync(await SellThreeRiceAsync(discount));
         page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
         await ClickAsync(page, "div.tool:has(.fa-angles-right)");
         await ClickAsync(page, "[id='2'] tbody tr");
@@ -113,5 +114,62 @@ public class ReplacementPageTests : OnlineTerminal
         await ClickAsync(page, "div.final-button.replace");
 
         page.WaitForAssertion(() => Assert.Equal(0.05m, Assert.Single(Store.Invoices.Single(v => v.StatusId == 6).InvoiceDetails).RoyaltyPts), TimeSpan.FromSeconds(5));
+    }
+
+    [Fact]
+    public async Task ADiscountedLineLoweredAndRaisedBackReturnsItsWholeDiscount()
+    {
+        var page = await ReturnAllAsync("1", discount: 0.75m);
+        await ClickAsync(page, "div.button:has(.fa-plus)");
+        await ClickAsync(page, "div.button:has(.fa-plus)");
+        page.Find("input[placeholder='Reason for replacement']").Input("Wrong size");
+        await ClickAsync(page, "div.final-button.replace");
+
+        page.WaitForAssertion(() => Assert.Contains(Store.Invoices, v => v.StatusId == 6), TimeSpan.FromSeconds(5));
+        var line = Assert.Single(Store.Invoices.Single(v => v.StatusId == 6).InvoiceDetails);
+        Assert.Equal(("3", 0.75m, 6.75m), (line.Quantity, line.DiscountAmount, line.Amount));
+    }
+
+    [Fact]
+    public async Task AReturnRefusedBecauseAnotherTillReturnedTheBillKeepsTheReasonAndTakesNoPoints()
+    {
+        var customer = Store.Seed.Customers.Single(c => c.Id == 1);
+        var code = await SellThreeRiceAsync(customerId: customer.Id);
+        var page = await FindBillAsync(code);
+        page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
+        await ClickAsync(page, "div.tool:has(.fa-angles-right)");
+        page.Find("input[placeholder='Reason for replacement']").Input("Too many");
+        var points = customer.PosCustomersPts.Count;
+        await Get<PosShiftInvoiceService>().CreateReplacement(new InvoiceHeaderViewModel // at another till
+        {
+            CalledInvoiceGuid = Store.Invoices.Single(v => v.Barcode == code).InvoiceGuid,
+            InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", Price = 2.5m, Quantity = "1", Amount = 2.5m, Tax = 0.25m, TaxPercentage = 10 } },
+        });
+
+        await ClickAsync(page, "div.final-button.replace");
+
+        page.WaitForAssertion(() => Assert.Contains("already been used for another replacement", page.Markup), TimeSpan.FromSeconds(5));
+        Assert.Equal("Too many", page.Find("input[placeholder='Reason for replacement']").GetAttribute("value"));
+        Assert.Equal(points, customer.PosCustomersPts.Count);
+    }
+
+    [Fact]
+    public async Task AScrollArrowReleasedElsewhereStopsScrollingWithTheNextPressOnIt()
+    {
+        var scrolls = JSInterop.SetupVoid("ScrollTop", _ => true);
+        await LogInOnlineAsync();
+        await Get<PosUserShiftService>().StartUserSession();
+        var page = Render<ReplacementPage>();
+        page.WaitForElement("input[placeholder='BILL CODE']", TimeSpan.FromSeconds(5));
+
+        // on the renderer's thread, so a render of the still-loading page cannot come between Find and the event
+        await page.InvokeAsync(() => page.Find("i.fa-angle-up").MouseDownAsync(new())); // released outside the arrow
+        await page.InvokeAsync(() => page.Find("i.fa-angle-up").MouseDownAsync(new()));
+        await page.InvokeAsync(() => page.Find("i.fa-angle-up").MouseUpAsync(new()));
+        await Task.Delay(500);
+        var scrolled = scrolls.Invocations.Count;
+        await Task.Delay(500);
+
+        Assert.Equal(scrolled, scrolls.Invocations.Count);
     }
 }
