@@ -257,6 +257,8 @@ namespace PointOfSale.Client.Pages
             {
                 SelectedLine.OriginalQuantity = newQty;
             }
+            // The header totals follow the line's new amount, as after a void or a discount.
+            UpdateinvoiceHeaderSummary(PosInvoice);
             LineIsSelected = false;
             SelectedLine = null;
         }

@@ -123,6 +123,7 @@ public class PosPageMinTests : OnlineTerminal
         page.FindAll(".num-pad .num").First(k => k.TextContent == "2").Click(); // 52
         page.Find("[tooltip='Backspace'] button").Click(); // 5, taxed at the line's 0 %
         await page.Find("#Barcode-line").KeyDownAsync(new KeyboardEventArgs { Key = "Enter", Code = "Enter" });
+        page.WaitForAssertion(() => Assert.Equal(2.75m + 1.5m, page.Instance.PosInvoice.GrandTotal), Wait); // the header the page stores at payment
         page.Find("#Barcode-line").Input("1");
         await Button(page, ".pos-button", "VOID").ClickAsync(new());
 
