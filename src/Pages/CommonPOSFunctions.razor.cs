@@ -498,7 +498,10 @@ namespace PointOfSale.Client.Pages
                 // The status is set to Paid before the server call and again after, so the local
                 // invoice reads as Paid even if the service changes the object during the call.
                 PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
-                await PosInvoiceService.Refund(PosInvoice.InvoicePayments.Where(v => v.PaymentTypeName == "Credit Note").FirstOrDefault());
+                var refunded = await PosInvoiceService.Refund(PosInvoice.InvoicePayments.Where(v => v.PaymentTypeName == "Credit Note").FirstOrDefault());
+                // The page's copy, which is stored and printed below, takes the payment as the
+                // service saved it: what the invoice owed, and the excess paid back.
+                if (refunded != null) (CreditNoteToRefundWith.Amount, CreditNoteToRefundWith.ExtraAmount) = (refunded.Amount, refunded.ExtraAmount);
                 PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
                 // Replaces the last barcode character with "2" so the refunded receipt carries a
                 // different suffix than the open one; this assumes a non-empty barcode whose final

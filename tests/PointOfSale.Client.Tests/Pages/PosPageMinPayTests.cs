@@ -286,6 +286,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices[1].StatusId), Wait);
         var payment = Assert.Single(Store.Invoices[1].InvoicePayments!);
         Assert.Equal((note.InvoiceGuid, 3m, 2.5m), (payment.ReturnInvoiceBarcode, payment.Amount, payment.ExtraAmount));
+        page.WaitForAssertion(() => Assert.Contains("Amount: 3 ExtraAmount: 2.5", Receipt()), Wait); // printed and kept as stored
     }
 
     [Fact]
