@@ -714,7 +714,17 @@ namespace PointOfSale.Client.Pages
                 }
                 await UnFocusFromLine();
                 PosInvoice.StatusId = (byte)InvoiceStatuses.Cancelled;
-                InvoiceHeaderViewModel response = await PosInvoiceService.CancelInvoice(PosInvoice, userAuth);
+                InvoiceHeaderViewModel response;
+                try
+                {
+                    response = await PosInvoiceService.CancelInvoice(PosInvoice, userAuth);
+                }
+                catch
+                {
+                    // Not cancelled: the invoice stays open.
+                    PosInvoice.StatusId = (byte)InvoiceStatuses.Pending;
+                    throw;
+                }
                 PosInvoice.Barcode = response.Barcode;
                 ShowPaymentDialog = false;
                 if (PosInvoice.InvoicePayments != null)

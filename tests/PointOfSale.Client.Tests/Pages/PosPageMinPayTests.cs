@@ -243,6 +243,14 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         var page = await OpenPage();
         await Sell(page, "6001000000035");
+        var policy = Store.Profile.PosProfilePolicies.Single(p => p.PolicyId == 3);
+        policy.IsActive = false; // switched off at the back office meanwhile: the server refuses
+        await Click(page, "CANCEL");
+        page.WaitForAssertion(() => Assert.Contains("Can't Perform Cancel Action", page.Instance.ErrorMessage), Wait);
+        await Click(page, "Ok");
+        await Sell(page, "6001000000028");
+        page.WaitForAssertion(() => Assert.Equal(2, Assert.Single(Store.Invoices).InvoiceDetails.Count), Wait); // still open
+        policy.IsActive = true;
 
         await Click(page, "CANCEL");
 
