@@ -1160,7 +1160,7 @@ namespace PointOfSale.Client.Services
             // PayInvoice sets status 2 and rewrites the barcode status digit when payments cover
             // the total.
             await PayInvoice(line.InvoiceHeaderId);
-            return line;
+            return refund;
         }
     }
 }

@@ -119,13 +119,14 @@ public class PosInvoicesControllerTests : OfflineTerminal
         var invoice = await invoices.NewInvoice(new InvoiceHeaderViewModel { InvoiceDetails = { await LineOf(1) } }, null!, "Billing page");
         var payment = await invoices.AddCreditNotePayment(new ReplacementReqView { Id = invoice.Id, Barcode = note.Barcode });
 
-        await invoices.ConfirmRefund(payment);
+        var refunded = await invoices.ConfirmRefund(payment);
 
         var stored = await Stored(invoice.Id);
         Assert.Equal(2, stored.StatusId);
         await using var db = await Db();
         var saved = await db.InvoicePayments.SingleAsync(p => p.InvoiceHeaderId == invoice.Id);
         Assert.Equal((11.40m, 17.10m), (saved.Amount, saved.ExtraAmount));
+        Assert.Equal((11.40m, 17.10m), (refunded!.Amount, refunded.ExtraAmount)); // the page keeps and prints what it gets back
     }
 
     [Fact]
