@@ -227,7 +227,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         var invoices = Get<PosShiftInvoiceService>();
         await invoices.AddInvoiceToList((await invoices.GetInvoiceByGuid((await IssueProformaAsync()).InvoiceGuid!))!); // kept as the pro-forma page keeps an issued one
         var page = Render<PosPageMin>();
-        page.WaitForElement("#Barcode-line", Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("datalist option"), o => o.GetAttribute("value") == "Bakery"), Wait); // loaded, browsing from its place
 
         await page.InvokeAsync(() => page.Find(".button.extra-large:has(i.fa-chevron-up)").ClickAsync(new MouseEventArgs()));
         await Click(page, "OPTIONS");
