@@ -56,7 +56,7 @@ namespace PointOfSale.Client.Services
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
                 // Every invoice row and its includes are loaded into memory before filtering. The
                 // user and status filter therefore runs in memory and not in SQLite.
-                InvoiceHeaderViewModel invoice = (await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).ToListAsync()).FirstOrDefault(u => u.UserId == userId && u.StatusId == 1);
+                InvoiceHeaderViewModel invoice = (await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).ToListAsync()).FirstOrDefault(u => u.UserId == userId && u.StatusId == InvoiceStatuses.Pending);
                 return invoice;
 
             }
@@ -93,12 +93,12 @@ namespace PointOfSale.Client.Services
                 // The barcode's last digit is the status, so a barcode read before the invoice was
                 // paid ends in a different digit. Such a barcode does not match the stored paid
                 // invoice.
-                if (Invoice.StatusId != 2)
+                if (Invoice.StatusId != InvoiceStatuses.Paid)
                     throw new ApplicationException("The Invoice is Not Valid - " + InvoiceStatuses.GetStatusName(Invoice.StatusId) + " Invoice");
                 
                 // This is a substring match on CalledInvoiceGuid, not an equality match. Any
                 // status 6 invoice whose called guid contains this guid blocks the return.
-                if (await dbContext.Invoices.AnyAsync(v => !string.IsNullOrEmpty(v.CalledInvoiceGuid) && v.CalledInvoiceGuid.Contains(Invoice.InvoiceGuid) && v.StatusId == 6))
+                if (await dbContext.Invoices.AnyAsync(v => !string.IsNullOrEmpty(v.CalledInvoiceGuid) && v.CalledInvoiceGuid.Contains(Invoice.InvoiceGuid) && v.StatusId == InvoiceStatuses.Return))
                     throw new ApplicationException("Invoice Has Already Been Called For Return");
               
                 return Invoice;
@@ -155,7 +155,7 @@ namespace PointOfSale.Client.Services
                 }
 				// Status and code are forced here whatever the caller sent, and any payments
 				// passed in are dropped. A new invoice always starts unpaid and open.
-				invoice.StatusId = 1;
+				invoice.StatusId = InvoiceStatuses.Pending;
                 invoice.InvoiceCode = string.Empty;
 
                 invoice.InvoicePayments?.Clear();
@@ -229,7 +229,7 @@ namespace PointOfSale.Client.Services
                     {
                         throw new Exception("User Doesn't Have Permission!");
                     }
-                    if (await dbContext.Invoices.AnyAsync(i => i.Id == invoiceDetail.InvoiceHeaderId && i.StatusId == 2))
+                    if (await dbContext.Invoices.AnyAsync(i => i.Id == invoiceDetail.InvoiceHeaderId && i.StatusId == InvoiceStatuses.Paid))
                     {
                         throw new Exception("Invoice is Paid Already! Please Double Check the Invoice");
                     }
@@ -336,7 +336,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                if (!dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == 7 && policy.IsActive == true).Any())
+                if (!dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowInvoiceHold && policy.IsActive == true).Any())
                 {
                     throw new Exception("Can't perform Hold Action");
                 }
@@ -347,7 +347,7 @@ namespace PointOfSale.Client.Services
                     throw new Exception("Invoice Couldn't be Holded Successfully");
                 }
 
-                InvoiceToUpdate.StatusId = 3;
+                InvoiceToUpdate.StatusId = InvoiceStatuses.Hold;
                 // The last barcode character is the status digit. It is swapped for the new
                 // status, which works only while statuses stay single digits. For example, "…1251"
                 // becomes "…1253". A null barcode becomes just the status digit.
@@ -374,7 +374,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == 3 && policy.IsActive == true).Any()))
+                if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowInvoiceCancelation && policy.IsActive == true).Any()))
                 {
                     throw new Exception("Can't Perform Cancel Action");
                 }
@@ -383,14 +383,14 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("Invoice Couldn't be Cancelled Successfully");
                 }
-                if (Invoice.StatusId == 2 && !Invoice.InvoicePayments.IsNullOrEmpty())
+                if (Invoice.StatusId == InvoiceStatuses.Paid && !Invoice.InvoicePayments.IsNullOrEmpty())
                 {
                     if (!Invoice.InvoicePayments.Where(i => i.PaymentTypeName == "Credit Note" && i.ReturnInvoiceBarcode != null).Any())
                     {
                         return Invoice;
                     }
                 }
-                Invoice.StatusId = 4;
+                Invoice.StatusId = InvoiceStatuses.Cancelled;
                 Invoice.Barcode = (Invoice.Barcode?.Remove(Invoice.Barcode.Length - 1) ?? string.Empty) + Invoice.StatusId;
                 await dbContext.SaveChangesAsync();
                 return Invoice;
@@ -457,7 +457,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                InvoiceHeaderViewModel Invoice = await dbContext.Invoices.FirstOrDefaultAsync(v => v.Barcode != null && v.Barcode.Equals(invoice.Barcode) && v.StatusId == 1);
+                InvoiceHeaderViewModel Invoice = await dbContext.Invoices.FirstOrDefaultAsync(v => v.Barcode != null && v.Barcode.Equals(invoice.Barcode) && v.StatusId == InvoiceStatuses.Pending);
                 if (Invoice == null)
                 {
                     return null;
@@ -487,7 +487,7 @@ namespace PointOfSale.Client.Services
                 dbContext.Database.EnsureCreated();
                 
                 
-                if(!(dbContext.PosProfilePolicies.Where(policy =>  policy.PolicyId == 2 &&  policy.IsActive == true).Any()))
+                if(!(dbContext.PosProfilePolicies.Where(policy =>  policy.PolicyId == Policies.AllowItemVoid &&  policy.IsActive == true).Any()))
                 {
                     throw new Exception("Can't peform Void Action");
                 }
@@ -550,7 +550,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
-                if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == 8 && policy.IsActive == true).Any()))
+                if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowReplacements && policy.IsActive == true).Any()))
                 {
                     throw new Exception("Can't Perform Replacement Action");
                 }
@@ -560,12 +560,12 @@ namespace PointOfSale.Client.Services
                  .Include(v => v.InvoiceDeliveryDetail)
                  .Include(i => i.PtsDistribution)
                  .Include(i => i.PosCustomer)
-                  .Where(v => v.Barcode.Equals(ReqDetail.Barcode) && v.StatusId == 6).FirstOrDefaultAsync();
+                  .Where(v => v.Barcode.Equals(ReqDetail.Barcode) && v.StatusId == InvoiceStatuses.Return).FirstOrDefaultAsync();
                 if (Invoice == null)
                 {
                     throw new Exception("Credit Note Doesn't Exists");
                 }
-                if (await dbContext.Invoices.AnyAsync(v => v.StatusId != 4 && v.InvoicePayments != null && v.InvoicePayments.Any(p => p.ReturnInvoiceBarcode == ReqDetail.Barcode || p.ReturnInvoiceBarcode == Invoice.InvoiceGuid)))
+                if (await dbContext.Invoices.AnyAsync(v => v.StatusId != InvoiceStatuses.Cancelled && v.InvoicePayments != null && v.InvoicePayments.Any(p => p.ReturnInvoiceBarcode == ReqDetail.Barcode || p.ReturnInvoiceBarcode == Invoice.InvoiceGuid)))
                 {
                     throw new Exception("Credit note is already used");
                 }
@@ -575,7 +575,7 @@ namespace PointOfSale.Client.Services
                 {
                     InvoiceHeaderId = ReqDetail.Id,
                     ReturnInvoiceBarcode = Invoice.InvoiceGuid,
-                    PaymentTypeId = 21,
+                    PaymentTypeId = PaymentTypes.CreditNote,
                     PaymentTypeName = "Credit Note",
                     Amount = Invoice.InvoiceDetails.Where(x => !x.IsVoided).Sum(x => x.Amount + x.Tax),
                 };
@@ -651,7 +651,7 @@ namespace PointOfSale.Client.Services
 					if (await InvoiceHasBeenCalled(invoice.CalledInvoiceGuid))
 						throw new Exception("This invoice has already been used for another replacement");
 				}
-				invoice.StatusId = 6;
+				invoice.StatusId = InvoiceStatuses.Return;
 				invoice.InvoiceCode = string.Empty;
 
 				invoice.InvoicePayments?.Clear();
@@ -731,7 +731,7 @@ namespace PointOfSale.Client.Services
                 // customer is attached, not inserted again, and the original's points distribution
                 // is not carried over. The held original stays unchanged in the database.
                 invoice.Id = 0;
-                invoice.StatusId = 1;
+                invoice.StatusId = InvoiceStatuses.Pending;
                
 
                 foreach (var detail in invoice.InvoiceDetails)
@@ -790,7 +790,7 @@ namespace PointOfSale.Client.Services
                     if (await InvoiceHasBeenCalled(invoice.CalledInvoiceGuid))
                         throw new Exception("Invoice Has Been Called Already");
                 }
-                invoice.StatusId = 7;
+                invoice.StatusId = InvoiceStatuses.PerformaPending;
                 invoice.InvoicePayments?.Clear();
                 invoice = await CreateInvoice(dbContext, invoice, userId, true);
                 return invoice;
@@ -811,7 +811,7 @@ namespace PointOfSale.Client.Services
             {
                 using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
-                InvoiceHeaderViewModel invoice = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).FirstOrDefaultAsync(u => u.UserId == userId && u.StatusId == 7);   
+                InvoiceHeaderViewModel invoice = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).FirstOrDefaultAsync(u => u.UserId == userId && u.StatusId == InvoiceStatuses.PerformaPending);   
                 if(invoice == null)
                 {
                     throw new Exception("User has no incomplete performa invoices");
@@ -844,7 +844,7 @@ namespace PointOfSale.Client.Services
                 }
                 invoice.CalledInvoiceGuid = invoice.InvoiceGuid;
                 invoice.Id = 0;
-                invoice.StatusId = 1;
+                invoice.StatusId = InvoiceStatuses.Pending;
 
                 foreach (var detail in invoice.InvoiceDetails)
                 {
@@ -891,7 +891,7 @@ namespace PointOfSale.Client.Services
                                .Include(v => v.InvoiceDeliveryDetail)
                                .Include(i => i.PtsDistribution)
                                .Include(i => i.PosCustomer)
-                               .Where( u => u.StatusId == 8 && 
+                               .Where( u => u.StatusId == InvoiceStatuses.PerformaIssued && 
                                (   u.Barcode == Reference || 
                                    (u.PosCustomer != null && 
                                    u.PosCustomer.Contact != null && 
@@ -965,9 +965,9 @@ namespace PointOfSale.Client.Services
             try
             {
                 ShiftUserView CurrentShift = await _helperMethods.GetActiveShiftUser(UserId);                
-                if (CheckForPending && await _helperMethods.UserHasPendingInvoice(UserId, CurrentShift.Id, 1))
+                if (CheckForPending && await _helperMethods.UserHasPendingInvoice(UserId, CurrentShift.Id, InvoiceStatuses.Pending))
                 {
-                    throw new Exception("User Has A Pending "+(invoice.StatusId == 7? "Proforma" : "")+" Invoice");
+                    throw new Exception("User Has A Pending "+(invoice.StatusId == InvoiceStatuses.PerformaPending? "Proforma" : "")+" Invoice");
                 }
                 invoice.ShiftId = CurrentShift.ShiftId;
                 // A fresh guid is assigned on every copy, so recalled invoices never share a guid
@@ -1049,7 +1049,7 @@ namespace PointOfSale.Client.Services
                 {
                     return Invoice;
                 }
-                Invoice.StatusId = (byte)2;
+                Invoice.StatusId = InvoiceStatuses.Paid;
                 Invoice.Barcode = (Invoice.Barcode?.Remove(Invoice.Barcode.Length - 1) ?? string.Empty) + Invoice.StatusId;
                 await dbContext.SaveChangesAsync();
                 return Invoice;
@@ -1077,7 +1077,7 @@ namespace PointOfSale.Client.Services
                                 .Include(v => v.InvoiceDeliveryDetail)
                                 .Include(i => i.PtsDistribution)
                                 .Include(i => i.PosCustomer)
-                                .Where( u=> u.Barcode != null && u.Barcode.Equals(Barcode) && u.StatusId == 3 && u.InvoiceDate.Date == DateTime.Now.Date).FirstOrDefaultAsync();
+                                .Where( u=> u.Barcode != null && u.Barcode.Equals(Barcode) && u.StatusId == InvoiceStatuses.Hold && u.InvoiceDate.Date == DateTime.Now.Date).FirstOrDefaultAsync();
                 if (Invoice == null)
                 {
                     return null;

@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Components.Web.Virtualization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PointOfSale.Client.Helpers;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using SqliteWasmHelper;
@@ -54,7 +55,7 @@ namespace PointOfSale.Client.Services
                 if (await _connectivityHelper.IsOnline())
                 {
                     var queryParamters = _HelperMethods.BuildQueryParams(userAuth, perms);
-                    var Url = invoice.StatusId == 1 ? "api/PosInvoices?" : "api/PosInvoices/CreatePerformaInvoice?";
+                    var Url = invoice.StatusId == InvoiceStatuses.Pending ? "api/PosInvoices?" : "api/PosInvoices/CreatePerformaInvoice?";
                     var response = await httpClientHelper.Add<InvoiceHeaderViewModel, InvoiceHeaderViewModel>(Url + queryParamters, invoice);
                     if (response != null)
                         await _HelperMethods.UpdateInvoicesLists(response.Clone());
@@ -63,7 +64,7 @@ namespace PointOfSale.Client.Services
                 }
                 else
                 {
-                    var response = invoice.StatusId == 1 ? await _invoicesController.NewInvoice(invoice, userAuth, perms) : await _invoicesController.CreatePerformaInvoice(invoice, userAuth, perms);
+                    var response = invoice.StatusId == InvoiceStatuses.Pending ? await _invoicesController.NewInvoice(invoice, userAuth, perms) : await _invoicesController.CreatePerformaInvoice(invoice, userAuth, perms);
                     if (response == null)
                         throw new Exception("Error Creating New Invoice Please Contact IT Department");
 
@@ -309,12 +310,12 @@ namespace PointOfSale.Client.Services
 
                     switch (Transactiontype)
                     {
-                        case 2:
-                        case 8:
+                        case InvoiceStatuses.Paid:
+                        case InvoiceStatuses.PerformaIssued:
                             await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockSoldDetails", invoiceid);
                             break;
 
-                        case 6:
+                        case InvoiceStatuses.Return:
                             //Return Invoice
                             await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockReturnDetails", invoiceid);
                             break;

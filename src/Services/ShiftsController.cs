@@ -204,7 +204,7 @@ public class ShiftsController
             // This is a second guard on StatusId 1 for the same shift and user, read through a
             // fresh context just before the write; matching here throws before the status is
             // touched.
-            var pendingInvCount =await dbContext.Invoices.AnyAsync(v => v.StatusId==1 &&v.ShiftId ==shift.ShiftId && v.UserId==shift.UserId);
+            var pendingInvCount =await dbContext.Invoices.AnyAsync(v => v.StatusId==InvoiceStatuses.Pending &&v.ShiftId ==shift.ShiftId && v.UserId==shift.UserId);
             
             if (pendingInvCount)
             {
