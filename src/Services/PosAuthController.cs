@@ -141,7 +141,7 @@ namespace PointOfSale.Client.Services
                 }
 
                 bool hasPermission = await _helperMethods.CheckUserPerms("Allow Opening Shift From POS", UserId);
-                bool IsPolicyActive = posProfile?.PosProfilePolicies.Any(p => p.PolicyId == 36 && p.IsActive) ?? false;
+                bool IsPolicyActive = posProfile?.PosProfilePolicies.Any(p => p.PolicyId == Policies.AllowingOpeningShiftFromThePOS && p.IsActive) ?? false;
 
                 if (!hasPermission || !IsPolicyActive)
                 {
@@ -158,7 +158,7 @@ namespace PointOfSale.Client.Services
                     LocationId = posProfile.LocationId,
                     LocationName = posProfile.LocationName,
                     DefaultOpeningBalance = (double)posProfile.DefaultOpeningBalance,
-                    OpeningBalanceByDenomaination = posProfile.PosProfilePolicies.Any(v => v.PolicyId == 30 && v.IsActive),
+                    OpeningBalanceByDenomaination = posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.CashHandoverBasedOnCurrencyDenominations && v.IsActive),
                     PosOpeningBalanceByDenomination = denomenations,
                     CurrencyId = company.MainCurrencyId,
                     CompanyId = (short?)company.Id,
@@ -222,7 +222,7 @@ namespace PointOfSale.Client.Services
                     if (shift == null)
                     {
                         var hasPermission = await _helperMethods.CheckUserPerms("Allow Opening Shift From POS", UserId);
-                        var IsPolicyActive = Profile?.PosProfilePolicies.Any(p => p.PolicyId == 36 && p.IsActive) ?? false;
+                        var IsPolicyActive = Profile?.PosProfilePolicies.Any(p => p.PolicyId == Policies.AllowingOpeningShiftFromThePOS && p.IsActive) ?? false;
                             if (hasPermission && IsPolicyActive)
                             {
                                 throw new JsonException(false, false, "User Has No Active Shift!", true);
@@ -324,7 +324,7 @@ namespace PointOfSale.Client.Services
 
                     if (usersession != null)
                     {
-                        if (usersession.StatusId == 1 || usersession.StatusId == 2) 
+                        if (usersession.StatusId == (byte)ShiftUserStatusesEnum.enPending || usersession.StatusId == (byte)ShiftUserStatusesEnum.enStarted) 
                         { 
                             throw new JsonException(false, false, "User already has a session in another location"); 
                         }
@@ -336,7 +336,7 @@ namespace PointOfSale.Client.Services
                     
                     if (lusersession != null)
                     {
-                        if (lusersession.StatusId == 1 || lusersession.StatusId == 2)
+                        if (lusersession.StatusId == (byte)ShiftUserStatusesEnum.enPending || lusersession.StatusId == (byte)ShiftUserStatusesEnum.enStarted)
                         {
                             throw new JsonException(false, false, "User already has a session in location: " + profile.LocationName + "!");
                         }
@@ -536,7 +536,7 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("User Session not available");
                 }
-                if (session.StatusId != 1)
+                if (session.StatusId != (byte)ShiftUserStatusesEnum.enPending)
                 {
                     throw new Exception("Session is not pending");
                 }
@@ -561,7 +561,7 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("User Session not available");
                 }
-                if (session.StatusId != 2)
+                if (session.StatusId != (byte)ShiftUserStatusesEnum.enStarted)
                 {
                     throw new Exception("Session is not Started");
                 }

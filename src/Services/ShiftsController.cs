@@ -217,7 +217,7 @@ public class ShiftsController
                 throw new Exception("User Session not available");
             }
             // A shift row still at StatusId 1 is refused rather than ended.
-            if (session.StatusId==1)
+            if (session.StatusId==(byte)ShiftUserStatusesEnum.enPending)
             {
                 throw new Exception("Session is pending");
             }
