@@ -7,15 +7,15 @@ namespace PointOfSale.Client.Services
 { 
     public class CompanyService
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
-        public CompanyService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext)
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
+        public CompanyService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = dbContextFactory;
         }
 
         public async Task<CompanyView> GetCompanyInfo()
         {
-            using POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             // Ordering by Id makes the lowest-Id row win when several exist; returns null when the
             // table is empty.
             var _CompanyInfo = await dbContext.Company.OrderBy(v => v.Id).FirstOrDefaultAsync();

@@ -5,7 +5,7 @@ using SqliteWasmHelper;
 
 namespace PointOfSale.Client.Services
 {
-    public class LoyaltyPgrmSettingService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext)
+    public class LoyaltyPgrmSettingService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
     {
         // This LoyaltyPgrmSettings variable holds the loyalty program settings for future uses.
         /// <summary>
@@ -13,7 +13,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         LoyaltyPgrmSettingsView LoyaltyPgrmSettings { get; set; } = null;
 
-        public ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext { get; } = _POSDbContext;
+        public ISqliteWasmDbContextFactory<POSDbContext> DbContextFactory { get; } = dbContextFactory;
 
         /// <summary>
         /// Reads the settings from the local database once and keeps them for later calls on this
@@ -29,7 +29,7 @@ namespace PointOfSale.Client.Services
             // In the case that the LoyaltyPgrmSettings object is null then the loyalty program settings assigned to the LoyaltyPgrmSetting object. This will be useful for future retrieval, this will keep the settings till the user close the PWA window or browser.
             else
             {
-                POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+                POSDbContext dbContext = await DbContextFactory.CreateDbContextAsync();
                 try
                 {
                     // Only the first row is read; any further rows are ignored.

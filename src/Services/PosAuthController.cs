@@ -33,7 +33,7 @@ namespace PointOfSale.Client.Services
         readonly ISessionStorageService _sessionStorageService;
         readonly HttpClient _httpClient;
         readonly DictionaryService _dictionaryService;
-        readonly SqliteWasmHelper.ISqliteWasmDbContextFactory<POSDbContext> _pOSDbContext;
+        readonly SqliteWasmHelper.ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         readonly CompanyService _companyService;
         readonly PosProfileService _posProfileService;
 
@@ -46,7 +46,7 @@ namespace PointOfSale.Client.Services
                                  ISessionStorageService sessionStorageService,
                                  HttpClient httpClient, 
                                  DictionaryService dictionaryService,
-                                 SqliteWasmHelper.ISqliteWasmDbContextFactory<POSDbContext> POSDbContext,
+                                 SqliteWasmHelper.ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory,
                                  CompanyService companyService,
                                  PosProfileService posProfileService)
                                  
@@ -56,7 +56,7 @@ namespace PointOfSale.Client.Services
             _sessionStorageService = sessionStorageService;
             _httpClient = httpClient;
             _dictionaryService = dictionaryService;
-            _pOSDbContext = POSDbContext;
+            _dbContextFactory = dbContextFactory;
             _companyService = companyService;
             _posProfileService = posProfileService;
         }
@@ -186,7 +186,7 @@ namespace PointOfSale.Client.Services
             try
             {
                 // used for the object.dispose() command
-                using (POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     PosUser userExist = null;
                     int UserId = 0;
@@ -268,7 +268,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using (POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     PosUser userExist = null;
                     int Id = 0;
@@ -406,7 +406,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     dbContext.Database.EnsureCreated();
 
@@ -435,7 +435,7 @@ namespace PointOfSale.Client.Services
         /// <returns></returns>
         private async Task<string> GenerateToken(PosUser User, ShiftUserView shiftUser, int NoOfDays = 1)
         {
-            using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+            using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
             {
                 var shift = await dbContext.Shifts.FirstAsync(s => s.Id == shiftUser.ShiftId);
                 var machine = await dbContext.Machines.FirstAsync(s => s.Id == shiftUser.MachineId);
@@ -473,7 +473,7 @@ namespace PointOfSale.Client.Services
             List<int> ActiveShifts;
             try
             {
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
 
                     ActiveShifts = await _helperMethods.ActiveShifts() ?? new List<int>();
@@ -511,7 +511,7 @@ namespace PointOfSale.Client.Services
 
         private async Task<ShiftUserView> AddUserToShift(ShiftUserView shift)
         {
-            using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+            using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
             {
                 shift.StatusId = (byte)ShiftUserStatusesEnum.enPending;
                 shift.StartingDate = null;
@@ -528,7 +528,7 @@ namespace PointOfSale.Client.Services
 
         private async Task<ShiftUserView> StartUserShift(ShiftUserView shift)
         {
-            using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+            using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
             {
                 var session = await dbContext.ShiftUsers.Where(v => v.UserId == shift.UserId && v.ShiftId == shift.ShiftId && v.Id == shift.Id)
                                         .OrderByDescending(v => v.Id).FirstOrDefaultAsync();
@@ -552,7 +552,7 @@ namespace PointOfSale.Client.Services
 
         private async Task<ShiftUserView> UpdateUserShiftToken(ShiftUserView shift,string token)
         {
-            using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+            using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
             {
                 var session = await dbContext.ShiftUsers.Where(v => v.UserId == shift.UserId && v.ShiftId == shift.ShiftId && v.Id == shift.Id)
                                         .OrderByDescending(v => v.Id).FirstOrDefaultAsync();
@@ -585,7 +585,7 @@ namespace PointOfSale.Client.Services
         /// <returns></returns>
         private async Task<bool> IsMachineAllocationMatching(int shiftuser, string deviceInfo, PosProfileView posProfile)
         {
-            using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+            using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
             {
                 var MachineUser = await dbContext.ShiftUsers.Where(u => u.Id == shiftuser).FirstOrDefaultAsync();
                 return posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDifferentMachineLogin && policy.IsActive == true) ||
@@ -598,7 +598,7 @@ namespace PointOfSale.Client.Services
             List<int> ActiveShifts;
             try
             {
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     dbContext.Database.EnsureCreated();
                     ActiveShifts = await _helperMethods.ActiveShifts();
@@ -621,7 +621,7 @@ namespace PointOfSale.Client.Services
             List<int> ActiveShifts;
             try
             {
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     dbContext.Database.EnsureCreated();
                     ActiveShifts = await _helperMethods.ActiveShifts();
@@ -641,7 +641,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     PosUser userExist = null;
                     int UserId = 0;
@@ -726,7 +726,7 @@ namespace PointOfSale.Client.Services
         public async Task<UserSessionView> CheckActiveSession(int userId)
         {
             
-                using (var dbContext = await _pOSDbContext.CreateDbContextAsync())
+                using (var dbContext = await _dbContextFactory.CreateDbContextAsync())
                 {
                     var activeShift = await dbContext.ShiftUsers.FirstOrDefaultAsync(su => su.UserId == userId &&
                                                                 su.StatusId == (byte)ShiftUserStatusesEnum.enStarted);

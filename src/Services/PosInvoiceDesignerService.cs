@@ -6,11 +6,11 @@ using SqliteWasmHelper;
 namespace PointOfSale.Client.Services;
 
 /// <summary>The receipt design the local copy holds (stored at login by SQlitePopulatorHelper).</summary>
-public class PosInvoiceDesignerService(ISqliteWasmDbContextFactory<POSDbContext> posDbContext)
+public class PosInvoiceDesignerService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
 {
     public async Task<PosInvoiceDesignerView?> GetPosInvoiceDesign()
     {
-        await using var dbContext = await posDbContext.CreateDbContextAsync();
+        await using var dbContext = await dbContextFactory.CreateDbContextAsync();
         return await dbContext.PosInvoiceDesign.AsNoTracking().FirstOrDefaultAsync();
     }
 }

@@ -26,7 +26,7 @@ namespace PointOfSale.Client.Services
     /// </summary>
     public class PosInvoicesController
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _pOSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly HelperMethods _helperMethods;
         private readonly CompanyService _companyService;
 
@@ -35,9 +35,9 @@ namespace PointOfSale.Client.Services
         /// random digits.
         /// </summary>
         private int BarcodeLength { get; set; } = 16;
-        public PosInvoicesController(ISqliteWasmDbContextFactory<POSDbContext> POSDbContext, HelperMethods helperMethods, CompanyService companyService)
+        public PosInvoicesController(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, HelperMethods helperMethods, CompanyService companyService)
         {
-            _pOSDbContext = POSDbContext;
+            _dbContextFactory = dbContextFactory;
             _helperMethods = helperMethods;
             _companyService = companyService;
         }
@@ -52,7 +52,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
                 // Every invoice row and its includes are loaded into memory before filtering. The
                 // user and status filter therefore runs in memory and not in SQLite.
@@ -78,7 +78,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var Invoice = await dbContext.Invoices
                                 .Include(v => v.InvoicePayments)
@@ -138,7 +138,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (!string.IsNullOrEmpty(perms))
                 {
@@ -180,7 +180,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (!string.IsNullOrEmpty(perms))
                 {
@@ -220,7 +220,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 if (!string.IsNullOrEmpty(perms))
@@ -267,7 +267,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (await _helperMethods.IsInvoicePaid(line.InvoiceHeaderId))
                 {
@@ -334,7 +334,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (!dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowInvoiceHold && policy.IsActive == true).Any())
                 {
@@ -372,7 +372,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowInvoiceCancelation && policy.IsActive == true).Any()))
                 {
@@ -410,7 +410,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 InvoiceHeaderViewModel Invoice = await dbContext.Invoices.Include(v => v.InvoiceDetails).Include(v => v.InvoicePayments).FirstOrDefaultAsync(v => v.Id == invoiceHeader.Id);
                 if (Invoice == null)
@@ -455,7 +455,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 InvoiceHeaderViewModel Invoice = await dbContext.Invoices.FirstOrDefaultAsync(v => v.Barcode != null && v.Barcode.Equals(invoice.Barcode) && v.StatusId == InvoiceStatuses.Pending);
                 if (Invoice == null)
@@ -483,7 +483,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 
                 
@@ -520,7 +520,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 InvoiceHeaderViewModel ExistingInvoice = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).
                     Include(v => v.InvoicePayments).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).FirstOrDefaultAsync(u => u.Id == invoice.Id);
@@ -548,7 +548,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (!(dbContext.PosProfilePolicies.Where(policy => policy.PolicyId == Policies.AllowReplacements && policy.IsActive == true).Any()))
                 {
@@ -627,7 +627,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
 
@@ -674,7 +674,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 if (PaymentDetail.ReturnInvoiceBarcode == null)
                 {
@@ -718,7 +718,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 InvoiceHeaderViewModel? invoice = await CallInvoice(Code);
@@ -775,7 +775,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
                 if (!string.IsNullOrEmpty(perms))
@@ -809,7 +809,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
                 InvoiceHeaderViewModel invoice = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).FirstOrDefaultAsync(u => u.UserId == userId && u.StatusId == InvoiceStatuses.PerformaPending);   
                 if(invoice == null)
@@ -835,7 +835,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 InvoiceHeaderViewModel? invoice = await GetCallPerformaInvoice(Reference);
                 if (invoice == null)
@@ -882,7 +882,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 // Contact and phone are matched with Contains, so a short reference can match
                 // several invoices. Only the first match is taken.
                 var Invoice = await dbContext.Invoices
@@ -926,7 +926,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 return await dbContext.Invoices
                                 .Include(v => v.InvoicePayments)
@@ -950,7 +950,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         private async Task<bool> InvoiceHasBeenCalled(string InvoiceGuid)
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
             return await dbContext.Invoices.AnyAsync(h => h.CalledInvoiceGuid == InvoiceGuid);
         }
@@ -1029,7 +1029,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 InvoiceHeaderViewModel Invoice = await dbContext.Invoices.Include(v => v.InvoicePayments).
                         Include(v => v.InvoiceDetails).
@@ -1070,7 +1070,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 var Invoice = await dbContext.Invoices
                                 .Include(v => v.InvoicePayments)
                                 .Include(v => v.InvoiceDetails)
@@ -1106,7 +1106,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<InvoicePaymentView> RefundAmountValidation(InvoicePaymentView line)
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
             // A stored payment with the same id replaces the caller's line, so the stored values
             // are used.
@@ -1136,7 +1136,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<InvoicePaymentView> RefundPaymentLine(InvoicePaymentView line)
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
             InvoiceHeaderViewModel invoice = await dbContext.Invoices.FindAsync(line.InvoiceHeaderId);
             if (invoice == null) { throw new Exception("The Invoice Couldn't be Found"); }

@@ -6,9 +6,9 @@ using SqliteWasmHelper;
 
 namespace PointOfSale.Client.Services
 {
-    public class PosPermissionService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, HelperMethods _HelperMethods, HttpClientHelper httpClientHelper, PosAuthController authController, ConnectivityHelper connectivityHelper)
+    public class PosPermissionService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, HelperMethods _HelperMethods, HttpClientHelper httpClientHelper, PosAuthController authController, ConnectivityHelper connectivityHelper)
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext = _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory = dbContextFactory;
         private readonly HelperMethods _HelperMethods = _HelperMethods;
         private readonly HttpClientHelper httpClientHelper = httpClientHelper;
         private readonly PosAuthController _authController = authController;
@@ -22,7 +22,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<Dictionary<string, string>> GetUserPermissions()
         {
-            POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+            POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             try
             {
                 var ids = await _HelperMethods.GetShiftIdAndUserIdFromClaimsAsync();

@@ -24,14 +24,14 @@ namespace PointOfSale.Client.Services
     /// </summary>
     public class PosProductService
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly HttpClientHelper httpClientHelper;
         private readonly ConnectivityHelper _connectivityHelper;
 
-        public PosProductService( ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, HttpClientHelper httpClientHelper,
+        public PosProductService( ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, HttpClientHelper httpClientHelper,
             ConnectivityHelper connectivityHelper)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = dbContextFactory;
             this.httpClientHelper = httpClientHelper;
             _connectivityHelper = connectivityHelper;
         }
@@ -70,7 +70,7 @@ namespace PointOfSale.Client.Services
 
         private async Task<ProductView> _getDefaultService()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             ProductView? productView = null;
             productView = await dbContext.PosProducts
                 .Where(v => v.ProductTypeId == ProductTypes.Service)
@@ -87,7 +87,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<ProductView> FindProduct(string Code)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             // Stored barcodes and stock codes are trimmed in the query too, so stray spaces on
             // either side still match.
             Code = Code.Trim();
@@ -119,7 +119,7 @@ namespace PointOfSale.Client.Services
         public async Task<IEnumerable<PosCategoryView>> GetListOfCategories()
         {
 
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
 
             return await dbContext.PosCategories
@@ -140,7 +140,7 @@ namespace PointOfSale.Client.Services
                 // Pages are 1-based: page 3 with 12 per page skips 24 rows. Page 0 gives a
                 // negative skip, which lands in the catch below.
                 int skip = (pageNumber - 1) * pageSize;
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 var ProductListQueryable = dbContext.PosProducts.AsQueryable();
 
@@ -210,7 +210,7 @@ namespace PointOfSale.Client.Services
                 int pageSize = ItemsperPage;
                 int skip = (pageNumber - 1) * pageSize;
 
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 var ProductListQueryable = dbContext.PosProducts
                     .AsQueryable().Where(v => !String.IsNullOrEmpty(v.ProductTags));
@@ -283,7 +283,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<int> GetProductsCount(int categoryId = 0, string SearchString = "")
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             var ProductListQueryable = dbContext.PosProducts.AsQueryable();
 

@@ -17,10 +17,10 @@ namespace PointOfSale.Client.Services
 {
     public class PosProfileService
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
-        public PosProfileService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext)
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
+        public PosProfileService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = dbContextFactory;
         }
         /// <summary>
         /// Returns the first profile row with its policies, payments and service devices loaded, or
@@ -28,7 +28,7 @@ namespace PointOfSale.Client.Services
         /// </summary>
         public async Task<PosProfileView?> GetProfile()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             var profileQuerable = dbContext.PosProfile
                 .Include(v => v.PosProfilePolicies)
                 .Include(v => v.PosDeliveryPolicies)
@@ -43,7 +43,7 @@ namespace PointOfSale.Client.Services
         }
         public async Task<IEnumerable<Currency>> GetCurrencies()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             // Denominations are loaded with each currency so callers can read them once the
             // context is disposed.
             var currenciesQuerable = dbContext.PosCurrencies.Include(v => v.PosCurrencyDenominations);

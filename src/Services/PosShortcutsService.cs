@@ -11,17 +11,17 @@ namespace PointOfSale.Client.Services
 {
     public class PosShortcutsService
     {
-        private readonly ISqliteWasmDbContextFactory<PointOfSale.Client.Data.POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<PointOfSale.Client.Data.POSDbContext> _dbContextFactory;
 
-        public PosShortcutsService(ISqliteWasmDbContextFactory<PointOfSale.Client.Data.POSDbContext> _POSDbContext)
+        public PosShortcutsService(ISqliteWasmDbContextFactory<PointOfSale.Client.Data.POSDbContext> dbContextFactory)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = dbContextFactory;
         }
 
 
         public async Task<IEnumerable<PosShortcutsView>?> GetShortcuts()
         {
-            var appDbContext = await _POSDbContext.CreateDbContextAsync();
+            var appDbContext = await _dbContextFactory.CreateDbContextAsync();
             try
             {
                 return await appDbContext.PosShortcuts.ToListAsync();

@@ -20,14 +20,14 @@ namespace PointOfSale.Client.Services;
 /// </summary>
 public class PosUserShiftService
 {
-    private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+    private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
     private readonly HttpClientHelper httpClientHelper;
     private readonly HelperMethods _HerlperMethods;
     private readonly ShiftsController _shiftsController;
     private readonly ConnectivityHelper _connectivityHelper;
-    public PosUserShiftService(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, HttpClientHelper httpClientHelper, HelperMethods _HerlperMethods , ShiftsController shiftsController, ConnectivityHelper connectivityHelper)
+    public PosUserShiftService(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, HttpClientHelper httpClientHelper, HelperMethods _HerlperMethods , ShiftsController shiftsController, ConnectivityHelper connectivityHelper)
     {
-        this._POSDbContext = _POSDbContext;
+        this._dbContextFactory = dbContextFactory;
         this.httpClientHelper = httpClientHelper;
         this._HerlperMethods = _HerlperMethods;
         this._shiftsController = shiftsController;
@@ -36,7 +36,7 @@ public class PosUserShiftService
 
     public async Task<IEnumerable<UserSessionView>> GetSessions()
     {
-        POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+        POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
         try
         {
             // Loads every stored session and filters in memory by the shift and user taken from
@@ -54,7 +54,7 @@ public class PosUserShiftService
 
     public async Task<TimeSpan> GetTotalHoursWorked()
     {
-        POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+        POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
         try
         {
             var (shiftId, userId) = await _HerlperMethods.GetShiftIdAndUserIdFromClaimsAsync();
@@ -90,7 +90,7 @@ public class PosUserShiftService
                 // Marks the server-issued session as started online before caching it. If the
                 // server returns null, nothing is stored.
                 response.StartedOffline = false;
-                POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+                POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 try
                 {
                     await dbContext.UserSessions.AddAsync(response);
@@ -115,7 +115,7 @@ public class PosUserShiftService
             if (await _connectivityHelper.IsOnline())
             {
                 var response = await httpClientHelper.Update<UserSessionView>("api/Shifts/EndSession");
-                POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+                POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 try
                 {
                     if (response is not null)

@@ -20,16 +20,16 @@ public class PrintingService
     private readonly PosProfileService posProfile;
     private readonly CompanyService companyService;
     private readonly HelperMethods helperMethods;
-    private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+    private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
     private readonly InvoiceBitmapHelper invoiceBitmapHelper;
     private readonly JSPrintManager jSPrintManager;
-    public PrintingService(HttpClientHelper httpClient , PosProfileService posProfile , CompanyService companyService , HelperMethods helperMethods,ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, JSPrintManager JSPrintManager , InvoiceBitmapHelper invoiceBitmapHelper)
+    public PrintingService(HttpClientHelper httpClient , PosProfileService posProfile , CompanyService companyService , HelperMethods helperMethods,ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, JSPrintManager JSPrintManager , InvoiceBitmapHelper invoiceBitmapHelper)
     {
         this.httpClient = httpClient;
         this.posProfile = posProfile;
         this.companyService = companyService;
         this.helperMethods = helperMethods;
-        this._POSDbContext = _POSDbContext;
+        this._dbContextFactory = dbContextFactory;
         jSPrintManager = JSPrintManager;
         PrinterSettings = null;
         ShiftDeatils = null;
@@ -45,7 +45,7 @@ public class PrintingService
     {
         try
         {
-            POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+            POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             try
             {
                 // Makes sure the local database schema exists before the printer tables are read.
@@ -99,7 +99,7 @@ public class PrintingService
     
     public async Task<PrinterView?> GetPrinterSettings()
     {
-        POSDbContext dbContext = await _POSDbContext.CreateDbContextAsync();
+        POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
         try
         {
             // Reads the first local printer with its lines. As a side effect it also refreshes the

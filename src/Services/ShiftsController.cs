@@ -10,17 +10,17 @@ namespace PointOfSale.Client.Services;
 public class ShiftsController
 {
     private readonly HelperMethods _helperMethods;
-    private readonly ISqliteWasmDbContextFactory<POSDbContext> _pOSDbContext;
-    public ShiftsController(HelperMethods helperMethods, ISqliteWasmDbContextFactory<POSDbContext> POSDbContext)
+    private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
+    public ShiftsController(HelperMethods helperMethods, ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
     {
         _helperMethods=helperMethods;
-        _pOSDbContext=POSDbContext;
+        _dbContextFactory=dbContextFactory;
     }
     public async Task<UserSessionView> StartSession()
     {
         try
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
             // The user's row in the shift taken from the claims is accepted when it is not ended
             // (StatusId 3).
@@ -70,7 +70,7 @@ public class ShiftsController
     {
         // This context is disposed in finally instead of by a using declaration; the outcome is
         // the same on both success and failure.
-        POSDbContext dbContext= await _pOSDbContext.CreateDbContextAsync();
+        POSDbContext dbContext= await _dbContextFactory.CreateDbContextAsync();
         try
         {
             (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
@@ -145,7 +145,7 @@ public class ShiftsController
     {
         try
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             var ActiveShifts =await _helperMethods.ActiveShifts();
             if (ActiveShifts == null)
@@ -200,7 +200,7 @@ public class ShiftsController
     {
         try
         {
-            using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+            using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             // This is a second guard on StatusId 1 for the same shift and user, read through a
             // fresh context just before the write; matching here throws before the status is
             // touched.

@@ -14,15 +14,15 @@ namespace PointOfSale.Client.Services
     /// </summary>
     public class SyncController
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _pOSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly SQlitePopulatorHelper _SQlitePopulatorHelper;
         private readonly ISessionStorageService _sessionStorageService;
         private readonly HttpClientHelper _httpClientHelper;
         private readonly HelperMethods _helperMethods;
 
-        public SyncController(ISqliteWasmDbContextFactory<POSDbContext> POSDbContext, SQlitePopulatorHelper SQlitePopulatorHelper, ISessionStorageService sessionStorageService, HttpClientHelper httpClientHelper, HelperMethods helperMethods)
+        public SyncController(ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, SQlitePopulatorHelper SQlitePopulatorHelper, ISessionStorageService sessionStorageService, HttpClientHelper httpClientHelper, HelperMethods helperMethods)
         {
-            _pOSDbContext = POSDbContext;
+            _dbContextFactory = dbContextFactory;
             _SQlitePopulatorHelper = SQlitePopulatorHelper;
             _sessionStorageService = sessionStorageService;
             _httpClientHelper = httpClientHelper;
@@ -33,7 +33,7 @@ namespace PointOfSale.Client.Services
         {
             try
             {
-                using POSDbContext dbContext = await _pOSDbContext.CreateDbContextAsync();
+                using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
                 // Creates the tables if absent, so that on a first run the queries below return
                 // empty lists instead of failing.
                 dbContext.Database.EnsureCreated();
