@@ -441,7 +441,7 @@ namespace PointOfSale.Client.Services
                 var machine = await dbContext.Machines.FirstAsync(s => s.Id == shiftUser.MachineId);
 
                 string Key = "TOKEN_KEY_PLACEHOLDER";
-                var JWToken = new JwtSecurityTokenHandler();
+                var tokenHandler = new JwtSecurityTokenHandler();
                 var tokenKey = System.Security.Cryptography.SHA256.HashData(Encoding.ASCII.GetBytes(Key));
                 var tokenDescriptor = new SecurityTokenDescriptor
                 {
@@ -458,8 +458,8 @@ namespace PointOfSale.Client.Services
                     Expires = DateTime.UtcNow.AddDays(NoOfDays),
                     SigningCredentials = new SigningCredentials(new SymmetricSecurityKey(tokenKey), SecurityAlgorithms.HmacSha256Signature)
                 };
-                SecurityToken secToken = JWToken.CreateToken(tokenDescriptor);
-                return JWToken.WriteToken(secToken);
+                SecurityToken secToken = tokenHandler.CreateToken(tokenDescriptor);
+                return tokenHandler.WriteToken(secToken);
             }
         }
 

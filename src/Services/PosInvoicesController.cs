@@ -424,12 +424,12 @@ namespace PointOfSale.Client.Services
                     {
                         // First throws if the caller sends a line id the stored invoice does not
                         // have. The whole discount is then lost, because nothing is saved.
-                        InvoiceDetailViewModel invoiceToUpate = Invoice.InvoiceDetails.First(v => v.Id == DiscountedInvoiceDetail.Id);
-                        invoiceToUpate.Tax = DiscountedInvoiceDetail.Tax;
-                        invoiceToUpate.Price = DiscountedInvoiceDetail.Price;
-                        invoiceToUpate.Amount = DiscountedInvoiceDetail.Amount;
-                        invoiceToUpate.DiscountAmount = DiscountedInvoiceDetail.DiscountAmount;
-                        invoiceToUpate.IsDiscountByPercent = DiscountedInvoiceDetail.IsDiscountByPercent;
+                        InvoiceDetailViewModel detailToUpdate = Invoice.InvoiceDetails.First(v => v.Id == DiscountedInvoiceDetail.Id);
+                        detailToUpdate.Tax = DiscountedInvoiceDetail.Tax;
+                        detailToUpdate.Price = DiscountedInvoiceDetail.Price;
+                        detailToUpdate.Amount = DiscountedInvoiceDetail.Amount;
+                        detailToUpdate.DiscountAmount = DiscountedInvoiceDetail.DiscountAmount;
+                        detailToUpdate.IsDiscountByPercent = DiscountedInvoiceDetail.IsDiscountByPercent;
                     }
                 }
                 Invoice.GrandTotal = invoiceHeader.GrandTotal;

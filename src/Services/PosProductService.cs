@@ -183,9 +183,9 @@ namespace PointOfSale.Client.Services
                     .Take(pageSize)
                     .ToListAsync();
             }
-            catch(Exception sp)
+            catch(Exception ex)
             {
-                Console.WriteLine(sp.Message);
+                Console.WriteLine(ex.Message);
                 return new List<ProductView>();
             }
         }
@@ -271,9 +271,9 @@ namespace PointOfSale.Client.Services
 
                 return new ProductResult() { Products = similarProducts, TotalCount = totalCount };
             }
-            catch (Exception sp)
+            catch (Exception ex)
             {
-                Console.WriteLine(sp.Message);
+                Console.WriteLine(ex.Message);
                 return new ProductResult() { Products = new List<ProductView>(), TotalCount = 0 };
             }
         }

@@ -306,18 +306,18 @@ namespace PointOfSale.Client.Services
                 if (IsStockAutoUpdate && await _connectivityHelper.IsOnline())
                 {
                     byte Transactiontype = InvoiceHeaderView.StatusId;
-                    var invoiceid = InvoiceHeaderView.Barcode ?? string.Empty;
+                    var invoiceBarcode = InvoiceHeaderView.Barcode ?? string.Empty;
 
                     switch (Transactiontype)
                     {
                         case InvoiceStatuses.Paid:
                         case InvoiceStatuses.PerformaIssued:
-                            await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockSoldDetails", invoiceid);
+                            await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockSoldDetails", invoiceBarcode);
                             break;
 
                         case InvoiceStatuses.Return:
                             //Return Invoice
-                            await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockReturnDetails", invoiceid);
+                            await httpClientHelper.Add<object, string>("api/PosLiveStockUpdae/AddStockReturnDetails", invoiceBarcode);
                             break;
                     }
                 }

@@ -166,7 +166,7 @@ public class PosUserShiftService
     }
 
     /// <summary>
-    /// Sends the cashier info to end the shift. Offline, the controller ends it with ProcedureCall
+    /// Sends the cashier info to end the shift. Offline, the controller ends it with ReconcilShift
     /// set to false.
     /// </summary>
     public async Task<ShiftUserBaseView> EndUserShiftFromTheErp()

@@ -16,17 +16,17 @@ namespace PointOfSale.Client.Services;
 /// </summary>
 public class PrintingService
 {
-    private readonly HttpClientHelper httpClient;
-    private readonly PosProfileService posProfile;
+    private readonly HttpClientHelper httpClientHelper;
+    private readonly PosProfileService posProfileService;
     private readonly CompanyService companyService;
     private readonly HelperMethods helperMethods;
     private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
     private readonly InvoiceBitmapHelper invoiceBitmapHelper;
     private readonly JSPrintManager jSPrintManager;
-    public PrintingService(HttpClientHelper httpClient , PosProfileService posProfile , CompanyService companyService , HelperMethods helperMethods,ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, JSPrintManager JSPrintManager , InvoiceBitmapHelper invoiceBitmapHelper)
+    public PrintingService(HttpClientHelper httpClientHelper , PosProfileService posProfileService , CompanyService companyService , HelperMethods helperMethods,ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory, JSPrintManager JSPrintManager , InvoiceBitmapHelper invoiceBitmapHelper)
     {
-        this.httpClient = httpClient;
-        this.posProfile = posProfile;
+        this.httpClientHelper = httpClientHelper;
+        this.posProfileService = posProfileService;
         this.companyService = companyService;
         this.helperMethods = helperMethods;
         this._dbContextFactory = dbContextFactory;
@@ -50,7 +50,7 @@ public class PrintingService
             {
                 // Makes sure the local database schema exists before the printer tables are read.
                 dbContext.Database.EnsureCreated();
-                var Response = await httpClient.Get<PrinterView>("api/Printers/GetUserPrinter");
+                var Response = await httpClientHelper.Get<PrinterView>("api/Printers/GetUserPrinter");
                 if (Response is not null)
                 {
                     // Replaces all local printers and printer lines with the single server record.
@@ -107,7 +107,7 @@ public class PrintingService
             var Response = await dbContext.Printer.Include(v => v.Lines).FirstOrDefaultAsync();
             PrinterView? response = Response is null ? null : Response;
             PrinterSettings = response;
-            PosProfile = await posProfile.GetProfile();
+            PosProfile = await posProfileService.GetProfile();
             ShiftDeatils = await helperMethods.GetCashierInfo();
             return response;
         }

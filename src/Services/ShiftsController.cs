@@ -204,9 +204,9 @@ public class ShiftsController
             // This is a second guard on StatusId 1 for the same shift and user, read through a
             // fresh context just before the write; matching here throws before the status is
             // touched.
-            var pendingInvCount =await dbContext.Invoices.AnyAsync(v => v.StatusId==InvoiceStatuses.Pending &&v.ShiftId ==shift.ShiftId && v.UserId==shift.UserId);
+            var hasPendingInvoice =await dbContext.Invoices.AnyAsync(v => v.StatusId==InvoiceStatuses.Pending &&v.ShiftId ==shift.ShiftId && v.UserId==shift.UserId);
             
-            if (pendingInvCount)
+            if (hasPendingInvoice)
             {
                 throw new Exception("User has a pending invoice, can't end his shift");
             }

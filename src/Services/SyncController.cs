@@ -73,12 +73,12 @@ namespace PointOfSale.Client.Services
 
             try
             {
-             var dd =  await _helperMethods.GetPosProfile();
+             var posProfile =  await _helperMethods.GetPosProfile();
 
                 // Shifts are fetched for the current POS profile's Id. These steps run in this
                 // order, and a failure stops the remaining steps and is rethrown with its stack
                 // intact.
-                await _SQlitePopulatorHelper.StoreShifts(dd.Id);
+                await _SQlitePopulatorHelper.StoreShifts(posProfile.Id);
                 await _SQlitePopulatorHelper.StoreShiftUser();
                 await _SQlitePopulatorHelper.StoreUserSessions();
                 await _SQlitePopulatorHelper.UploadCustomersAndInvoices();
