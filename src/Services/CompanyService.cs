@@ -18,8 +18,7 @@ namespace PointOfSale.Client.Services
             using POSDbContext dbContext = await _dbContextFactory.CreateDbContextAsync();
             // Ordering by Id makes the lowest-Id row win when several exist; returns null when the
             // table is empty.
-            var _CompanyInfo = await dbContext.Company.OrderBy(v => v.Id).FirstOrDefaultAsync();
-            return _CompanyInfo ?? null;
+            return await dbContext.Company.OrderBy(v => v.Id).FirstOrDefaultAsync();
         }
     }
 }

@@ -18,30 +18,26 @@ namespace PointOfSale.Client.Services
 
         public async Task<ConcilReportView> GetUserConcilreport(int ShiftId, int UserId , int ShiftUserId, bool IsEnglish)
         {
-            var response = await httpClientHelper.Get< ConcilReportView>($"api/PosReports/UserSalesStatment?ShiftId={ShiftId}&UserId={UserId}&ShiftUserId={ShiftUserId}");
-            return response;
+            return await httpClientHelper.Get< ConcilReportView>($"api/PosReports/UserSalesStatment?ShiftId={ShiftId}&UserId={UserId}&ShiftUserId={ShiftUserId}");
         }
 
         public async Task<IEnumerable<UserReconciliation>> GetUserReconciliation(int ShiftId, int UserId, int ShiftUserId)
         {
-            var response = await httpClientHelper.Get<IEnumerable<UserReconciliation>>($"api/PosReports/GetUserFundsReconciliation?ShiftId={ShiftId}&UserId={UserId}&ShiftUserId={ShiftUserId}");
-            return response;
+            return await httpClientHelper.Get<IEnumerable<UserReconciliation>>($"api/PosReports/GetUserFundsReconciliation?ShiftId={ShiftId}&UserId={UserId}&ShiftUserId={ShiftUserId}");
         }
       
         public async Task<ReportHeader> SaveUserData(IEnumerable<UserReconciliation> userReconciliations, int shiftId)
         {
             // The shift id goes in the route and the reconciliation rows go in the body; the
             // server's ReportHeader is returned.
-            var response = await httpClientHelper.Add<ReportHeader, IEnumerable<UserReconciliation>>($"api/PosReports/CreateUserFundsReconciliation/{shiftId}", userReconciliations);
-            return response;
+            return await httpClientHelper.Add<ReportHeader, IEnumerable<UserReconciliation>>($"api/PosReports/CreateUserFundsReconciliation/{shiftId}", userReconciliations);
         }
         
         public async Task<ReportHeader> EditUserData(IEnumerable<UserReconciliation> userReconciliations, int shiftId , int UserId)
         {
             // Uses Update rather than Add, and the route carries the user id as well as the shift
             // id.
-            var response = await httpClientHelper.Update<ReportHeader, IEnumerable<UserReconciliation>>($"api/PosReports/EditUserFundsReconciliation/{shiftId}/{UserId}", userReconciliations);
-            return response;
+            return await httpClientHelper.Update<ReportHeader, IEnumerable<UserReconciliation>>($"api/PosReports/EditUserFundsReconciliation/{shiftId}/{UserId}", userReconciliations);
         }
 
 

@@ -733,9 +733,8 @@ namespace PointOfSale.Client.Services
 
                 if (activeShift == null) { throw new InvalidOperationException("Shift Status Pending Or Ended!"); }
 
-                var posSession = await dbContext.UserSessions.FirstOrDefaultAsync(pus => pus.UserId == userId &&
+                return await dbContext.UserSessions.FirstOrDefaultAsync(pus => pus.UserId == userId &&
                                                                                     pus.ShiftId == activeShift.ShiftId && pus.EndDate == null);
-                    return posSession;
                 }
         }
     }

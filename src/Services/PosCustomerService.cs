@@ -21,13 +21,10 @@ namespace PointOfSale.Client.Services
             {
                 // Information is appended to the path without encoding, so a slash or question
                 // mark in it changes the route.
-                var response = await httpClientHelper.Get<PosCustomerView>("api/PosCustomer/Customer/" + Information);
-                return response;
+                return await httpClientHelper.Get<PosCustomerView>("api/PosCustomer/Customer/" + Information);
             }
 
-            var result = await _customerController.Customer(Information);
-
-            return result;
+            return await _customerController.Customer(Information);
         }
 
         public async Task<PosCustomerView> AddCustomerPoints(PosCustomerPtsView PosCustomerPts)
@@ -49,9 +46,7 @@ namespace PointOfSale.Client.Services
                 return response;
             }
 
-            var result = await _customerController.AddCustomerPoints(PosCustomerPts);
-
-            return result;
+            return await _customerController.AddCustomerPoints(PosCustomerPts);
         }
 
         public async Task<PosCustomerView> AddCustomer(PosCustomerView PosCustomer)
@@ -68,9 +63,7 @@ namespace PointOfSale.Client.Services
                 return response;
             }
 
-            var result = await _customerController.AddCustomer(PosCustomer);
-
-            return result;
+            return await _customerController.AddCustomer(PosCustomer);
         }
 
         public async Task<PosCustomerView> UpdateCustomerDetails(PosCustomerView PosCustomer)
@@ -86,9 +79,7 @@ namespace PointOfSale.Client.Services
                 }
                 return response;
             }
-            var result = await _customerController.UpdateCustomerDetails(PosCustomer);
-
-            return result;
+            return await _customerController.UpdateCustomerDetails(PosCustomer);
         }
 
     }

@@ -56,8 +56,7 @@ namespace PointOfSale.Client.Services
                 (int shiftId, int userId) = await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync();
                 // Every invoice row and its includes are loaded into memory before filtering. The
                 // user and status filter therefore runs in memory and not in SQLite.
-                InvoiceHeaderViewModel invoice = (await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).ToListAsync()).FirstOrDefault(u => u.UserId == userId && u.StatusId == InvoiceStatuses.Pending);
-                return invoice;
+                return (await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail).Include(i => i.PtsDistribution).Include(i => i.PosCustomer).ToListAsync()).FirstOrDefault(u => u.UserId == userId && u.StatusId == InvoiceStatuses.Pending);
 
             }
             catch (Exception ex)
@@ -162,8 +161,7 @@ namespace PointOfSale.Client.Services
                 int userId = (await _helperMethods.GetShiftIdAndUserIdFromClaimsAsync()).UserId;
                 // CreateInvoice runs the pending check, so a user who already has a status 1
                 // invoice in the current shift is refused.
-                invoice = await CreateInvoice(dbContext,invoice, userId);
-                return invoice;
+                return await CreateInvoice(dbContext,invoice, userId);
             }
             catch (Exception ex)
             {
@@ -655,8 +653,7 @@ namespace PointOfSale.Client.Services
 				invoice.InvoiceCode = string.Empty;
 
 				invoice.InvoicePayments?.Clear();
-				invoice = await CreateInvoice(dbContext, invoice, userId,false);
-				return invoice;
+				return await CreateInvoice(dbContext, invoice, userId,false);
             }
             catch (Exception ex)
             {
@@ -698,9 +695,7 @@ namespace PointOfSale.Client.Services
                 {
                     throw new Exception("No amount to refund");
                 }
-                PaymentDetail = await RefundPaymentLine(PaymentDetail);
-              
-                return PaymentDetail;
+                return await RefundPaymentLine(PaymentDetail);
             }
             catch (Exception ex)
             {
@@ -792,8 +787,7 @@ namespace PointOfSale.Client.Services
                 }
                 invoice.StatusId = InvoiceStatuses.PerformaPending;
                 invoice.InvoicePayments?.Clear();
-                invoice = await CreateInvoice(dbContext, invoice, userId, true);
-                return invoice;
+                return await CreateInvoice(dbContext, invoice, userId, true);
             }
             catch (Exception ex)
             {

@@ -51,11 +51,9 @@ namespace PointOfSale.Client.Services
         {
             if (await _connectivityHelper.IsOnline())
             {
-                var response = await httpClientHelper.Add<bool, CheckPermView>("api/PosAuth", checkPermDto);
-                return response;
+                return await httpClientHelper.Add<bool, CheckPermView>("api/PosAuth", checkPermDto);
             }
-            var result = await _authController.CheckPerm(checkPermDto);
-            return result;
+            return await _authController.CheckPerm(checkPermDto);
 
         }
     }

@@ -47,8 +47,7 @@ namespace PointOfSale.Client.Services
             // Denominations are loaded with each currency so callers can read them once the
             // context is disposed.
             var currenciesQuerable = dbContext.PosCurrencies.Include(v => v.PosCurrencyDenominations);
-            var currencies = await currenciesQuerable.ToListAsync();
-            return currencies;
+            return await currenciesQuerable.ToListAsync();
         }
 
     }

@@ -43,8 +43,7 @@ public class PosUserShiftService
             // the claims. If none match, an empty list is returned.
             var response = await dbContext.UserSessions.ToListAsync();
             var ( shiftId , userId) = await _HerlperMethods.GetShiftIdAndUserIdFromClaimsAsync();
-            var List = response.Where(v => v.UserId == userId && v.ShiftId == shiftId).ToList();
-            return List;
+            return response.Where(v => v.UserId == userId && v.ShiftId == shiftId).ToList();
         }
         finally
         {
@@ -160,8 +159,7 @@ public class PosUserShiftService
         }
         else
         {
-            var response = await _shiftsController.CheckUserSessions();
-            return response;
+            return await _shiftsController.CheckUserSessions();
         }
     }
 
@@ -197,8 +195,7 @@ public class PosUserShiftService
 
     public async Task<ShiftUserView> EndUserShift(bool ReconcilationRequired = false)
     {
-        var entity = await _HerlperMethods.EndCashierShift(ReconcilationRequired);
-        return entity;
+        return await _HerlperMethods.EndCashierShift(ReconcilationRequired);
     }
 
     public async Task<ShiftUserView> ReconcilUserSesion()
@@ -223,16 +220,14 @@ public class PosUserShiftService
     {
         var (ShiftId, UserId) = await _HerlperMethods.GetShiftIdAndUserIdFromClaimsAsync();
         var User = await _HerlperMethods.GetCashierInfo();
-        var response = await httpClientHelper.Get<string>($"api/PosReports/UserXReport?ShiftId={ShiftId}&UserId={UserId}&UserShiftId={User.Id}");
-        return response;
+        return await httpClientHelper.Get<string>($"api/PosReports/UserXReport?ShiftId={ShiftId}&UserId={UserId}&UserShiftId={User.Id}");
     }
 
     public async Task<bool> ChangePasswrod(ChangePasswordView changePassword)
     {
         if (await _connectivityHelper.IsOnline())
         {
-            var response = await httpClientHelper.Add<bool, ChangePasswordView>("api/Auth/ChangePassword" ,changePassword);
-            return response;
+            return await httpClientHelper.Add<bool, ChangePasswordView>("api/Auth/ChangePassword" ,changePassword);
         }
         else
         {

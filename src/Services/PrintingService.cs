@@ -105,11 +105,10 @@ public class PrintingService
             // Reads the first local printer with its lines. As a side effect it also refreshes the
             // POS profile and shift detail properties.
             var Response = await dbContext.Printer.Include(v => v.Lines).FirstOrDefaultAsync();
-            PrinterView? response = Response is null ? null : Response;
-            PrinterSettings = response;
+            PrinterSettings = Response;
             PosProfile = await posProfileService.GetProfile();
             ShiftDeatils = await helperMethods.GetCashierInfo();
-            return response;
+            return Response;
         }
         finally
         {

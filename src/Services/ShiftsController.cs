@@ -132,8 +132,7 @@ public class ShiftsController
                 throw new Exception($"User Has A Pending {(PendingInvoice?"":"Proforma")} Invoice");
             }
             // Reconciling from the POS always sets status 4 and leaves the user's sessions open.
-            shift = await UpdateUserShift(shift,true);
-            return shift;
+            return await UpdateUserShift(shift,true);
         }
         catch (Exception ex)
         {
