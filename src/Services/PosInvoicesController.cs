@@ -310,7 +310,7 @@ namespace PointOfSale.Client.Services
 
                     // PayInvoice runs only for ordinary payments. It sets status 2 once the
                     // payments cover the total.
-                    if (line.ReturnInvoiceBarcode == null && line.ReturnInvoiceBarcode == null)
+                    if (line.ReturnInvoiceBarcode == null)
                     {
                         await PayInvoice(line.InvoiceHeaderId);
                     }

@@ -296,7 +296,7 @@ namespace PointOfSale.Client.Services
                 SearchString = SearchString.ToUpper();
                 ProductListQueryable = ProductListQueryable.Where(x => x.ProductName.ToUpper().Contains(SearchString) || x.ProductName2.ToUpper().Contains(SearchString));
             }
-            return await ProductListQueryable.CountAsync(); ;
+            return await ProductListQueryable.CountAsync();
         }
 
         private List<PosCategoryView> GetCategoryWithChildren(int categoryId, List<PosCategoryView> CategoriesList)
