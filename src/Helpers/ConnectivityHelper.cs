@@ -19,13 +19,13 @@ namespace PointOfSale.Client.Helpers
 
         private readonly SignalrConnectionHelper _signalrConnectionHelper;
 
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _pOSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
 
-        public ConnectivityHelper(IJSRuntime jsRuntime, SignalrConnectionHelper signalrConnectionHelper, ISqliteWasmDbContextFactory<POSDbContext> POSDbContext)
+        public ConnectivityHelper(IJSRuntime jsRuntime, SignalrConnectionHelper signalrConnectionHelper, ISqliteWasmDbContextFactory<POSDbContext> dbContextFactory)
         {
             _jsRuntime = jsRuntime;
             _signalrConnectionHelper = signalrConnectionHelper;
-            _pOSDbContext = POSDbContext;
+            _dbContextFactory = dbContextFactory;
             // Starting at true means the first poll raises OnConnect only if it finds the
             // connection down.
             _isConnected = true;
@@ -92,7 +92,7 @@ namespace PointOfSale.Client.Helpers
 
             if (IsOnline && IsServerAvailable)
             {
-                using (var context = await _pOSDbContext.CreateDbContextAsync())
+                using (var context = await _dbContextFactory.CreateDbContextAsync())
                 {
                     var unsyncedRecords = context.SyncLogs.Any(s => s.IsSynced == false);
 

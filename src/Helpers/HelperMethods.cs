@@ -20,15 +20,15 @@ namespace PointOfSale.Client.Helpers
 {
     public class HelperMethods
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly ISessionStorageService sessionStorageService;
         private readonly IJSRuntime jsRuntime;
         private readonly ILocalStorageService localStorageService;
 
         public List<InvoiceHeaderViewModel> Invoices { get; set; } = new();
-        public HelperMethods(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, ISessionStorageService sessionStorageService, IJSRuntime jsRuntime, ILocalStorageService localStorageService)
+        public HelperMethods(ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory, ISessionStorageService sessionStorageService, IJSRuntime jsRuntime, ILocalStorageService localStorageService)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = _dbContextFactory;
             this.sessionStorageService = sessionStorageService;
             this.jsRuntime = jsRuntime;
             this.localStorageService = localStorageService;
@@ -43,7 +43,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 return await dbContext.SyncLogs.ToListAsync();
 
 
@@ -56,7 +56,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task AddSyncLog()
         {
-            using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             var log = new SyncLog
             {
                 DisconnectionTime = DateTime.Now,
@@ -68,7 +68,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task<List<PosUser>> GetAllPOSUsers()
         {
-            using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             return await dbContext.PosUsers.ToListAsync();
         }
 
@@ -84,23 +84,23 @@ namespace PointOfSale.Client.Helpers
 
         public async Task<PosProfileView?> GetPosProfile()
         {
-            using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             return await dbContext.PosProfile.Include(v => v.PosProfilePolicies).FirstOrDefaultAsync();
         }
         public async Task<List<PosOpeningBalanceByDenominationDto>> GetOBDenomintaions(short PosProfileId)
         {
-            using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             return await dbContext.OpeningBalanceDenominations.Where(p => p.PosProfileId == PosProfileId).ToListAsync();
         }
         public async Task<List<int>> ActiveShifts()
         {
-            using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             return await dbContext.Shifts.Where(s => s.IsClosed == false).Select(s => s.Id).ToListAsync();
         }
         public async Task<ShiftUserView> GetCashierInfo()
         {
             var (shiftId, userId) = await GetShiftIdAndUserIdFromClaimsAsync();
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             var entities = await dbContext.ShiftUsers.OrderByDescending(v => v.Id).FirstOrDefaultAsync(v => v.UserId == userId && v.ShiftId == shiftId);
             return entities ?? new ShiftUserView();
 
@@ -109,7 +109,7 @@ namespace PointOfSale.Client.Helpers
         {
             // Get the current user's shiftId and userId from the token claims
             var (shiftId, userId) = await GetShiftIdAndUserIdFromClaimsAsync();
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             var entity = await dbContext.ShiftUsers.FirstOrDefaultAsync(v => v.UserId == userId && v.ShiftId == shiftId);
             if (entity != null)
@@ -145,7 +145,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task<bool> WrongPassword(string UserId, string password)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             OfflinePassword dbPassword = await dbContext.OfflinePaswords.FirstOrDefaultAsync(p => p.PosUserId == UserId.ToString());
             if (dbPassword == null)
             {
@@ -165,7 +165,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task SavePassword(string UserId, string password)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             OfflinePassword passwordEntity = await dbContext.OfflinePaswords.FirstOrDefaultAsync(p => p.PosUserId == UserId);
             if (passwordEntity == null)
             {
@@ -196,7 +196,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task<string> GetPassword(string UserId)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             OfflinePassword passwordEntity = await dbContext.OfflinePaswords.FirstOrDefaultAsync(p => p.PosUserId == UserId);
             var result = passwordEntity?.PasswordHash ?? string.Empty;
             return result;
@@ -220,7 +220,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 if (userId is null)
                 {
                     var (_, uId) = await GetShiftIdAndUserIdFromClaimsAsync();
@@ -257,7 +257,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 var (_, userID) = await GetShiftIdAndUserIdFromClaimsAsync();
 
                 var currShift = await dbContext.ShiftUsers.Where(v => v.UserId == userID && v.StatusId != (int)StatusEnum.ReconsilationRequiredBalanced)
@@ -362,19 +362,19 @@ namespace PointOfSale.Client.Helpers
 
         public async Task<ShiftUserView?> GetActiveShiftUser(int UserId)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             return await dbContext.ShiftUsers.Where(v => v.UserId == UserId && v.StatusId == (int)StatusEnum.Open).FirstOrDefaultAsync();
         }
 
         public async Task<bool> UserHasPendingInvoice(int UserId, int ShiftUserId, byte? InvoiceStatus = InvoiceStatuses.Pending)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             return await dbContext.Invoices.AnyAsync(v => v.UserId == UserId && v.ShiftUserId == ShiftUserId && v.StatusId == (int?)InvoiceStatus);
         }
         public async Task<int> GetUserInvoiceNo(int UserId)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             var lastInvoice = await dbContext.Invoices.OrderByDescending(v => v.Id).FirstOrDefaultAsync(v => v.UserId == UserId);
             return lastInvoice == null ? 1 : lastInvoice.InvoiceNo.Value + 1;
@@ -408,7 +408,7 @@ namespace PointOfSale.Client.Helpers
         public async Task UpdateinvoiceHeaderSummary(int HeaderId)
         {
 
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
             var invoiceHeader = await dbContext.Invoices.Include(v => v.InvoiceDetails).FirstOrDefaultAsync(j => j.Id == HeaderId);
             if (invoiceHeader is not null && !invoiceHeader.InvoiceDetails.IsNullOrEmpty())
@@ -437,7 +437,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task<bool> IsInvoicePaid(int? InvoiceId = null, string? InvoiceGuid = null)
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             if (InvoiceId.HasValue)
             {
                 return await dbContext.Invoices.AnyAsync(v => v.Id == InvoiceId && v.StatusId == InvoiceStatuses.Paid);
@@ -454,7 +454,7 @@ namespace PointOfSale.Client.Helpers
 
         public async Task RemoveInvoiceTemplatesAndFonts()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
             //Delete template
 
@@ -470,7 +470,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 if (await dbContext.Invoices.AsNoTracking().FirstOrDefaultAsync(p => p.Id == invoice.Id) is not null)
                 {
@@ -497,7 +497,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 if (await dbContext.InvoiceDetails.AsNoTracking().FirstOrDefaultAsync(p => p.Id == invoicedetail.Id) is not null)
                 {
@@ -521,7 +521,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 if (await dbContext.InvoicePayments.AsNoTracking().FirstOrDefaultAsync(p => p.Id == payment.Id) is not null)
                 {
@@ -546,7 +546,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 if (await dbContext.InvoiceDeliveryDetail.AsNoTracking().FirstOrDefaultAsync(p => p.Id == deliveryDetail.Id) is not null)
                 {
@@ -576,7 +576,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 var existingCustomer = await dbContext.PosCustomers.AsNoTracking().FirstOrDefaultAsync(p => p.Id == customer.Id);
                 var pts = customer.PosCustomersPts;
                 customer.PosCustomersPts = new List<PosCustomerPtsView>();
@@ -607,7 +607,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 var ExistingCustomerPts = dbContext.PosCustomersPts.AsNoTracking().Where(p => p.PosCustomersId == PosCustomersId).ToList();
                 var recordsToModify = customerpts.Where(c => ExistingCustomerPts.Any(p => p.Id == c.Id));
                 var recordsToAdd = customerpts.Where(c => !ExistingCustomerPts.Any(p => p.Id == c.Id));

@@ -20,15 +20,15 @@ namespace PointOfSale.Client.Helpers
     /// </summary>
     public class SQlitePopulatorHelper
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly HttpClientHelper httpClientHelper;
         private readonly DictionaryService dictionaryService;
         private readonly HelperMethods _HelperMethods;
         private readonly LocalHttpClientHelper localHttpClientHelper;
 
-        public SQlitePopulatorHelper(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, HttpClientHelper httpClientHelper, DictionaryService dictionaryService, HelperMethods _HelperMethods, LocalHttpClientHelper localHttpClientHelper)
+        public SQlitePopulatorHelper(ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory, HttpClientHelper httpClientHelper, DictionaryService dictionaryService, HelperMethods _HelperMethods, LocalHttpClientHelper localHttpClientHelper)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = _dbContextFactory;
             this.httpClientHelper = httpClientHelper;
             this.dictionaryService = dictionaryService;
             this._HelperMethods = _HelperMethods;
@@ -39,7 +39,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 string languageCode = dictionaryService.IsEnglish ? "EN" : "AR";
                 var response = await httpClientHelper.Get<CompanyView>("api/PosDownloads/CompanyPOSInfo");
 
@@ -94,7 +94,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<LoyaltyPgrmSettingsView>("api/PosLoyaltyPgrm/Settings");
@@ -117,7 +117,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadPosMachines()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             {
                 try
                 {
@@ -150,7 +150,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<List<UserPermissions>>("api/PosPermission/ShiftUser");
@@ -174,7 +174,7 @@ namespace PointOfSale.Client.Helpers
             try
             {
 
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<PosProfileView>($"api/PosProfile/ShiftProfile/{ShiftId}");
                 if (response != null)
@@ -238,7 +238,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 var response = await httpClientHelper.Get<IEnumerable<PaymentType>>("api/PosProfile/PaymentTypes");
                 // Only a non-null response replaces the payment types. An empty list still clears
@@ -264,7 +264,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<Currency>>("api/PosCurrency");
 
@@ -291,7 +291,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosShortcutsView>>("api/PosShortcuts/GetPosShortcuts");
@@ -313,7 +313,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadProductInformation()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             {
                 try
                 {
@@ -359,7 +359,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosCategoryView>>("api/PosProducts/Categories");
@@ -385,7 +385,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<UserSessionView>>("api/Shifts/ShiftSessions");
@@ -407,7 +407,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadCustomersAndInvoices()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
 
             IEnumerable<Claim> claims = await _HelperMethods.GetUserClaimsAsync();
@@ -485,7 +485,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var CurrentUser = await httpClientHelper.Get<ShiftUserView>("api/Shifts/ShiftUser");
@@ -520,7 +520,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<List<Shift>>($"api/Shifts/GetActiveShifts/{ProfileId}");
@@ -546,7 +546,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosUser>>($"api/PosPermission/GetAllUsersWithPosRoles/{LocationId}");
                 if (response != null)
@@ -574,7 +574,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<PosInvoiceDesignerView>("api/PosInvoiceDesigner");
@@ -598,7 +598,7 @@ namespace PointOfSale.Client.Helpers
             try
             {
                 byte[][] objectBytes = new byte[PosReports.Length][];
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
 
@@ -644,7 +644,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
 
                 var savedFont = await dbContext.PosInvoiceFonts.Where(v => v.FontName.ToUpper() == FontName.ToUpper())

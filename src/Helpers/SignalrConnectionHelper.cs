@@ -13,7 +13,7 @@ namespace PointOfSale.Client.Helpers
     public class SignalrConnectionHelper : IDisposable
     {
 
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly HttpClientHelper httpClientHelper;
         private HubConnection _hubConnecation;
         private readonly LogoutService _LogoutService;
@@ -22,11 +22,11 @@ namespace PointOfSale.Client.Helpers
         private readonly HttpClient http;
         private readonly HelperMethods _HelperMethods;
         private readonly SQlitePopulatorHelper _SQlitePopulatorHelper;
-        public SignalrConnectionHelper(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext,
+        public SignalrConnectionHelper(ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory,
 			 HttpClientHelper httpClientHelper, LogoutService LogoutService, Microsoft.AspNetCore.Components.NavigationManager navigationManager, Microsoft.Extensions.Configuration.IConfiguration configuration, HttpClient http, HelperMethods _HelperMethods, SQlitePopulatorHelper _SQlitePopulatorHelper)
         {
             this.http = http;
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = _dbContextFactory;
             this.httpClientHelper = httpClientHelper;
             _LogoutService = LogoutService;
             this.navigationManager = navigationManager;
@@ -193,7 +193,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 await _HelperMethods.GetShiftIdAndUserIdFromClaimsAsync();
 
                 if (IsConnected())
