@@ -425,14 +425,14 @@ namespace PointOfSale.Client.Helpers
 
                     // Customers, invoice children and invoices are all removed and then saved in
                     // one call, so the clear either happens in full or not at all.
-                    var posCustomers = await dbContext.PosCustomersPts.ToListAsync();
-                    dbContext.PosCustomersPts.RemoveRange(posCustomers);
+                    var customerPts = await dbContext.PosCustomersPts.ToListAsync();
+                    dbContext.PosCustomersPts.RemoveRange(customerPts);
 
-                    var deliveriesPts = await dbContext.PosCustomers.ToListAsync();
-                    dbContext.PosCustomers.RemoveRange(deliveriesPts);
+                    var posCustomers = await dbContext.PosCustomers.ToListAsync();
+                    dbContext.PosCustomers.RemoveRange(posCustomers);
 
-                    var deliveries = await dbContext.InvoiceDetails.ToListAsync();
-                    dbContext.InvoiceDetails.RemoveRange(deliveries);
+                    var invoiceDetails = await dbContext.InvoiceDetails.ToListAsync();
+                    dbContext.InvoiceDetails.RemoveRange(invoiceDetails);
 
                     var payments = await dbContext.InvoicePayments.ToListAsync();
                     dbContext.InvoicePayments.RemoveRange(payments);
@@ -495,8 +495,8 @@ namespace PointOfSale.Client.Helpers
                     // stay and null is returned.
                     var OtherUsers = await httpClientHelper.Get<List<ShiftUserView>>($"api/Shifts/OtherShiftUsers?userId={CurrentUser.UserId}");
 
-                    var response = await dbContext.ShiftUsers.ToListAsync();
-                    dbContext.ShiftUsers.RemoveRange(response);
+                    var shiftUsers = await dbContext.ShiftUsers.ToListAsync();
+                    dbContext.ShiftUsers.RemoveRange(shiftUsers);
 
                     await dbContext.ShiftUsers.AddAsync(CurrentUser);
 
@@ -526,8 +526,8 @@ namespace PointOfSale.Client.Helpers
                 var response = await httpClientHelper.Get<List<Shift>>($"api/Shifts/GetActiveShifts/{ProfileId}");
                 if (response != null)
                 {
-                    var shiftsAndUsers = await dbContext.Shifts.ToListAsync();
-                    dbContext.Shifts.RemoveRange(shiftsAndUsers);
+                    var shifts = await dbContext.Shifts.ToListAsync();
+                    dbContext.Shifts.RemoveRange(shifts);
 
                     await dbContext.Shifts.AddRangeAsync(response);
                     await dbContext.SaveChangesAsync();
