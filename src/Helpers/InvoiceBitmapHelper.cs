@@ -1,4 +1,5 @@
 using Neodynamic.Blazor;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 
@@ -39,7 +40,7 @@ namespace PointOfSale.Client.Helpers
             // Policy 13 decides how voided lines appear. When it is off, they are dropped from
             // InvoiceDetails for good. This replaces the caller's list, so later use of the same
             // header object no longer sees them.
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -109,7 +110,7 @@ namespace PointOfSale.Client.Helpers
 
             CustomerDetail customerDetail;
 
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -172,7 +173,7 @@ namespace PointOfSale.Client.Helpers
 
             CustomerDetail customerDetail;
             
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -286,7 +287,7 @@ namespace PointOfSale.Client.Helpers
             /// The default of 2 is used only where the status is not set from the invoice, which is
             /// the hold receipt.
             /// </summary>
-            public int InvoiceStatus { get; set; } = 2;
+            public int InvoiceStatus { get; set; } = InvoiceStatuses.Paid;
         }
 
         public class PaymentSummary
@@ -351,7 +352,7 @@ namespace PointOfSale.Client.Helpers
                 Comment = string.IsNullOrWhiteSpace(invoiceHeader.Comment) ? "" : invoiceHeader.Comment,
                 Reference = string.IsNullOrWhiteSpace(invoiceHeader.Reference) ? "" : invoiceHeader.Reference,
                 MachineName = machineName,
-                PrintQrCode = profile.PosProfilePolicies.Any(policy => policy.PolicyId == 11 && policy.IsActive),
+                PrintQrCode = profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintQRCodeOnInvoice && policy.IsActive),
                 InvoiceDate = invoiceHeader.InvoiceDate,
                 Barcode = invoiceHeader.Barcode ?? string.Empty,
                 InvoiceStatus = invoiceHeader.StatusId,
@@ -363,12 +364,12 @@ namespace PointOfSale.Client.Helpers
                     invoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).Sum(v => v.Tax).ToString(companyInfo.CurrencyDecimalPlaces)
                 ),
 
-                PrintForeignDesc = profile.PosProfilePolicies.Any(p => p.PolicyId == 14 && p.IsActive),
-                PrintLogo = profile.PosProfilePolicies.Any(p => p.PolicyId == 39 && p.IsActive),
-                PrintBarcode = profile.PosProfilePolicies.Any(p => p.PolicyId == 40 && p.IsActive),
-                PrintSignature = profile.PosProfilePolicies.Any(p => p.PolicyId == 41 && p.IsActive),
+                PrintForeignDesc = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintNativeandForeignDescriptiononInvoice && p.IsActive),
+                PrintLogo = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintCompanyLogoonInvoice && p.IsActive),
+                PrintBarcode = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintBarcodeonInvoice && p.IsActive),
+                PrintSignature = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintCustomerSignatureFieldonInvoice && p.IsActive),
                 PrintDelivery = profile.EnableDelivery,
-                PrintLoyaltyProgram = profile.PosProfilePolicies.Any(p => p.PolicyId == 31 && p.IsActive),
+                PrintLoyaltyProgram = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.EnableLoyaltyProgram && p.IsActive),
                 IsRePrint = invoiceHeader.IsRePrint,
                 TotalDiscount = invoiceHeader.InvoiceDetails.Any(item => item.DiscountAmount.HasValue && item.DiscountAmount.Value > 0) ? (double)invoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).Sum(item => item.DiscountAmount.GetValueOrDefault()) : 0
             };

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using PointOfSale.client.Extensions;
 using PointOfSale.Client;
 using PointOfSale.Client.Data;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
@@ -50,7 +51,7 @@ namespace PointOfSale.Client.Helpers
                     // shows in the UI language. The swap needs both values filled, so a missing
                     // translation keeps the original text.
                     if ((languageCode == "EN" && response.LanguageId == 2)
-                        || (languageCode == "AR" && response.LanguageId == 1))
+                        || (languageCode == "AR" && response.LanguageId == (byte)LanguagesEnum.English))
                     {
                         if (!string.IsNullOrEmpty(response.CompanyName) && !string.IsNullOrEmpty(response.ForeignCompanyName))
                             (response.CompanyName, response.ForeignCompanyName) = (response.ForeignCompanyName, response.CompanyName);
@@ -463,7 +464,7 @@ namespace PointOfSale.Client.Helpers
                         // Invoices with StatusId 1 are left out of the in-memory list, and the
                         // newest Id comes first. When the list is empty, _HelperMethods.Invoices
                         // keeps its earlier value.
-                        _HelperMethods.Invoices = InvoicesReceived.Where(i => i.StatusId != 1).OrderByDescending(v => v.Id).ToList();
+                        _HelperMethods.Invoices = InvoicesReceived.Where(i => i.StatusId != InvoiceStatuses.Pending).OrderByDescending(v => v.Id).ToList();
                     }
 
                     await dbContext.SaveChangesAsync();
@@ -474,7 +475,7 @@ namespace PointOfSale.Client.Helpers
                     // whatever is stored locally for this shift user. That is the old data if the
                     // clear never got saved.
                     _HelperMethods.Invoices = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail)
-                        .Include(i => i.PtsDistribution).Include(i => i.PosCustomer).Where(r => r.ShiftUserId == shiftUserId && r.StatusId != 1).ToListAsync();
+                        .Include(i => i.PtsDistribution).Include(i => i.PosCustomer).Where(r => r.ShiftUserId == shiftUserId && r.StatusId != InvoiceStatuses.Pending).ToListAsync();
 
                     WriteErrorInConsole.WriteToConsole("UploadCustomersAndInvoices", "SQlitePopulatorHelper", ex.Message, ex.InnerException, null);
                 }
