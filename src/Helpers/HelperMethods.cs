@@ -198,8 +198,7 @@ namespace PointOfSale.Client.Helpers
         {
             await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             OfflinePassword passwordEntity = await dbContext.OfflinePaswords.FirstOrDefaultAsync(p => p.PosUserId == UserId);
-            var result = passwordEntity?.PasswordHash ?? string.Empty;
-            return result;
+            return passwordEntity?.PasswordHash ?? string.Empty;
         }
 
         public async Task<string> GetUserToken()

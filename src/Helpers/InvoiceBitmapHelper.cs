@@ -66,8 +66,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             // The "rootN" keys are the data source names the report template binds to. A key that
             // is left out simply means that section gets no data.
             Dictionary<string, dynamic?> reportparameters = new()
@@ -89,9 +87,7 @@ namespace PointOfSale.Client.Helpers
 
             // Returns the rendered SVG markup for the "POSInvoice" template. The language code
             // picks the Arabic or the English layout.
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSInvoice", IsArabic ? "ar" : "en");
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSInvoice", IsArabic ? "ar" : "en");
         }
 
         /// <summary>
@@ -133,8 +129,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root", headerSetting },
@@ -151,9 +145,7 @@ namespace PointOfSale.Client.Helpers
                 { "root13", await posInvoiceDesignerService.GetPosInvoiceDesign() },
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSProformaInvoice", IsArabic ? "ar" : "en");
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSProformaInvoice", IsArabic ? "ar" : "en");
 
         }
 
@@ -196,8 +188,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root", headerSetting },
@@ -215,10 +205,7 @@ namespace PointOfSale.Client.Helpers
 
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSCreditNoteInvoice", IsArabic ? "ar" : "en");
-
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSCreditNoteInvoice", IsArabic ? "ar" : "en");
 
         }
 
@@ -245,8 +232,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root2", printinvoiceInformation },
@@ -255,10 +240,7 @@ namespace PointOfSale.Client.Helpers
 
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSHoldedInvoice", IsArabic ? "ar" : "en");
-
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSHoldedInvoice", IsArabic ? "ar" : "en");
 
         }
 
