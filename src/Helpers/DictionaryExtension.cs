@@ -43,7 +43,7 @@ namespace PointOfSale.Client.Helpers
             return ReplacePlaceholders(dictionary.GetValueOrDefault(replacedString.Value), replacedString.PlaceHolders ?? new List<string>(),'{','}');
 
         }
-        public static string ReplaceAndTranslateTxt2(this Dictionary<string, string> dictionary, string message)
+        public static string ReplaceAndTranslateSquareBracketTxt(this Dictionary<string, string> dictionary, string message)
         {
             // Same as ReplaceAndTranslateTxt but with square-bracket delimiters.
             var replacedString = ReplacePlaceholderStrings(message, '[', ']');
