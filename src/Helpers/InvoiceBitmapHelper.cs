@@ -1,4 +1,5 @@
 using Neodynamic.Blazor;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 
@@ -39,7 +40,7 @@ namespace PointOfSale.Client.Helpers
             // Policy 13 decides how voided lines appear. When it is off, they are dropped from
             // InvoiceDetails for good. This replaces the caller's list, so later use of the same
             // header object no longer sees them.
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -65,8 +66,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             // The "rootN" keys are the data source names the report template binds to. A key that
             // is left out simply means that section gets no data.
             Dictionary<string, dynamic?> reportparameters = new()
@@ -88,9 +87,7 @@ namespace PointOfSale.Client.Helpers
 
             // Returns the rendered SVG markup for the "POSInvoice" template. The language code
             // picks the Arabic or the English layout.
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSInvoice", IsArabic ? "ar" : "en");
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSInvoice", IsArabic ? "ar" : "en");
         }
 
         /// <summary>
@@ -109,7 +106,7 @@ namespace PointOfSale.Client.Helpers
 
             CustomerDetail customerDetail;
 
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -132,8 +129,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root", headerSetting },
@@ -150,9 +145,7 @@ namespace PointOfSale.Client.Helpers
                 { "root13", await posInvoiceDesignerService.GetPosInvoiceDesign() },
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSProformaInvoice", IsArabic ? "ar" : "en");
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSProformaInvoice", IsArabic ? "ar" : "en");
 
         }
 
@@ -172,7 +165,7 @@ namespace PointOfSale.Client.Helpers
 
             CustomerDetail customerDetail;
             
-            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == 13 && policy.IsActive))
+            if (!profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintVoidedLinesOnInvoice && policy.IsActive))
             {
                 InvoiceHeader.InvoiceDetails = InvoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).ToList();
             }
@@ -195,8 +188,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root", headerSetting },
@@ -214,10 +205,7 @@ namespace PointOfSale.Client.Helpers
 
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSCreditNoteInvoice", IsArabic ? "ar" : "en");
-
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSCreditNoteInvoice", IsArabic ? "ar" : "en");
 
         }
 
@@ -244,8 +232,6 @@ namespace PointOfSale.Client.Helpers
             };
 
 
-            ReportService reportServiceSelected = reportService;
-
             Dictionary<string, dynamic?> reportparameters = new()
             {
                 { "root2", printinvoiceInformation },
@@ -254,10 +240,7 @@ namespace PointOfSale.Client.Helpers
 
             };
 
-            var svgStr = await reportServiceSelected.GetReportData(reportparameters, "POSHoldedInvoice", IsArabic ? "ar" : "en");
-
-
-            return svgStr;
+            return await reportService.GetReportData(reportparameters, "POSHoldedInvoice", IsArabic ? "ar" : "en");
 
         }
 
@@ -286,7 +269,7 @@ namespace PointOfSale.Client.Helpers
             /// The default of 2 is used only where the status is not set from the invoice, which is
             /// the hold receipt.
             /// </summary>
-            public int InvoiceStatus { get; set; } = 2;
+            public int InvoiceStatus { get; set; } = InvoiceStatuses.Paid;
         }
 
         public class PaymentSummary
@@ -351,7 +334,7 @@ namespace PointOfSale.Client.Helpers
                 Comment = string.IsNullOrWhiteSpace(invoiceHeader.Comment) ? "" : invoiceHeader.Comment,
                 Reference = string.IsNullOrWhiteSpace(invoiceHeader.Reference) ? "" : invoiceHeader.Reference,
                 MachineName = machineName,
-                PrintQrCode = profile.PosProfilePolicies.Any(policy => policy.PolicyId == 11 && policy.IsActive),
+                PrintQrCode = profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PrintQRCodeOnInvoice && policy.IsActive),
                 InvoiceDate = invoiceHeader.InvoiceDate,
                 Barcode = invoiceHeader.Barcode ?? string.Empty,
                 InvoiceStatus = invoiceHeader.StatusId,
@@ -363,12 +346,12 @@ namespace PointOfSale.Client.Helpers
                     invoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).Sum(v => v.Tax).ToString(companyInfo.CurrencyDecimalPlaces)
                 ),
 
-                PrintForeignDesc = profile.PosProfilePolicies.Any(p => p.PolicyId == 14 && p.IsActive),
-                PrintLogo = profile.PosProfilePolicies.Any(p => p.PolicyId == 39 && p.IsActive),
-                PrintBarcode = profile.PosProfilePolicies.Any(p => p.PolicyId == 40 && p.IsActive),
-                PrintSignature = profile.PosProfilePolicies.Any(p => p.PolicyId == 41 && p.IsActive),
+                PrintForeignDesc = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintNativeandForeignDescriptiononInvoice && p.IsActive),
+                PrintLogo = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintCompanyLogoonInvoice && p.IsActive),
+                PrintBarcode = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintBarcodeonInvoice && p.IsActive),
+                PrintSignature = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.PrintCustomerSignatureFieldonInvoice && p.IsActive),
                 PrintDelivery = profile.EnableDelivery,
-                PrintLoyaltyProgram = profile.PosProfilePolicies.Any(p => p.PolicyId == 31 && p.IsActive),
+                PrintLoyaltyProgram = profile.PosProfilePolicies.Any(p => p.PolicyId == Policies.EnableLoyaltyProgram && p.IsActive),
                 IsRePrint = invoiceHeader.IsRePrint,
                 TotalDiscount = invoiceHeader.InvoiceDetails.Any(item => item.DiscountAmount.HasValue && item.DiscountAmount.Value > 0) ? (double)invoiceHeader.InvoiceDetails.Where(v => v.IsVoided != true).Sum(item => item.DiscountAmount.GetValueOrDefault()) : 0
             };

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using PointOfSale.client.Extensions;
 using PointOfSale.Client;
 using PointOfSale.Client.Data;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using PointOfSale.ViewModels;
@@ -20,15 +21,15 @@ namespace PointOfSale.Client.Helpers
     /// </summary>
     public class SQlitePopulatorHelper
     {
-        private readonly ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext;
+        private readonly ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory;
         private readonly HttpClientHelper httpClientHelper;
         private readonly DictionaryService dictionaryService;
         private readonly HelperMethods _HelperMethods;
         private readonly LocalHttpClientHelper localHttpClientHelper;
 
-        public SQlitePopulatorHelper(ISqliteWasmDbContextFactory<POSDbContext> _POSDbContext, HttpClientHelper httpClientHelper, DictionaryService dictionaryService, HelperMethods _HelperMethods, LocalHttpClientHelper localHttpClientHelper)
+        public SQlitePopulatorHelper(ISqliteWasmDbContextFactory<POSDbContext> _dbContextFactory, HttpClientHelper httpClientHelper, DictionaryService dictionaryService, HelperMethods _HelperMethods, LocalHttpClientHelper localHttpClientHelper)
         {
-            this._POSDbContext = _POSDbContext;
+            this._dbContextFactory = _dbContextFactory;
             this.httpClientHelper = httpClientHelper;
             this.dictionaryService = dictionaryService;
             this._HelperMethods = _HelperMethods;
@@ -39,7 +40,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 string languageCode = dictionaryService.IsEnglish ? "EN" : "AR";
                 var response = await httpClientHelper.Get<CompanyView>("api/PosDownloads/CompanyPOSInfo");
 
@@ -50,7 +51,7 @@ namespace PointOfSale.Client.Helpers
                     // shows in the UI language. The swap needs both values filled, so a missing
                     // translation keeps the original text.
                     if ((languageCode == "EN" && response.LanguageId == 2)
-                        || (languageCode == "AR" && response.LanguageId == 1))
+                        || (languageCode == "AR" && response.LanguageId == (byte)LanguagesEnum.English))
                     {
                         if (!string.IsNullOrEmpty(response.CompanyName) && !string.IsNullOrEmpty(response.ForeignCompanyName))
                             (response.CompanyName, response.ForeignCompanyName) = (response.ForeignCompanyName, response.CompanyName);
@@ -94,7 +95,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<LoyaltyPgrmSettingsView>("api/PosLoyaltyPgrm/Settings");
@@ -117,7 +118,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadPosMachines()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             {
                 try
                 {
@@ -150,7 +151,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<List<UserPermissions>>("api/PosPermission/ShiftUser");
@@ -174,7 +175,7 @@ namespace PointOfSale.Client.Helpers
             try
             {
 
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<PosProfileView>($"api/PosProfile/ShiftProfile/{ShiftId}");
                 if (response != null)
@@ -238,7 +239,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 var response = await httpClientHelper.Get<IEnumerable<PaymentType>>("api/PosProfile/PaymentTypes");
                 // Only a non-null response replaces the payment types. An empty list still clears
@@ -264,7 +265,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<Currency>>("api/PosCurrency");
 
@@ -291,7 +292,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosShortcutsView>>("api/PosShortcuts/GetPosShortcuts");
@@ -313,7 +314,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadProductInformation()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             {
                 try
                 {
@@ -359,7 +360,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosCategoryView>>("api/PosProducts/Categories");
@@ -385,7 +386,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<UserSessionView>>("api/Shifts/ShiftSessions");
@@ -407,7 +408,7 @@ namespace PointOfSale.Client.Helpers
         }
         public async Task UploadCustomersAndInvoices()
         {
-            await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+            await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
             dbContext.Database.EnsureCreated();
 
             IEnumerable<Claim> claims = await _HelperMethods.GetUserClaimsAsync();
@@ -425,14 +426,14 @@ namespace PointOfSale.Client.Helpers
 
                     // Customers, invoice children and invoices are all removed and then saved in
                     // one call, so the clear either happens in full or not at all.
-                    var posCustomers = await dbContext.PosCustomersPts.ToListAsync();
-                    dbContext.PosCustomersPts.RemoveRange(posCustomers);
+                    var customerPts = await dbContext.PosCustomersPts.ToListAsync();
+                    dbContext.PosCustomersPts.RemoveRange(customerPts);
 
-                    var deliveriesPts = await dbContext.PosCustomers.ToListAsync();
-                    dbContext.PosCustomers.RemoveRange(deliveriesPts);
+                    var posCustomers = await dbContext.PosCustomers.ToListAsync();
+                    dbContext.PosCustomers.RemoveRange(posCustomers);
 
-                    var deliveries = await dbContext.InvoiceDetails.ToListAsync();
-                    dbContext.InvoiceDetails.RemoveRange(deliveries);
+                    var invoiceDetails = await dbContext.InvoiceDetails.ToListAsync();
+                    dbContext.InvoiceDetails.RemoveRange(invoiceDetails);
 
                     var payments = await dbContext.InvoicePayments.ToListAsync();
                     dbContext.InvoicePayments.RemoveRange(payments);
@@ -463,7 +464,7 @@ namespace PointOfSale.Client.Helpers
                         // Invoices with StatusId 1 are left out of the in-memory list, and the
                         // newest Id comes first. When the list is empty, _HelperMethods.Invoices
                         // keeps its earlier value.
-                        _HelperMethods.Invoices = InvoicesReceived.Where(i => i.StatusId != 1).OrderByDescending(v => v.Id).ToList();
+                        _HelperMethods.Invoices = InvoicesReceived.Where(i => i.StatusId != InvoiceStatuses.Pending).OrderByDescending(v => v.Id).ToList();
                     }
 
                     await dbContext.SaveChangesAsync();
@@ -474,7 +475,7 @@ namespace PointOfSale.Client.Helpers
                     // whatever is stored locally for this shift user. That is the old data if the
                     // clear never got saved.
                     _HelperMethods.Invoices = await dbContext.Invoices.Include(v => v.InvoicePayments).Include(v => v.InvoiceDetails).Include(v => v.InvoiceDeliveryDetail)
-                        .Include(i => i.PtsDistribution).Include(i => i.PosCustomer).Where(r => r.ShiftUserId == shiftUserId && r.StatusId != 1).ToListAsync();
+                        .Include(i => i.PtsDistribution).Include(i => i.PosCustomer).Where(r => r.ShiftUserId == shiftUserId && r.StatusId != InvoiceStatuses.Pending).ToListAsync();
 
                     WriteErrorInConsole.WriteToConsole("UploadCustomersAndInvoices", "SQlitePopulatorHelper", ex.Message, ex.InnerException, null);
                 }
@@ -485,7 +486,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var CurrentUser = await httpClientHelper.Get<ShiftUserView>("api/Shifts/ShiftUser");
@@ -495,8 +496,8 @@ namespace PointOfSale.Client.Helpers
                     // stay and null is returned.
                     var OtherUsers = await httpClientHelper.Get<List<ShiftUserView>>($"api/Shifts/OtherShiftUsers?userId={CurrentUser.UserId}");
 
-                    var response = await dbContext.ShiftUsers.ToListAsync();
-                    dbContext.ShiftUsers.RemoveRange(response);
+                    var shiftUsers = await dbContext.ShiftUsers.ToListAsync();
+                    dbContext.ShiftUsers.RemoveRange(shiftUsers);
 
                     await dbContext.ShiftUsers.AddAsync(CurrentUser);
 
@@ -520,14 +521,14 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<List<Shift>>($"api/Shifts/GetActiveShifts/{ProfileId}");
                 if (response != null)
                 {
-                    var shiftsAndUsers = await dbContext.Shifts.ToListAsync();
-                    dbContext.Shifts.RemoveRange(shiftsAndUsers);
+                    var shifts = await dbContext.Shifts.ToListAsync();
+                    dbContext.Shifts.RemoveRange(shifts);
 
                     await dbContext.Shifts.AddRangeAsync(response);
                     await dbContext.SaveChangesAsync();
@@ -546,7 +547,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<IEnumerable<PosUser>>($"api/PosPermission/GetAllUsersWithPosRoles/{LocationId}");
                 if (response != null)
@@ -574,7 +575,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
                 var response = await httpClientHelper.Get<PosInvoiceDesignerView>("api/PosInvoiceDesigner");
@@ -598,7 +599,7 @@ namespace PointOfSale.Client.Helpers
             try
             {
                 byte[][] objectBytes = new byte[PosReports.Length][];
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
 
                 dbContext.Database.EnsureCreated();
 
@@ -644,7 +645,7 @@ namespace PointOfSale.Client.Helpers
         {
             try
             {
-                await using var dbContext = await _POSDbContext.CreateDbContextAsync();
+                await using var dbContext = await _dbContextFactory.CreateDbContextAsync();
                 dbContext.Database.EnsureCreated();
 
                 var savedFont = await dbContext.PosInvoiceFonts.Where(v => v.FontName.ToUpper() == FontName.ToUpper())
