@@ -104,7 +104,7 @@ namespace PointOfSale.Client.Components
                     buttonsBuilder.AddAttribute(37, "IsPrimary", true);
                     buttonsBuilder.AddAttribute(38, "IconCss", "fa-solid fa-external-link");
                     buttonsBuilder.AddAttribute(39, "Content", DictionaryService.ChosenDictionary["Retrieve"]);
-                    buttonsBuilder.AddAttribute(40, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, DiscountConfirmed));
+                    buttonsBuilder.AddAttribute(40, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CallPerformaInvoice));
                     buttonsBuilder.CloseComponent();
                 }));
                 dialogBuilder.CloseComponent();
@@ -126,7 +126,7 @@ namespace PointOfSale.Client.Components
         /// through SetError, including the empty-input check. The entered text is kept, so the user
         /// can retry.
         /// </summary>
-        public async void DiscountConfirmed()
+        public async void CallPerformaInvoice()
         {
             try
             {
