@@ -50,7 +50,7 @@ public class HoldRetrivalModal : ComponentBase
         try
         {   
             //Check if the invoice barcode is valid
-            if(string.IsNullOrEmpty(Barcode) || string.IsNullOrEmpty(Barcode))
+            if(string.IsNullOrEmpty(Barcode))
             {
                 // An empty barcode stops here, before the service is called; the exception text is
                 // the localized message the parent shows.
