@@ -4,6 +4,7 @@ using PointOfSale.Shared.ViewModels.POS;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using PointOfSale.Client.Shared;
@@ -166,7 +167,7 @@ namespace PointOfSale.Client.Components
 
 				MachineName = CashierInfo != null ? string.IsNullOrEmpty(CashierInfo.MachineName) ? "" : CashierInfo.MachineName : "";
 
-				OpeningBalnaceBydenomination = Profile.PosProfilePolicies.Any(policy => policy.PolicyId == 30 && policy.IsActive);
+				OpeningBalnaceBydenomination = Profile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.CashHandoverBasedOnCurrencyDenominations && policy.IsActive);
 
 				Currencies = await currencyDenominationService.GetCurrencies();
 
@@ -187,7 +188,7 @@ namespace PointOfSale.Client.Components
 				}
 				else
 				{
-					if (Profile.PosProfilePolicies.Any(V => V.PolicyId == 30 && V.IsActive))
+					if (Profile.PosProfilePolicies.Any(V => V.PolicyId == Policies.CashHandoverBasedOnCurrencyDenominations && V.IsActive))
 					{
 						OpeningBalnaceBydenomination = true;
 					}
@@ -195,7 +196,7 @@ namespace PointOfSale.Client.Components
 					// each note or coin of their currency. When counting by denomination, the
 					// actual value starts at 0 and is built from the counts. Otherwise it starts
 					// at the book value.
-					foreach (var item in CashHandoverRecord.Where(v => v.PaymentTypeId == 1 || v.PaymentTypeId == 20))
+					foreach (var item in CashHandoverRecord.Where(v => v.PaymentTypeId == 1 || v.PaymentTypeId == PaymentTypes.ForeignCurrency))
 					{
 						item.ActualValue = OpeningBalnaceBydenomination ? 0 : item.BookValue;
 						item.ActualValueDenomination ??= new();
