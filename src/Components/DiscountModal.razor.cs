@@ -191,13 +191,13 @@ namespace PointOfSale.Client.Components
         {
             if (InputHighligted == 1 && !string.IsNullOrEmpty(InvoiceDiscount.AmountInString))
             {
-                var Temp = InvoiceDiscount.AmountInString.Remove(InvoiceDiscount.AmountInString.Length - 1);
-                // When the trimmed text does not parse, for example a lone ".", TempAmount stays 0
+                var Trimmed = InvoiceDiscount.AmountInString.Remove(InvoiceDiscount.AmountInString.Length - 1);
+                // When the trimmed text does not parse, for example a lone ".", TrimmedAmount stays 0
                 // and the text is still kept, so the amount becomes 0 while the field shows the
                 // partial text.
-                decimal.TryParse(Temp, out decimal TempAmount);
+                decimal.TryParse(Trimmed, out decimal TrimmedAmount);
 
-                if (string.IsNullOrEmpty(Temp))
+                if (string.IsNullOrEmpty(Trimmed))
                 {
                     InvoiceDiscount.AmountInString = string.Empty;
                     InvoiceDiscount.Amount = 0;
@@ -205,17 +205,17 @@ namespace PointOfSale.Client.Components
                 }
                 else
                 {
-                    InvoiceDiscount.AmountInString = Temp;
-                    InvoiceDiscount.Amount = TempAmount;
+                    InvoiceDiscount.AmountInString = Trimmed;
+                    InvoiceDiscount.Amount = TrimmedAmount;
                     FindPercentageFromAmount();
                 }
             }
             else if (InputHighligted == 2 && !string.IsNullOrEmpty(InvoiceDiscount.PercentInString))
             {
-                var Temp = InvoiceDiscount.PercentInString.Remove(InvoiceDiscount.PercentInString.Length - 1);
-                var Success = decimal.TryParse(Temp, out decimal TempAmount);
+                var Trimmed = InvoiceDiscount.PercentInString.Remove(InvoiceDiscount.PercentInString.Length - 1);
+                var Success = decimal.TryParse(Trimmed, out decimal TrimmedPercent);
 
-                if (string.IsNullOrEmpty(Temp))
+                if (string.IsNullOrEmpty(Trimmed))
                 {
                     InvoiceDiscount.PercentInString = string.Empty;
                     InvoiceDiscount.Percent = 0;
@@ -223,8 +223,8 @@ namespace PointOfSale.Client.Components
                 }
                 else if (Success)
                 {
-                    InvoiceDiscount.PercentInString = Temp;
-                    InvoiceDiscount.Percent = TempAmount;
+                    InvoiceDiscount.PercentInString = Trimmed;
+                    InvoiceDiscount.Percent = TrimmedPercent;
                     FindAmountFromPercentage();
                 }
 
@@ -237,10 +237,10 @@ namespace PointOfSale.Client.Components
                 // does nothing. Removing the last digit of line 12 gives line 1.
                 if (!string.IsNullOrEmpty(InvoiceDiscount.Line.ToString()))
                 {
-                    var Temp = InvoiceDiscount.Line.ToString().Remove(InvoiceDiscount.Line.ToString().Length - 1);
-                    int.TryParse(Temp, out int TempAmount);
+                    var Trimmed = InvoiceDiscount.Line.ToString().Remove(InvoiceDiscount.Line.ToString().Length - 1);
+                    int.TryParse(Trimmed, out int TrimmedLine);
 
-                    if (string.IsNullOrEmpty(Temp))
+                    if (string.IsNullOrEmpty(Trimmed))
                     {
                         InvoiceDiscount.Line = null;
                         FindAmountFromPercentage();
@@ -248,7 +248,7 @@ namespace PointOfSale.Client.Components
 
                     else
                     {
-                        InvoiceDiscount.Line = TempAmount;
+                        InvoiceDiscount.Line = TrimmedLine;
                         FindAmountFromPercentage();
                     }
                 }
@@ -313,14 +313,14 @@ namespace PointOfSale.Client.Components
             {
                 var Concat = InvoiceDiscount.PercentInString + value;
 
-                var Success = decimal.TryParse(Concat, out decimal AmountInDecimal);
+                var Success = decimal.TryParse(Concat, out decimal PercentInDecimal);
 
                 // The percent cap here is 100. The store's own maximum is checked only when the
                 // discount is confirmed.
-                if (!Success || AmountInDecimal > 100) { return; }
+                if (!Success || PercentInDecimal > 100) { return; }
 
                 InvoiceDiscount.PercentInString = Concat;
-                InvoiceDiscount.Percent = AmountInDecimal;
+                InvoiceDiscount.Percent = PercentInDecimal;
                 FindAmountFromPercentage();
             }
 
@@ -385,13 +385,13 @@ namespace PointOfSale.Client.Components
                     }
                 }
 
-                var AmountInString = value;
-                var Success = decimal.TryParse(AmountInString, out decimal AmountInDecimal);
+                var PercentInString = value;
+                var Success = decimal.TryParse(PercentInString, out decimal PercentInDecimal);
 
-                if (!Success || AmountInDecimal > 100) { return; }
+                if (!Success || PercentInDecimal > 100) { return; }
 
-                InvoiceDiscount.PercentInString = AmountInString;
-                InvoiceDiscount.Percent = AmountInDecimal;
+                InvoiceDiscount.PercentInString = PercentInString;
+                InvoiceDiscount.Percent = PercentInDecimal;
                 FindAmountFromPercentage();
             }
 
@@ -425,14 +425,14 @@ namespace PointOfSale.Client.Components
             {
                 // Line is a 1-based position in InvoiceDetails, so it is shifted down by one for
                 // ElementAt; an out-of-range value throws here.
-                var Products = Invoice.InvoiceDetails.ElementAt((int)InvoiceDiscount.Line - 1);
+                var SelectedLine = Invoice.InvoiceDetails.ElementAt((int)InvoiceDiscount.Line - 1);
                 // Quantity is held as a string and parsed on every call; a quantity that does not
                 // parse throws a FormatException out of this method.
-                MaxAmount = decimal.Parse(Products.Quantity) * Products.Price;
+                MaxAmount = decimal.Parse(SelectedLine.Quantity) * SelectedLine.Price;
 
                 // Tax is added on top of the line total, so the ceiling is the gross amount:
                 // quantity 2 at price 50 with 10% tax gives 100 + 10 = 110.
-                MaxAmount += (Products.TaxPercentage / 100) * MaxAmount;
+                MaxAmount += (SelectedLine.TaxPercentage / 100) * MaxAmount;
             }
 
             else
