@@ -180,9 +180,9 @@ public class VersionControl : ComponentBase
             await JSRuntime.InvokeVoidAsync("localStorage.removeItem", "token");
 
             // Cache deletion is tried only where the browser exposes a service worker.
-            var navigatorIsWorker = await JSRuntime.InvokeAsync<bool>("eval", "navigator.serviceWorker != null");
+            var hasServiceWorker = await JSRuntime.InvokeAsync<bool>("eval", "navigator.serviceWorker != null");
 
-            if (navigatorIsWorker)
+            if (hasServiceWorker)
             {
                 // Clear cache names that contain 'SqliteWasmHelper' or 'offline-cache'
                 var cacheNames = await JSRuntime.InvokeAsync<string[]>("caches.keys");
