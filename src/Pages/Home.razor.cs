@@ -6,6 +6,7 @@ using Microsoft.JSInterop;
 using Neodynamic.Blazor;
 
 using PointOfSale.client.Extensions;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Helpers;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared;
@@ -285,7 +286,7 @@ public partial class Home : ComponentBase, IDisposable
             await posShiftService!.StartUserSession();
             if (posProfile.PosProfilePolicies.Any())
             {
-                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 17 && policy.IsActive))
+                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.ShowProductsInfoInBillingPage && policy.IsActive))
                 {
                     NavManager!.NavigateTo("PosPageMin", false);
 
@@ -318,7 +319,7 @@ public partial class Home : ComponentBase, IDisposable
         string? deviceInfoUpper = DeviceInfo?.ToUpperInvariant();
         // Returns are allowed when policy 16 is active or the stored machine name matches a
         // customer service device, compared without regard to case.
-        if (posProfile.PosProfilePolicies.FirstOrDefault(policy => policy.PolicyId == 16 && policy.IsActive) == null &&
+        if (posProfile.PosProfilePolicies.FirstOrDefault(policy => policy.PolicyId == Policies.AllowAccesstoReturnsForUnlistedDevices && policy.IsActive) == null &&
             !posProfile.CustomerServiceDevices.Any(device => device.DeviceName.ToUpperInvariant() == deviceInfoUpper))
         {
             AlertMessage = DictionaryService.ChosenDictionary.GetValueOrDefault("The device is not authorized to access returns. Please contact IT Support for assistance.");
@@ -580,10 +581,10 @@ public partial class Home : ComponentBase, IDisposable
 
             // A missing policy or an inactive one takes the X-report path, which ends the shift
             // from the ERP at logout.
-            if (posProfile != null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 22 && policy.IsActive))
+            if (posProfile != null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UserCashHandoverBeforeClosingUserShift && policy.IsActive))
             {
                 EndShiftWithStatus3 = false;
-                if (posProfile != null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 35 && policy.IsActive))
+                if (posProfile != null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.PosCashHandoverIsOptional && policy.IsActive))
                 {
                     ShowReconcilDialogBox = true;
                 }

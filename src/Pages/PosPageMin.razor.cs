@@ -100,7 +100,7 @@ namespace PointOfSale.Client.Pages
                     // Navigate to Client if no active shift for User
                     if (!UserHasActiveSession
                         || !Perms.ContainsKey("Billing page")
-                        || !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 17 && policy.IsActive)
+                        || !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.ShowProductsInfoInBillingPage && policy.IsActive)
                         )
                     {
                         // Close Shift
@@ -362,7 +362,7 @@ namespace PointOfSale.Client.Pages
                     if (CheckLoyaltyBarcodeString(BarcodeLine))
                     {
                         // If Loyalty policy is Active
-                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 31 && policy.IsActive))
+                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.EnableLoyaltyProgram && policy.IsActive))
                         {
                             // A customer can only be linked once the invoice has at least one
                             // line.
@@ -466,7 +466,7 @@ namespace PointOfSale.Client.Pages
                 TempAuth = userAuth ?? null;
 
                 // If the user wants to Manage InvoiceDetails , and the Barcode used exists in the list then we just expand its row
-                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 5 && !policy.IsActive))
+                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDuplicateBarcodes && !policy.IsActive))
                 {
                     // get InvoiceDetails with entered Barcode
                     var res = PosInvoice.InvoiceDetails.FirstOrDefault(v => v.ProductCode.ToUpper() == BarcodeLine.ToUpper()) ?? new();
@@ -517,7 +517,7 @@ namespace PointOfSale.Client.Pages
                     {
                         // With policy 37 active, the service is not added yet. ServicePriceChange
                         // opens with SelectedProduct, and its OnSave calls AddProductToDetails.
-                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 37 && policy.IsActive))
+                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
                         {
                             SelectedProduct = product;
                             BarcodeLine = string.Empty;
@@ -624,7 +624,7 @@ namespace PointOfSale.Client.Pages
 
                     // Storing, loyalty points and printing start together and run concurrently.
                     // Policy 1 is passed to AddInvoiceToList as its flag.
-                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                     var addCustomerPtsTask = AddCustomerPts(PosInvoice.InvoiceGuid, PosInvoice.InvoiceDate);
                     var printTask = Print(PosInvoice);
@@ -713,7 +713,7 @@ namespace PointOfSale.Client.Pages
                     PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
                     PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + Convert.ToByte(InvoiceStatuses.Paid).ToString()) : string.Empty;
 
-                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                     var addCustomerPtsTask = AddCustomerPts(PosInvoice.InvoiceGuid, PosInvoice.InvoiceDate);
                     var printTask = Print(PosInvoice);
@@ -961,7 +961,7 @@ namespace PointOfSale.Client.Pages
                 // checked independently.
                 __builder2.AddAttribute(35, "HasPerm", Perms.ContainsKey("Return"));
                 __builder2.AddAttribute(36, "OnClick", EventCallback.Factory.Create<userAuth>(this, HandleReplacedInvoiceClickedAsync));
-                __builder2.AddAttribute(37, "IsDisabled", !PolicyActive(8));
+                __builder2.AddAttribute(37, "IsDisabled", !PolicyActive(Policies.AllowReplacements));
                 __builder2.AddAttribute(38, "Tooltip", Tip("Replace"));
                 __builder2.AddAttribute(39, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -980,7 +980,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(48, "Claim", "Refund");
                 __builder2.AddAttribute(49, "HasPerm", Perms.ContainsKey("Refund"));
                 __builder2.AddAttribute(50, "OnClick", EventCallback.Factory.Create<userAuth>(this, RefundClicked));
-                __builder2.AddAttribute(51, "IsDisabled", !PolicyActive(10));
+                __builder2.AddAttribute(51, "IsDisabled", !PolicyActive(Policies.AllowCashbackRefunding));
                 __builder2.AddAttribute(52, "Tooltip", Tip("Refund"));
                 __builder2.AddAttribute(53, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1012,7 +1012,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(72, "Claim", "Hold Receipt");
                 __builder2.AddAttribute(73, "HasPerm", Perms.ContainsKey("Hold Receipt"));
                 __builder2.AddAttribute(74, "OnClick", EventCallback.Factory.Create<userAuth>(this, Hold));
-                __builder2.AddAttribute(75, "IsDisabled", !PolicyActive(7));
+                __builder2.AddAttribute(75, "IsDisabled", !PolicyActive(Policies.AllowInvoiceHold));
                 __builder2.AddAttribute(76, "Tooltip", Tip("Hold"));
                 __builder2.AddAttribute(77, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1031,7 +1031,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(86, "HasPerm", Perms.ContainsKey("Void"));
                 __builder2.AddAttribute(87, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 __builder2.AddAttribute(88, "OnClick", EventCallback.Factory.Create<userAuth>(this, VoidClicked));
-                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(2));
+                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(Policies.AllowItemVoid));
                 __builder2.AddAttribute(90, "Tooltip", Tip("Void"));
                 __builder2.AddAttribute(91, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1050,7 +1050,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(100, "Claim", "Cancel");
                 __builder2.AddAttribute(101, "HasPerm", Perms.ContainsKey("Cancel"));
                 __builder2.AddAttribute(102, "OnClick", EventCallback.Factory.Create<userAuth>(this, Cancel));
-                __builder2.AddAttribute(103, "IsDisabled", !PolicyActive(3));
+                __builder2.AddAttribute(103, "IsDisabled", !PolicyActive(Policies.AllowInvoiceCancelation));
                 __builder2.AddAttribute(104, "Tooltip", Tip("Cancel"));
                 __builder2.AddAttribute(105, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1069,7 +1069,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(114, "Claim", "Discount");
                 __builder2.AddAttribute(115, "HasPerm", Perms.ContainsKey("Discount"));
                 __builder2.AddAttribute(116, "OnClick", EventCallback.Factory.Create<userAuth>(this, DiscountClicked));
-                __builder2.AddAttribute(117, "IsDisabled", !PolicyActive(15));
+                __builder2.AddAttribute(117, "IsDisabled", !PolicyActive(Policies.AllowDiscounts));
                 __builder2.AddAttribute(118, "Tooltip", Tip("Discount"));
                 __builder2.AddAttribute(119, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1960,9 +1960,9 @@ namespace PointOfSale.Client.Pages
                     // policy 38 and policy 8. Policy 8 also enables the CR NOTE button.
                     if (Perms.ContainsKey("Return page"))
                     {
-                        if (PolicyActive(38))
+                        if (PolicyActive(Policies.AllowNavToReplacementFromBillPage))
                         {
-                            if (PolicyActive(8))
+                            if (PolicyActive(Policies.AllowReplacements))
                             {
                                 __builder3.OpenElement(697, "div");
                                 __builder3.AddAttribute(698, "class", "option-type");

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using PointOfSale.Client.Components;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using Syncfusion.Blazor.Calendars;
@@ -203,7 +204,7 @@ namespace PointOfSale.Client.Pages
             // a barcode nothing is printed and no message is shown.
             if (PosInvoice.StatusId == 7)
             {
-                if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 4 && policy.IsActive) )
+                if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive) )
                 {
                     SetError(DictionaryService.ChosenDictionary["Printing of the invoice is not possible until it has been issued."]);
                     return;
@@ -331,7 +332,7 @@ namespace PointOfSale.Client.Pages
                 // Product types 2 and 5 under active policy 37 go to the price-entry dialog
                 // instead of being added directly. The barcode is cleared and the product kept in
                 // SelectedProduct for that dialog.
-                if ((product?.ProductTypeId == 2 || product?.ProductTypeId == 5) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 37 && policy.IsActive))
+                if ((product?.ProductTypeId == 2 || product?.ProductTypeId == 5) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
                 {
                     SelectedProduct = product;
                     BarcodeLine = string.Empty;
@@ -551,7 +552,7 @@ namespace PointOfSale.Client.Pages
             BarcodeLine = string.Empty;
             // Hands the issued invoice to the service list. The flag passed along is whether
             // policy 1 is active in the profile.
-            PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+            PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
             ShowCustomerDetailsDialog = false;
             ShowSpinnerDialogBox = true;
@@ -978,7 +979,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(144, "HasPerm", hasVoidPermission);
                 builder2.AddAttribute(145, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(146, "OnClick", EventCallback.Factory.Create<userAuth>(this, VoidClicked));
-                builder2.AddAttribute(147, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 2 && policy.IsActive));
+                builder2.AddAttribute(147, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowItemVoid && policy.IsActive));
                 builder2.AddAttribute(148, "Tooltip", ShortcutsDictionary.TryGetValue("Void", out var voidKey) ? voidKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(149, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1003,7 +1004,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(163, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(164, "HasPerm", Perms.ContainsKey("Cancel"));
                 builder2.AddAttribute(165, "OnClick", EventCallback.Factory.Create<userAuth>(this, Cancel));
-                builder2.AddAttribute(166, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 3 && policy.IsActive));
+                builder2.AddAttribute(166, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowInvoiceCancelation && policy.IsActive));
                 builder2.AddAttribute(167, "Tooltip", ShortcutsDictionary.TryGetValue("Cancel", out var cancelKey) ? cancelKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(168, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1029,7 +1030,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(183, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(184, "HasPerm", Perms.ContainsKey("Discount"));
                 builder2.AddAttribute(185, "OnClick", EventCallback.Factory.Create<userAuth>(this, DiscountClicked));
-                builder2.AddAttribute(186, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 15 && policy.IsActive));
+                builder2.AddAttribute(186, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDiscounts && policy.IsActive));
                 builder2.AddAttribute(187, "Tooltip", ShortcutsDictionary.TryGetValue("Discount", out var discountKey) ? discountKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(188, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1045,7 +1046,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(195, "Claim", "Get hold receipt");
                 builder2.AddAttribute(196, "HasPerm", Perms.ContainsKey("Get hold receipt"));
                 builder2.AddAttribute(197, "OnClick", EventCallback.Factory.Create<userAuth>(this, HandleRetrieveClicked));
-                builder2.AddAttribute(198, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 7 && policy.IsActive));
+                builder2.AddAttribute(198, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowInvoiceHold && policy.IsActive));
                 builder2.AddAttribute(199, "Tooltip", ShortcutsDictionary.TryGetValue("Retrieve", out var retrieveKey) ? retrieveKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(200, "ChildContent", (RenderFragment)(builder3 =>
                 {

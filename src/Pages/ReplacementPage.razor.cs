@@ -138,7 +138,7 @@ namespace PointOfSale.Client.Pages
             // The page requires an active shift session, the "Return page" permission and active
             // profile policy 8. Otherwise it goes to the root, and the rest of initialisation
             // still runs.
-            if (!Status || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == 8 && v.IsActive))
+            if (!Status || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacements && v.IsActive))
             {
                 NavigationManager.NavigateTo("/");
             }
@@ -949,7 +949,7 @@ namespace PointOfSale.Client.Pages
                 {
                     if(posProfile != null)
                     {
-                        if(!posProfile.PosProfilePolicies.Any(v => v.PolicyId == 42 && v.IsActive))
+                        if(!posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacementbyProduct && v.IsActive))
                         {
                             throw new Exception(DictionaryService.ChosenDictionary["Not Authorized"]);
                         }
