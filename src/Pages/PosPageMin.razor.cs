@@ -326,7 +326,7 @@ namespace PointOfSale.Client.Pages
         {
             // A status above 1 means the invoice on screen is finished and shows the watermark.
             // The next Enter starts a new invoice instead of changing the finished one.
-            if (PosInvoice.StatusId > 1)
+            if (PosInvoice.StatusId > InvoiceStatuses.Pending)
             {
                 PosInvoice = new();
                 Index = _HelperMethods.Invoices.Count;
@@ -1484,7 +1484,7 @@ namespace PointOfSale.Client.Pages
 
                 // Finished invoices (status above 1) get the English and Arabic status names as a
                 // watermark. EnterClicked uses the same test to start a new invoice.
-                if (PosInvoice.StatusId > 1)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     __builder2.OpenElement(385, "div");
                     __builder2.AddAttribute(386, "class", "Pospage-watermark");

@@ -202,7 +202,7 @@ namespace PointOfSale.Client.Pages
         {
             // An unissued (status 7) invoice can be printed only when policy 4 is active. Without
             // a barcode nothing is printed and no message is shown.
-            if (PosInvoice.StatusId == 7)
+            if (PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
             {
                 if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive) )
                 {
@@ -254,10 +254,10 @@ namespace PointOfSale.Client.Pages
             // Any status other than 7 means the shown invoice is finished. The first Enter after
             // that starts a fresh status-7 invoice and clears every customer-dialog field, so
             // nothing carries over from the previous one.
-            if (PosInvoice.StatusId != 7)
+            if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
-                PosInvoice.StatusId = 7;
+                PosInvoice.StatusId = InvoiceStatuses.PerformaPending;
                 Index = _HelperMethods.Invoices.Count;
                 PosInvoice.InvoiceDeliveryDetail = new List<InvoiceDeliveryDetailView>();
                 NewDeliveryLine = new InvoiceDeliveryDetailView();
@@ -332,7 +332,7 @@ namespace PointOfSale.Client.Pages
                 // Product types 2 and 5 under active policy 37 go to the price-entry dialog
                 // instead of being added directly. The barcode is cleared and the product kept in
                 // SelectedProduct for that dialog.
-                if ((product?.ProductTypeId == 2 || product?.ProductTypeId == 5) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
+                if ((product?.ProductTypeId == ProductTypes.Service || product?.ProductTypeId == ProductTypes.CustomService) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
                 {
                     SelectedProduct = product;
                     BarcodeLine = string.Empty;
@@ -354,14 +354,14 @@ namespace PointOfSale.Client.Pages
                 // Id 0 means the invoice has never been saved, so there is nothing to cancel on
                 // the server.
                 if (PosInvoice.Id == 0) return;
-                if (PosInvoice.StatusId != 7)
+                if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary["Invoice has been issued"]);
                 }
                 // The status is set to 4 on the local copy before the service call. The whole
                 // invoice is then replaced with an empty one, so only the service's result matters
                 // afterwards.
-                PosInvoice.StatusId = 4;
+                PosInvoice.StatusId = InvoiceStatuses.Cancelled;
                 InvoiceHeaderViewModel updatedInvoice;
                 try
                 {
@@ -370,7 +370,7 @@ namespace PointOfSale.Client.Pages
                 catch
                 {
                     // Not cancelled: the invoice stays open.
-                    PosInvoice.StatusId = 7;
+                    PosInvoice.StatusId = InvoiceStatuses.PerformaPending;
                     throw;
                 }
                 PosInvoice.Barcode = updatedInvoice.Barcode;
@@ -388,7 +388,7 @@ namespace PointOfSale.Client.Pages
             try
             {
                 // Only status 7 invoices can be issued. Others are ignored without a message.
-                if (PosInvoice.StatusId != 7) return;
+                if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending) return;
 
                 if(PosInvoice.InvoiceDetails.Count == 0)
                 {
@@ -544,11 +544,11 @@ namespace PointOfSale.Client.Pages
             PosInvoice.InvoiceDeliveryDetail.Add(result);
             // Status 8 is set only after the delivery record comes back from the service. If
             // AddDelivery throws, the invoice keeps its earlier status.
-            PosInvoice.StatusId = 8;
+            PosInvoice.StatusId = InvoiceStatuses.PerformaIssued;
             // Replaces the last character of the barcode with "8", the new status id. For example,
             // "...7" becomes "...8". The byte is concatenated as its decimal text. A null barcode
             // skips Remove and ends up as just "8".
-            PosInvoice.Barcode = PosInvoice.Barcode?.Remove(PosInvoice.Barcode.Length - 1) + (byte)8;
+            PosInvoice.Barcode = PosInvoice.Barcode?.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.PerformaIssued;
             BarcodeLine = string.Empty;
             // Hands the issued invoice to the service list. The flag passed along is whether
             // policy 1 is active in the profile.
@@ -1124,7 +1124,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(252, CssScope);
                 // Status 7 and 1 show no label on the watermark. Any other status shows its name
                 // in the current language.
-                builder2.AddContent(253, PosInvoice.StatusId == 7 ? "" : PosInvoice.StatusId == 1 ? "" : DictionaryService.IsEnglish ? Enums.InvoiceStatuses.GetStatusName(PosInvoice.StatusId) : Enums.InvoiceStatuses.GetStatusNameAr(PosInvoice.StatusId));
+                builder2.AddContent(253, PosInvoice.StatusId == InvoiceStatuses.PerformaPending ? "" : PosInvoice.StatusId == InvoiceStatuses.Pending ? "" : DictionaryService.IsEnglish ? Enums.InvoiceStatuses.GetStatusName(PosInvoice.StatusId) : Enums.InvoiceStatuses.GetStatusNameAr(PosInvoice.StatusId));
                 builder2.CloseElement();
                 builder2.CloseElement();
                 builder2.AddMarkupContent(254, "\n\t\t\t\t\t");
@@ -1146,7 +1146,7 @@ namespace PointOfSale.Client.Pages
                     builder2.AddMarkupContent(264, "\n\t\t\t\t\t\t\t\t");
                     builder2.OpenElement(265, "td");
                     builder2.AddAttribute(266, CssScope);
-                    builder2.AddContent(267, line.ProductTypeId == 2 ? DictionaryExtension.GetValueOrDefault(DictionaryService.ChosenDictionary, "Service") : line.ProductCode);
+                    builder2.AddContent(267, line.ProductTypeId == ProductTypes.Service ? DictionaryExtension.GetValueOrDefault(DictionaryService.ChosenDictionary, "Service") : line.ProductCode);
                     builder2.CloseElement();
                     builder2.AddMarkupContent(268, "\n\t\t\t\t\t\t\t\t");
                     builder2.OpenElement(269, "td");

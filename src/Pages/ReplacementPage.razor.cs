@@ -1277,7 +1277,7 @@ namespace PointOfSale.Client.Pages
                 PrinterView = PrintingService.PrinterSettings,
                 CompanyInfoView = company,
                 PosProfile = PrintingService.PosProfile,
-                IsArabic = company.LanguageId != 1,
+                IsArabic = company.LanguageId != (byte)LanguagesEnum.English,
                 ShiftId = Claims.First(c => c.Type.Equals("shiftId")).Value,
                 Date = Claims.First(c => c.Type.Equals("date")).Value,
                 UserName = Claims.First(c => c.Type.Equals("unique_name")).Value,
