@@ -358,32 +358,32 @@ namespace PointOfSale.Client.Pages
                     }
                 }
                 ShowSpinnerDialogBox = true;
-                bool on = false;
+                bool printed = false;
                 // Any print started from this method is marked as a reprint.
                 PosInvoice.IsRePrint = true;
                 switch (PosInvoice.StatusId)
                 {
                     case (byte)InvoiceStatuses.Pending:
-                        on = await Print(PosInvoice);
+                        printed = await Print(PosInvoice);
                         break;
                     case (byte)InvoiceStatuses.Paid:
-                        on = await Print(PosInvoice);
+                        printed = await Print(PosInvoice);
                         break;
                     case (byte)InvoiceStatuses.Hold:
-                        on = await PrintHoldInvoice(PosInvoice);
+                        printed = await PrintHoldInvoice(PosInvoice);
                         break;
                     case (byte)InvoiceStatuses.Return:
-                        on = await PrintReplacementReceipt(PosInvoice);
+                        printed = await PrintReplacementReceipt(PosInvoice);
                         break;
                     case (byte)InvoiceStatuses.PerformaPending:
                     case (byte)InvoiceStatuses.PerformaIssued:
-                        on = await PrintPerformaInvoice(PosInvoice);
+                        printed = await PrintPerformaInvoice(PosInvoice);
                         break;
                     default:
                         throw new Exception($"The Invoice with Status '{InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}' Cannot be Printed");
                 }
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -401,8 +401,8 @@ namespace PointOfSale.Client.Pages
             {
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
-                    if (!on)
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -515,9 +515,9 @@ namespace PointOfSale.Client.Pages
                 ActiveCustomer = new PosCustomerView();
                 ShowSpinnerDialogBox = true;
                 // Print the Invoice
-                var on = await Print(PosInvoice);
+                var printed = await Print(PosInvoice);
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -776,9 +776,9 @@ namespace PointOfSale.Client.Pages
                 await PosInvoiceService.AddInvoiceToList(response, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.UpdateInventoryStock && policy.IsActive));
                 PosInvoice.Barcode = response.Barcode;
                 ShowSpinnerDialogBox = true;
-                var on = await PrintHoldInvoice(PosInvoice);
+                var printed = await PrintHoldInvoice(PosInvoice);
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -970,11 +970,11 @@ namespace PointOfSale.Client.Pages
                 await UnFocusFromLine();
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Discount" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Discount" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1163,11 +1163,11 @@ namespace PointOfSale.Client.Pages
             await UnFocusFromLine();
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Refund" });
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Refund" });
                 TempAuth ??= new();
                 TempAuth.Username = userAuth.Username;
                 TempAuth.Password = userAuth.Password;
-                if (!on)
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
@@ -1234,11 +1234,11 @@ namespace PointOfSale.Client.Pages
                 }
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get hold receipt" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get hold receipt" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1283,11 +1283,11 @@ namespace PointOfSale.Client.Pages
                 }
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get Performa Invoice" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get Performa Invoice" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1323,8 +1323,8 @@ namespace PointOfSale.Client.Pages
             // and a failure throws.
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Billing page" });
-                if (!on)
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Billing page" });
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
@@ -1334,8 +1334,8 @@ namespace PointOfSale.Client.Pages
         {
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = ClaimName });
-                if (!on)
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = ClaimName });
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
