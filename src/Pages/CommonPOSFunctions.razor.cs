@@ -539,7 +539,7 @@ namespace PointOfSale.Client.Pages
                         // points are never both redeemed and earned on one sale.
                         if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
                         {
-                            var response = new PosCustomerPtsView()
+                            var customerPoints = new PosCustomerPtsView()
                             {
                                 Id = 0,
                                 PosCustomersId = ActiveCustomer.Id,
@@ -548,7 +548,7 @@ namespace PointOfSale.Client.Pages
                                 InvoiceHeaderGuid = Guid,
                                 TransactionDate = TransactionDate
                             };
-                            await posCustomerService.AddCustomerPoints(response);
+                            await posCustomerService.AddCustomerPoints(customerPoints);
                         }
                     }
                 }
@@ -733,7 +733,7 @@ namespace PointOfSale.Client.Pages
                     // negative entry so the customer balance is restored.
                     if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
                     {
-                        var returnPtsResponse = new PosCustomerPtsView()
+                        var returnedPoints = new PosCustomerPtsView()
                         {
                             Id = 0,
                             PosCustomersId = ActiveCustomer.Id,
@@ -743,7 +743,7 @@ namespace PointOfSale.Client.Pages
                             Description = "Points Redemption",
                             InvoiceHeaderGuid = PosInvoice.InvoiceGuid
                         };
-                        await posCustomerService.AddCustomerPoints(returnPtsResponse);
+                        await posCustomerService.AddCustomerPoints(returnedPoints);
                     }
                 }
                 PosInvoice = new InvoiceHeaderViewModel();
@@ -803,8 +803,8 @@ namespace PointOfSale.Client.Pages
                 // error.
                 if (!string.IsNullOrEmpty(BarcodeLine) && Regex.IsMatch(BarcodeLine, "^[0-9 ]+$") && int.Parse(BarcodeLine) <= PosInvoice.InvoiceDetails.Count())
                 {
-                    var Invoice = this.PosInvoice.InvoiceDetails[int.Parse(BarcodeLine) - 1];
-                    await ProductLineClicked(Invoice);
+                    var line = this.PosInvoice.InvoiceDetails[int.Parse(BarcodeLine) - 1];
+                    await ProductLineClicked(line);
                     BarcodeLine = string.Empty;
                 }
                 // While the supervisor dialog holds the previous line, nothing is voided.
@@ -1403,7 +1403,7 @@ namespace PointOfSale.Client.Pages
             string decimalPlaces = "3";
             double value = 0;
 
-            if (int.TryParse(decimalPlaces.ToString(), out int decimalPlacesInput))
+            if (int.TryParse(decimalPlaces, out int decimalPlacesInput))
             {
                 double rawValue = double.Parse(weightDigits) / Math.Pow(10, decimalPlacesInput);
                 // Formatting with "N3" and parsing again rounds the value to three decimals; the
@@ -1416,10 +1416,7 @@ namespace PointOfSale.Client.Pages
             // below returns (weight, amount) computed from a price-embedded value.
             if (product.PrintWeight)
             {
-                var price1 = CalculateProductPriceNoTax(product);
-                var weight1 = value;
-                var amount1 = price1 * weight1;
-                return (weight1, amount1);
+                return (value, CalculateProductPriceNoTax(product) * value);
             }
             double productPriceNoTax = CalculateProductPriceNoTax(product);
             // Otherwise the embedded value is a price; when that price includes tax it is divided
