@@ -89,10 +89,9 @@ namespace PointOfSale.Client.Pages
                     var UserHasActiveSession = await PosShiftService.CheckUserHasActiveSession();
 
                     // Get Permissions
-                    var res = await PosPermissionService.GetUserPermissions();
                     // Perms is keyed by permission name and is checked with ContainsKey throughout
                     // the page and the render. Only the presence of a key matters.
-                    Perms = res;
+                    Perms = await PosPermissionService.GetUserPermissions();
                     // posProfile is dereferenced without null checks below, in the redirect
                     // condition and in every PolicyActive call during render.
                     posProfile = await PosProfileService.GetProfile();
@@ -221,10 +220,9 @@ namespace PointOfSale.Client.Pages
             if (!string.IsNullOrEmpty(Referrer))
             {
                 // Get CreditNote Barcode from Session Storage
-                var res = await jSRuntime.InvokeAsync<string>("sessionStorage.getItem", new object[] { "CreditNoteBarcode" });
                 // Reads sessionStorage directly through JS rather than through the Blazored
                 // service.
-                CreditNoteBarcode = res;
+                CreditNoteBarcode = await jSRuntime.InvokeAsync<string>("sessionStorage.getItem", new object[] { "CreditNoteBarcode" });
 
                 // If there is no Barcode
                 if (string.IsNullOrEmpty(CreditNoteBarcode))
@@ -374,10 +372,10 @@ namespace PointOfSale.Client.Pages
 
                             // The whole barcode line, including any '*', is sent as the customer
                             // identifier.
-                            var res2 = await posCustomerService.CustomerDetails(BarcodeLine);
+                            var customer = await posCustomerService.CustomerDetails(BarcodeLine);
 
                             // If Customer is Not Found
-                            if (res2 == null)
+                            if (customer == null)
                             {
                                 CustomerErrorMessage = DictionaryService.ChosenDictionary["Customer Not Found"];
                                 ShowCustomerDialogBox = true;
@@ -389,9 +387,9 @@ namespace PointOfSale.Client.Pages
                             }
                             else
                             {
-                                ActiveCustomer = res2;
-                                PosInvoice.PosCustomer = res2;
-                                PosInvoice.PosCustomerId = res2.Id;
+                                ActiveCustomer = customer;
+                                PosInvoice.PosCustomer = customer;
+                                PosInvoice.PosCustomerId = customer.Id;
                                 await PosInvoiceService.AddCustomerToInvoice(PosInvoice);
                             }
 
@@ -463,20 +461,20 @@ namespace PointOfSale.Client.Pages
 
                 // Kept so the retrieval modals, which receive TempAuth in the render, can reuse
                 // the supervisor authorization.
-                TempAuth = userAuth ?? null;
+                TempAuth = userAuth;
 
                 // If the user wants to Manage InvoiceDetails , and the Barcode used exists in the list then we just expand its row
                 if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDuplicateBarcodes && !policy.IsActive))
                 {
                     // get InvoiceDetails with entered Barcode
-                    var res = PosInvoice.InvoiceDetails.FirstOrDefault(v => v.ProductCode.ToUpper() == BarcodeLine.ToUpper()) ?? new();
+                    var existingLine = PosInvoice.InvoiceDetails.FirstOrDefault(v => v.ProductCode.ToUpper() == BarcodeLine.ToUpper()) ?? new();
 
                     // An empty view model has Id 0, so 0 means "not found". A line whose Id is
                     // still 0 is treated the same way and gets a new line instead.
-                    if (res.Id != 0)
+                    if (existingLine.Id != 0)
                     {
                         // expand its row
-                        await ProductLineClicked(res);
+                        await ProductLineClicked(existingLine);
                         // call QtyOperationClicked
                         QtyOperationClicked(Quantity);
 
