@@ -129,7 +129,7 @@ namespace PointOfSale.Client.Pages
             _ConnectivityHelper.StartMonitoringConnectionState();
             await jSRuntime.InvokeVoidAsync("checkNavigation", DotNetObjectReference.Create(this));
 
-            bool Status = await PosShiftService.CheckUserHasActiveSession();
+            bool hasActiveSession = await PosShiftService.CheckUserHasActiveSession();
 
             Perms = await PosPermissionService.GetUserPermissions();
 
@@ -138,7 +138,7 @@ namespace PointOfSale.Client.Pages
             // The page requires an active shift session, the "Return page" permission and active
             // profile policy 8. Otherwise it goes to the root, and the rest of initialisation
             // still runs.
-            if (!Status || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacements && v.IsActive))
+            if (!hasActiveSession || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacements && v.IsActive))
             {
                 NavigationManager.NavigateTo("/");
             }
@@ -205,14 +205,14 @@ namespace PointOfSale.Client.Pages
         public async Task ExecuteShortcut(KeyboardEventArgs e)
         {
             bool isValid = false;
-            int keyCode = 0;
+            int keyLength = 0;
 
-            keyCode = e.Key.Length;
+            keyLength = e.Key.Length;
             // A key counts as a shortcut in two cases. With Alt, Ctrl or Shift held, it must be a
             // single letter or any key other than a bare modifier or F5. With no modifier, it must
             // be any key except F1, F4, F5, F7, F11 and F12.
             isValid = (e.AltKey || e.CtrlKey || e.ShiftKey)
-                        && ((char.IsLetter(e.Key[0]) && keyCode == 1) || (e.Key != "Alt" && e.Key != "Control" && e.Key != "Shift" && e.Key != "F5"))
+                        && ((char.IsLetter(e.Key[0]) && keyLength == 1) || (e.Key != "Alt" && e.Key != "Control" && e.Key != "Shift" && e.Key != "F5"))
                         ||
                         (!e.AltKey && !e.CtrlKey && !e.ShiftKey
                         && (e.Key != "F1" && e.Key != "F4" && e.Key != "F5" && e.Key != "F7" && e.Key != "F11" && e.Key != "F12"));
@@ -382,18 +382,18 @@ namespace PointOfSale.Client.Pages
                         // "5" next gives "25".
                         Qty = NumpadkeyPressCount > 0 ? Qty + Char : Char;
 
-                        // Text that does not parse leaves ID at 0, which CalculateSelectedLine
+                        // Text that does not parse leaves typedQty at 0, which CalculateSelectedLine
                         // accepts, so "." or "*" sets the line to zero.
-                        if (int.TryParse(Qty, out var ID))
+                        if (int.TryParse(Qty, out var typedQty))
                         {
                             // Outside product mode a value above the original quantity is rejected
                             // by CalculateSelectedLine, so the line keeps its previous quantity.
-                            if (ID > SelectedLine?.OriginalQuantity && !ShowProduct)
+                            if (typedQty > SelectedLine?.OriginalQuantity && !ShowProduct)
                             {
                                 Qty = Qty.Remove(Qty.Length - 1);
                             }
                         }
-                        CalculateSelectedLine(ID);
+                        CalculateSelectedLine(typedQty);
                         NumpadkeyPressCount++;
                     }
 
@@ -610,7 +610,7 @@ namespace PointOfSale.Client.Pages
                                 ReplacementBill = new InvoiceHeaderViewModel
                                 {
                                     CalledInvoiceGuid = OriginalBill.InvoiceGuid,
-                                    PosCustomerId = Invoice.PosCustomerId ?? null,
+                                    PosCustomerId = Invoice.PosCustomerId,
                                     PosCustomer = Invoice.PosCustomer
                                 };
                                 await InvokeAsync(StateHasChanged);
@@ -653,7 +653,7 @@ namespace PointOfSale.Client.Pages
                 }
 
                 var currencyName = string.IsNullOrEmpty(payment.CurrencyName)
-                    ? Currencies.FirstOrDefault(c => c.Id == (payment.CurrencyId ?? (byte?)null))?.CurrencyName ?? ""
+                    ? Currencies.FirstOrDefault(c => c.Id == payment.CurrencyId)?.CurrencyName ?? ""
                     : payment.CurrencyName;
 
                 builder.Append($"{payment.PaymentTypeName} : {payment.Amount} {currencyName}");
@@ -718,14 +718,14 @@ namespace PointOfSale.Client.Pages
                     // Customer points are recorded as the net amount of the non-voided replacement
                     // lines, and their royalty points are taken away. PtsReceived is negated, so
                     // 12 royalty points are recorded as -12.
-                    var poinsToAdd = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.Amount);
+                    var netAmount = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.Amount);
                     var royaltyToSubtract = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.RoyaltyPts ?? 0);
 
                     var posCustomerPts = new PosCustomerPtsView
                     {
                         Id = 0,
                         PosCustomersId = ReplacementBill.PosCustomer.Id,
-                        NetAmount = poinsToAdd,
+                        NetAmount = netAmount,
                         PtsReceived = -1 * royaltyToSubtract,
                         InvoiceHeaderGuid = string.Empty,
                         TransactionDate = DateTime.Now,
@@ -751,9 +751,9 @@ namespace PointOfSale.Client.Pages
                 ShowSpinnerDialogBox = true;
                 // The spinner covers the print wait. A false result means JSPrintManager was not
                 // connected or printing threw, and the printer-offline warning is shown instead.
-                bool dir = await PrintReplacementReceipt(response);
+                bool printed = await PrintReplacementReceipt(response);
                 ShowSpinnerDialogBox = false;
-                if (!dir) ShowPrinterDialogBox = true;
+                if (!printed) ShowPrinterDialogBox = true;
                 // The offer to go back to the ongoing invoice appears only when this page was
                 // opened with both an Origin and a Referrer.
                 if (!string.IsNullOrEmpty(Referrer) && !string.IsNullOrEmpty(Origin))
@@ -800,9 +800,9 @@ namespace PointOfSale.Client.Pages
             {
                 // For example, Origin "Billing" with Referrer "x" gives "/Billing?Referrer=x". An
                 // empty Origin gives "/", and an empty Referrer drops the query.
-                var button = (string.IsNullOrEmpty(Origin) ? string.Empty : Origin) + (string.IsNullOrEmpty(Origin) || string.IsNullOrEmpty(Referrer) ? string.Empty : "?Referrer=" + Referrer);
+                var returnPath = (string.IsNullOrEmpty(Origin) ? string.Empty : Origin) + (string.IsNullOrEmpty(Origin) || string.IsNullOrEmpty(Referrer) ? string.Empty : "?Referrer=" + Referrer);
 
-                NavigationManager.NavigateTo("/" + button);
+                NavigationManager.NavigateTo("/" + returnPath);
             }
 
         }
@@ -936,9 +936,7 @@ namespace PointOfSale.Client.Pages
 
                 if (userAuth != null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool Status = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Products" });
-
-                    ShowProduct = Status;
+                    ShowProduct = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Products" });
 
                     if (!ShowProduct)
                     {
@@ -1075,10 +1073,10 @@ namespace PointOfSale.Client.Pages
         {
             // "2" targets the replacement table and "1" the original, matching the Id given to
             // each BillTable.
-            var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
+            var tableId = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
             try
             {
-                await jSRuntime.InvokeVoidAsync("ScrollTop", j);
+                await jSRuntime.InvokeVoidAsync("ScrollTop", tableId);
             }
             catch (Exception)
             {
@@ -1086,10 +1084,10 @@ namespace PointOfSale.Client.Pages
         }
         public async void ScrollDown(object source, System.Timers.ElapsedEventArgs e)
         {
-            var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
+            var tableId = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
             try
             {
-                await jSRuntime.InvokeVoidAsync("ScrollDown", j);
+                await jSRuntime.InvokeVoidAsync("ScrollDown", tableId);
             }
             catch (Exception)
             {
@@ -1134,9 +1132,9 @@ namespace PointOfSale.Client.Pages
             {
                 if (userAuth != null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool Status = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
 
-                    if (!Status)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary["Not Authorized"]);
                     }
