@@ -164,8 +164,7 @@ public partial class Home : ComponentBase, IDisposable
             }
 
             IsConnected = isConnected;
-            string machine = await localStorageService.GetItemAsync<string>("Machine");
-            DeviceInfo = machine;
+            DeviceInfo = await localStorageService.GetItemAsync<string>("Machine");
             _ConnectivityHelper.OnConnect += Refresh;
             StateHasChanged();
         }
@@ -313,8 +312,7 @@ public partial class Home : ComponentBase, IDisposable
 
     public async Task StartAReplacementSession()
     {
-        string machine = await localStorageService.GetItemAsync<string>("Machine");
-        DeviceInfo = machine;
+        DeviceInfo = await localStorageService.GetItemAsync<string>("Machine");
 
         string? deviceInfoUpper = DeviceInfo?.ToUpperInvariant();
         // Returns are allowed when policy 16 is active or the stored machine name matches a

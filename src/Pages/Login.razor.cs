@@ -142,9 +142,7 @@ namespace PointOfSale.Client.Pages
 			// is stored. Later visits restore the last choice saved by ChangeNumpadInfo.
 			if (containKey is true)
 			{
-				var Info = await localStorageService.GetItemAsync<bool>("NumPadIsOpen");
-
-				ShowNumPad = Info;
+				ShowNumPad = await localStorageService.GetItemAsync<bool>("NumPadIsOpen");
 			}
 			else
 			{
@@ -164,9 +162,7 @@ namespace PointOfSale.Client.Pages
 			// it is absent, a default name is written once so later loads read it back.
 			if (containKey is true)
 			{
-				var Info = await localStorageService.GetItemAsync<string>(machineKey);
-
-				DeviceInfo = Info;
+				DeviceInfo = await localStorageService.GetItemAsync<string>(machineKey);
 			}
 			else
 			{
