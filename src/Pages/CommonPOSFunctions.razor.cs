@@ -210,7 +210,7 @@ namespace PointOfSale.Client.Pages
         }
         public async Task CustomerDialogBox()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -350,7 +350,7 @@ namespace PointOfSale.Client.Pages
             try
             {
                 if (PosInvoice is null || string.IsNullOrEmpty(PosInvoice?.Barcode)) { return; }
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
                 {
                     if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive))
                     {
@@ -363,20 +363,20 @@ namespace PointOfSale.Client.Pages
                 PosInvoice.IsRePrint = true;
                 switch (PosInvoice.StatusId)
                 {
-                    case (byte)InvoiceStatuses.Pending:
+                    case InvoiceStatuses.Pending:
                         printed = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Paid:
+                    case InvoiceStatuses.Paid:
                         printed = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Hold:
+                    case InvoiceStatuses.Hold:
                         printed = await PrintHoldInvoice(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Return:
+                    case InvoiceStatuses.Return:
                         printed = await PrintReplacementReceipt(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.PerformaPending:
-                    case (byte)InvoiceStatuses.PerformaIssued:
+                    case InvoiceStatuses.PerformaPending:
+                    case InvoiceStatuses.PerformaIssued:
                         printed = await PrintPerformaInvoice(PosInvoice);
                         break;
                     default:
@@ -472,12 +472,12 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The Invoice Has Been Processed"));
                 }
                 await UnFocusFromLine();
-                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == (byte)(PaymentTypes.CreditNote)).FirstOrDefault();
+                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == PaymentTypes.CreditNote).FirstOrDefault();
                 if (CreditNoteToRefundWith is null)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The credit note you are looking for could not be found."));
@@ -497,12 +497,12 @@ namespace PointOfSale.Client.Pages
                 }
                 // The status is set to Paid before the server call and again after, so the local
                 // invoice reads as Paid even if the service changes the object during the call.
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                PosInvoice.StatusId = InvoiceStatuses.Paid;
                 var refunded = await PosInvoiceService.Refund(PosInvoice.InvoicePayments.Where(v => v.PaymentTypeName == "Credit Note").FirstOrDefault());
                 // The page's copy, which is stored and printed below, takes the payment as the
                 // service saved it: what the invoice owed, and the excess paid back.
                 if (refunded != null) (CreditNoteToRefundWith.Amount, CreditNoteToRefundWith.ExtraAmount) = (refunded.Amount, refunded.ExtraAmount);
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                PosInvoice.StatusId = InvoiceStatuses.Paid;
                 // Replaces the last barcode character with "2" so the refunded receipt carries a
                 // different suffix than the open one; this assumes a non-empty barcode whose final
                 // character is a status digit.
@@ -537,7 +537,7 @@ namespace PointOfSale.Client.Pages
                     {
                         // No points are earned on invoices paid partly with a loyalty card, so
                         // points are never both redeemed and earned on one sale.
-                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
+                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == PaymentTypes.Loyalty))
                         {
                             var customerPoints = new PosCustomerPtsView()
                             {
@@ -698,7 +698,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Only Opened or pending pro-forma invoices can be cancelled, and only once they
                 // exist on the server (Id not 0).
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -708,12 +708,12 @@ namespace PointOfSale.Client.Pages
                 }
                 // A pending pro-forma passes the first check but still reaches this throw when its
                 // status value is above Opened.
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Cancelled;
+                PosInvoice.StatusId = InvoiceStatuses.Cancelled;
                 InvoiceHeaderViewModel response;
                 try
                 {
@@ -722,7 +722,7 @@ namespace PointOfSale.Client.Pages
                 catch
                 {
                     // Not cancelled: the invoice stays open.
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Pending;
+                    PosInvoice.StatusId = InvoiceStatuses.Pending;
                     throw;
                 }
                 PosInvoice.Barcode = response.Barcode;
@@ -731,7 +731,7 @@ namespace PointOfSale.Client.Pages
                 {
                     // Points redeemed through a loyalty card payment are written back as a
                     // negative entry so the customer balance is restored.
-                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
+                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == PaymentTypes.Loyalty))
                     {
                         var returnedPoints = new PosCustomerPtsView()
                         {
@@ -764,12 +764,12 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Hold;
+                PosInvoice.StatusId = InvoiceStatuses.Hold;
                 InvoiceHeaderViewModel response = await PosInvoiceService.HoldInvoice(PosInvoice, userAuth, "Hold Receipt");
                 // The held invoice is stored in the local list before the page resets, so it can
                 // be retrieved later.
@@ -854,7 +854,7 @@ namespace PointOfSale.Client.Pages
         {
             // While an open invoice has lines you cannot browse away from it; Index 0 is the
             // oldest stored invoice.
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
+            if (PosInvoice.StatusId == InvoiceStatuses.Pending && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
             {
                 return;
             }
@@ -863,7 +863,7 @@ namespace PointOfSale.Client.Pages
         }
         public void MoveDown()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending || _HelperMethods.Invoices.Count == 0)
+            if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending || _HelperMethods.Invoices.Count == 0)
             {
                 return;
             }
@@ -963,7 +963,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -1106,7 +1106,7 @@ namespace PointOfSale.Client.Pages
         }
         public void ShowAddNewCustomer()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -1225,7 +1225,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Retrieving a held receipt is refused while an open invoice with a GUID is in
                 // progress, so the current sale is not abandoned.
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1274,7 +1274,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Unlike HandleRetrieveClicked, a pending pro-forma in progress does not
                 // block this retrieval.
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1505,7 +1505,7 @@ namespace PointOfSale.Client.Pages
             Quantity = 1;
             // A custom service entered while viewing a closed invoice starts a new invoice, and
             // Index moves past the stored invoices to the "new invoice" slot.
-            if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+            if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
                 Index = _HelperMethods.Invoices.Count();
@@ -1516,7 +1516,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -1561,7 +1561,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending)
                 {
                     return;
                 }
@@ -1607,7 +1607,7 @@ namespace PointOfSale.Client.Pages
         }
         public void CommentsDialogBox()
         {
-            if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId > InvoiceStatuses.Pending || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }

@@ -509,7 +509,7 @@ namespace PointOfSale.Client.Pages
 
                 // Only both service types can have their price changed here. Plain products skip
                 // straight to AddProductToDetails.
-                if (product?.ProductTypeId == (byte)ProductTypes.Service || product?.ProductTypeId == (byte)ProductTypes.CustomService)
+                if (product?.ProductTypeId == ProductTypes.Service || product?.ProductTypeId == ProductTypes.CustomService)
                 {
                     if (CommonPOSFunctions.posProfile != null)
                     {
@@ -545,7 +545,7 @@ namespace PointOfSale.Client.Pages
             // render keys off PaymentTypeId and shows the currency description instead of this
             // name.
             NewPaymentLine.PaymentTypeName = "Cash";
-            NewPaymentLine.PaymentTypeId = (byte)PaymentTypes.ForeignCurrency;
+            NewPaymentLine.PaymentTypeId = PaymentTypes.ForeignCurrency;
             NewPaymentLine.CurrencyId = currency.Id;
             NewPaymentLine.Rate = currency.Rate;
             NewPaymentLine.CurrencyName = currency.CurrencyName;
@@ -561,7 +561,7 @@ namespace PointOfSale.Client.Pages
         {
             // Foreign currency needs a currency and rate first, so only the currency picker opens.
             // OnCurrencyTypeSelected finishes the payment.
-            if (posProfilePaymentView.PaymentTypeId.Value == (byte)PaymentTypes.ForeignCurrency)
+            if (posProfilePaymentView.PaymentTypeId.Value == PaymentTypes.ForeignCurrency)
             { ShowCurrencies = true; return; }
 
             NewPaymentLine.PaymentTypeName = posProfilePaymentView.PaymentTypeName;
@@ -614,11 +614,11 @@ namespace PointOfSale.Client.Pages
 
                     // The status changes before storing and printing, so both see a Paid invoice.
                     // The watermark also appears on the next render.
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                    PosInvoice.StatusId = InvoiceStatuses.Paid;
                     // The last character of the barcode encodes the status and is replaced with
                     // the Paid status number. For example, "INV0001" followed by status digit 1
                     // ends in the Paid digit instead. An empty or null barcode becomes empty.
-                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + Convert.ToByte(InvoiceStatuses.Paid).ToString()) : string.Empty;
+                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.Paid.ToString()) : string.Empty;
 
                     // Storing, loyalty points and printing start together and run concurrently.
                     // Policy 1 is passed to AddInvoiceToList as its flag.
@@ -695,7 +695,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Id 0 marks a new payment. The amount is the monetary value from the dialog, not
                 // a point count.
-                NewPaymentLine = new InvoicePaymentView { Id = 0, InvoiceHeaderId = PosInvoice.Id, PaymentTypeId = (byte)PaymentTypes.Loyalty, PaymentTypeName = "Loyalty Points", Amount = PointsInfo.Amount };
+                NewPaymentLine = new InvoicePaymentView { Id = 0, InvoiceHeaderId = PosInvoice.Id, PaymentTypeId = PaymentTypes.Loyalty, PaymentTypeName = "Loyalty Points", Amount = PointsInfo.Amount };
                 NewPaymentLine = await PosInvoiceService.AddPayment(NewPaymentLine);
 
                 PosInvoice.InvoicePayments ??= new();
@@ -708,8 +708,8 @@ namespace PointOfSale.Client.Pages
 
                     StateHasChanged();
 
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
-                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + Convert.ToByte(InvoiceStatuses.Paid).ToString()) : string.Empty;
+                    PosInvoice.StatusId = InvoiceStatuses.Paid;
+                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.Paid.ToString()) : string.Empty;
 
                     var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
@@ -1394,7 +1394,7 @@ namespace PointOfSale.Client.Pages
                     __builder2.AddAttribute(347, Scope);
                     // Plain services show the translated word "Service" instead of a code. Custom
                     // services still show their product code.
-                    __builder2.AddContent(348, line.ProductTypeId == (byte)ProductTypes.Service ? Translate("Service") : line.ProductCode);
+                    __builder2.AddContent(348, line.ProductTypeId == ProductTypes.Service ? Translate("Service") : line.ProductCode);
                     __builder2.AddMarkupContent(349, " <br b-0v9svc64w7> ");
                     __builder2.AddContent(350, line.ProductDescription);
                     __builder2.CloseElement();
@@ -1439,7 +1439,7 @@ namespace PointOfSale.Client.Pages
                         // Builds a composite format such as "{0:N2}" from CurrencyDecimalPlaces,
                         // used only for the rate in the foreign description.
                         string format = "{0:" + CompanyInfo.CurrencyDecimalPlaces + "}";
-                        if (payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency)
+                        if (payment.PaymentTypeId == PaymentTypes.ForeignCurrency)
                         {
                             // For example, "Foreign Currency - 100 USD @ 3.75 Rate". Amount is in
                             // the foreign currency and printed unformatted.
@@ -1447,7 +1447,7 @@ namespace PointOfSale.Client.Pages
                         }
 
                         __builder2.OpenElement(369, "tr");
-                        __builder2.AddAttribute(370, "class", "payment-lines " + (payment.PaymentTypeId == (byte)PaymentTypes.CreditNote ? "CreditNoteBG" : "") + " " + (payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency ? "ForignBG" : ""));
+                        __builder2.AddAttribute(370, "class", "payment-lines " + (payment.PaymentTypeId == PaymentTypes.CreditNote ? "CreditNoteBG" : "") + " " + (payment.PaymentTypeId == PaymentTypes.ForeignCurrency ? "ForignBG" : ""));
                         __builder2.AddAttribute(371, Scope);
                         __builder2.OpenElement(372, "td");
                         __builder2.AddAttribute(373, Scope);
@@ -1462,7 +1462,7 @@ namespace PointOfSale.Client.Pages
                         __builder2.AddAttribute(377, "colspan", "4");
                         __builder2.AddAttribute(378, "style", "text-align: left; padding-left: 30px;");
                         __builder2.AddAttribute(379, Scope);
-                        __builder2.AddContent(380, payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency ? foreignDescription : DictionaryService.IsEnglish ? payment.PaymentTypeName : payment.PaymentTypeForignName);
+                        __builder2.AddContent(380, payment.PaymentTypeId == PaymentTypes.ForeignCurrency ? foreignDescription : DictionaryService.IsEnglish ? payment.PaymentTypeName : payment.PaymentTypeForignName);
                         __builder2.CloseElement();
                         if (LinesHaveDicounts)
                         {
