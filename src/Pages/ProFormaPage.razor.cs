@@ -1424,10 +1424,9 @@ namespace PointOfSale.Client.Pages
                 }));
                 builder2.AddAttribute(443, "Content", (RenderFragment)(builder3 =>
                 {
-                    var optionsDialog = "Options";
                     builder3.OpenElement(444, "div");
                     builder3.AddAttribute(445, "tabindex", "0");
-                    builder3.AddAttribute(446, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, optionsDialog)));
+                    builder3.AddAttribute(446, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Options")));
                     builder3.AddAttribute(447, CssScope);
                     builder3.OpenElement(448, "div");
                     builder3.AddAttribute(449, "class", "options-grid");
@@ -2147,13 +2146,10 @@ namespace PointOfSale.Client.Pages
             }));
             builder.CloseComponent();
 
-            var keyboardDialog = "Keyboard";
-            var discountDialog = "Discount";
-            var calculatorDialog = "Calculator";
             var priceCheckDialog = "Price Check";
 
             builder.OpenComponent<DiscountModal>(955);
-            builder.AddAttribute(956, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, discountDialog)));
+            builder.AddAttribute(956, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Discount")));
             builder.AddAttribute(957, "Error", EventCallback.Factory.Create<string>(this, SetError));
             builder.AddAttribute(958, "Invoice", PosInvoice);
             builder.AddAttribute(959, "OnDisocuntConfirmed", EventCallback.Factory.Create<InvoiceDiscountView>(this, HandleDiscountConfirmation));
@@ -2163,7 +2159,7 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(962, "\n\n");
 
             builder.OpenComponent<Keyboard>(963);
-            builder.AddAttribute(964, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, keyboardDialog)));
+            builder.AddAttribute(964, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Keyboard")));
             builder.AddAttribute(965, "Visible", ShowKeyboard);
             builder.AddAttribute(966, "VisibleChanged", EventCallback.Factory.Create<bool>(this, visible => ShowKeyboard = visible));
             builder.AddAttribute(967, "Value", BarcodeLine);
@@ -2197,7 +2193,7 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(988, "\n\n");
 
             builder.OpenComponent<CalculatorV2>(989);
-            builder.AddAttribute(990, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, calculatorDialog)));
+            builder.AddAttribute(990, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Calculator")));
             builder.AddAttribute(991, "Visible", ShowCalculatorDialog);
             builder.AddAttribute(992, "VisibleChanged", EventCallback.Factory.Create<bool>(this, visible => ShowCalculatorDialog = visible));
             builder.CloseComponent();

@@ -1895,10 +1895,9 @@ namespace PointOfSale.Client.Pages
                 }));
                 dialogBuilder.AddAttribute(407, "Content", (RenderFragment)(contentBuilder =>
                 {
-                    var options = "Options";
                     contentBuilder.OpenElement(408, "div");
                     contentBuilder.AddAttribute(409, "tabindex", "0");
-                    contentBuilder.AddAttribute(410, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, options)));
+                    contentBuilder.AddAttribute(410, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Options")));
                     contentBuilder.AddAttribute(411, CssScope);
                     contentBuilder.OpenElement(412, "div");
                     contentBuilder.AddAttribute(413, "class", "options-grid");
@@ -2061,12 +2060,8 @@ namespace PointOfSale.Client.Pages
             builder.AddAttribute(517, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowGoToBillingConfirmation = value));
             builder.CloseComponent();
 
-            var keyboard = "Keyboard";
-            var calculator = "Calculator";
-            var priceCheck = "Price Check";
-
             builder.OpenComponent<Keyboard>(518);
-            builder.AddAttribute(519, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, keyboard)));
+            builder.AddAttribute(519, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Keyboard")));
             builder.AddAttribute(520, "Visible", ShowKeyboard);
             builder.AddAttribute(521, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowKeyboard = value));
             builder.AddAttribute(522, "Value", BillCode);
@@ -2081,14 +2076,14 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(528, "\n\n");
 
             builder.OpenComponent<CalculatorV2>(529);
-            builder.AddAttribute(530, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, calculator)));
+            builder.AddAttribute(530, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Calculator")));
             builder.AddAttribute(531, "Visible", ShowCalculatorDialog);
             builder.AddAttribute(532, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowCalculatorDialog = value));
             builder.CloseComponent();
             builder.AddMarkupContent(533, "\n\n");
 
             builder.OpenComponent<PriceCheck>(534);
-            builder.AddAttribute(535, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, priceCheck)));
+            builder.AddAttribute(535, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Price Check")));
             builder.AddAttribute(536, "CompanyInfo", CompanyInfo);
             builder.AddAttribute(537, "posProfile", posProfile);
             builder.AddAttribute(538, "Visible", ShowPriceCheckDialog);
