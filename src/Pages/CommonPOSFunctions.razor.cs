@@ -614,11 +614,11 @@ namespace PointOfSale.Client.Pages
                     // append. Round-tripping through decimal normalises leading zeros, for example
                     // "05" becomes "5", and keeps zeros after the point, so "1.0" can go on to "1.05".
                     qty = NumpadkeyPressCount > 0 ? qty + value : value;
-                    if (!decimal.TryParse(qty, out decimal _qty))
+                    if (!decimal.TryParse(qty, out decimal parsedQty))
                     {
                         return;
                     }
-                    SelectedLine.Quantity = _qty.ToString();
+                    SelectedLine.Quantity = parsedQty.ToString();
                     CalculateLine(SelectedLine);
                 }
                 // Invalid input returns before this line, so it does not count as a key press.
@@ -1369,7 +1369,7 @@ namespace PointOfSale.Client.Pages
             // barcode; other lines use the page-level Quantity, which callers must set before
             // adding the product.
             decimal tax = isScaleProduct ? ((product.Tax / 100) * (decimal)productPriceNoTax) * (decimal)productAmount : (product.Tax / 100) * (decimal)productPriceNoTax * Quantity;
-            var productView = new InvoiceDetailViewModel
+            return new InvoiceDetailViewModel
             {
                 Id = 0,
                 InvoiceHeaderId = PosInvoice.Id,
@@ -1387,7 +1387,6 @@ namespace PointOfSale.Client.Pages
                 RoyaltyPts = (decimal)_HelperMethods.RoundValue(points, 3),
                 DiscountAmount = product.DiscountAmount
             };
-            return productView;
         }
         public (double, double) CalculateScaleProductAmountOrWeight(ProductView product)
         {
@@ -1587,14 +1586,14 @@ namespace PointOfSale.Client.Pages
                     // Without the payment dialog policy, the amount typed into the barcode box is
                     // taken as the tendered amount. It must be a positive plain decimal with no
                     // sign or grouping.
-                    bool parsed = decimal.TryParse(BarcodeLine, out decimal barcodeLine);
-                    if (string.IsNullOrEmpty(BarcodeLine) || !decimal.TryParse(BarcodeLine, out decimal count) || count <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$") || !parsed)
+                    bool parsed = decimal.TryParse(BarcodeLine, out decimal tenderedAmount);
+                    if (string.IsNullOrEmpty(BarcodeLine) || !decimal.TryParse(BarcodeLine, out decimal amount) || amount <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$") || !parsed)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary["Amount is null"]);
                     }
                     NewPaymentLine = new InvoicePaymentView()
                     {
-                        Amount = barcodeLine,
+                        Amount = tenderedAmount,
                         InvoiceHeaderId = PosInvoice.Id,
                     };
                     ShowPaymentDialog = true;
