@@ -210,7 +210,7 @@ namespace PointOfSale.Client.Pages
         }
         public async Task CustomerDialogBox()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -350,7 +350,7 @@ namespace PointOfSale.Client.Pages
             try
             {
                 if (PosInvoice is null || string.IsNullOrEmpty(PosInvoice?.Barcode)) { return; }
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
                 {
                     if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive))
                     {
@@ -358,32 +358,32 @@ namespace PointOfSale.Client.Pages
                     }
                 }
                 ShowSpinnerDialogBox = true;
-                bool on = false;
+                bool printed = false;
                 // Any print started from this method is marked as a reprint.
                 PosInvoice.IsRePrint = true;
                 switch (PosInvoice.StatusId)
                 {
-                    case (byte)InvoiceStatuses.Pending:
-                        on = await Print(PosInvoice);
+                    case InvoiceStatuses.Pending:
+                        printed = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Paid:
-                        on = await Print(PosInvoice);
+                    case InvoiceStatuses.Paid:
+                        printed = await Print(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Hold:
-                        on = await PrintHoldInvoice(PosInvoice);
+                    case InvoiceStatuses.Hold:
+                        printed = await PrintHoldInvoice(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.Return:
-                        on = await PrintReplacementReceipt(PosInvoice);
+                    case InvoiceStatuses.Return:
+                        printed = await PrintReplacementReceipt(PosInvoice);
                         break;
-                    case (byte)InvoiceStatuses.PerformaPending:
-                    case (byte)InvoiceStatuses.PerformaIssued:
-                        on = await PrintPerformaInvoice(PosInvoice);
+                    case InvoiceStatuses.PerformaPending:
+                    case InvoiceStatuses.PerformaIssued:
+                        printed = await PrintPerformaInvoice(PosInvoice);
                         break;
                     default:
                         throw new Exception($"The Invoice with Status '{InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}' Cannot be Printed");
                 }
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -401,8 +401,8 @@ namespace PointOfSale.Client.Pages
             {
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
-                    if (!on)
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -472,12 +472,12 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The Invoice Has Been Processed"));
                 }
                 await UnFocusFromLine();
-                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == (byte)(PaymentTypes.CreditNote)).FirstOrDefault();
+                InvoicePaymentView CreditNoteToRefundWith = PosInvoice.InvoicePayments?.Where(v => v.PaymentTypeName == "Credit Note" && v.PaymentTypeId == PaymentTypes.CreditNote).FirstOrDefault();
                 if (CreditNoteToRefundWith is null)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("The credit note you are looking for could not be found."));
@@ -497,12 +497,12 @@ namespace PointOfSale.Client.Pages
                 }
                 // The status is set to Paid before the server call and again after, so the local
                 // invoice reads as Paid even if the service changes the object during the call.
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                PosInvoice.StatusId = InvoiceStatuses.Paid;
                 var refunded = await PosInvoiceService.Refund(PosInvoice.InvoicePayments.Where(v => v.PaymentTypeName == "Credit Note").FirstOrDefault());
                 // The page's copy, which is stored and printed below, takes the payment as the
                 // service saved it: what the invoice owed, and the excess paid back.
                 if (refunded != null) (CreditNoteToRefundWith.Amount, CreditNoteToRefundWith.ExtraAmount) = (refunded.Amount, refunded.ExtraAmount);
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                PosInvoice.StatusId = InvoiceStatuses.Paid;
                 // Replaces the last barcode character with "2" so the refunded receipt carries a
                 // different suffix than the open one; this assumes a non-empty barcode whose final
                 // character is a status digit.
@@ -515,9 +515,9 @@ namespace PointOfSale.Client.Pages
                 ActiveCustomer = new PosCustomerView();
                 ShowSpinnerDialogBox = true;
                 // Print the Invoice
-                var on = await Print(PosInvoice);
+                var printed = await Print(PosInvoice);
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -537,9 +537,9 @@ namespace PointOfSale.Client.Pages
                     {
                         // No points are earned on invoices paid partly with a loyalty card, so
                         // points are never both redeemed and earned on one sale.
-                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
+                        if (!PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == PaymentTypes.Loyalty))
                         {
-                            var response = new PosCustomerPtsView()
+                            var customerPoints = new PosCustomerPtsView()
                             {
                                 Id = 0,
                                 PosCustomersId = ActiveCustomer.Id,
@@ -548,7 +548,7 @@ namespace PointOfSale.Client.Pages
                                 InvoiceHeaderGuid = Guid,
                                 TransactionDate = TransactionDate
                             };
-                            await posCustomerService.AddCustomerPoints(response);
+                            await posCustomerService.AddCustomerPoints(customerPoints);
                         }
                     }
                 }
@@ -614,11 +614,11 @@ namespace PointOfSale.Client.Pages
                     // append. Round-tripping through decimal normalises leading zeros, for example
                     // "05" becomes "5", and keeps zeros after the point, so "1.0" can go on to "1.05".
                     qty = NumpadkeyPressCount > 0 ? qty + value : value;
-                    if (!decimal.TryParse(qty, out decimal _qty))
+                    if (!decimal.TryParse(qty, out decimal parsedQty))
                     {
                         return;
                     }
-                    SelectedLine.Quantity = _qty.ToString();
+                    SelectedLine.Quantity = parsedQty.ToString();
                     CalculateLine(SelectedLine);
                 }
                 // Invalid input returns before this line, so it does not count as a key press.
@@ -698,7 +698,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Only Opened or pending pro-forma invoices can be cancelled, and only once they
                 // exist on the server (Id not 0).
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -708,12 +708,12 @@ namespace PointOfSale.Client.Pages
                 }
                 // A pending pro-forma passes the first check but still reaches this throw when its
                 // status value is above Opened.
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Cancelled;
+                PosInvoice.StatusId = InvoiceStatuses.Cancelled;
                 InvoiceHeaderViewModel response;
                 try
                 {
@@ -722,7 +722,7 @@ namespace PointOfSale.Client.Pages
                 catch
                 {
                     // Not cancelled: the invoice stays open.
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Pending;
+                    PosInvoice.StatusId = InvoiceStatuses.Pending;
                     throw;
                 }
                 PosInvoice.Barcode = response.Barcode;
@@ -731,9 +731,9 @@ namespace PointOfSale.Client.Pages
                 {
                     // Points redeemed through a loyalty card payment are written back as a
                     // negative entry so the customer balance is restored.
-                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == (byte)(PaymentTypes.Loyalty)))
+                    if (PosInvoice.InvoicePayments.Any(v => v.PaymentTypeId == PaymentTypes.Loyalty))
                     {
-                        var returnPtsResponse = new PosCustomerPtsView()
+                        var returnedPoints = new PosCustomerPtsView()
                         {
                             Id = 0,
                             PosCustomersId = ActiveCustomer.Id,
@@ -743,7 +743,7 @@ namespace PointOfSale.Client.Pages
                             Description = "Points Redemption",
                             InvoiceHeaderGuid = PosInvoice.InvoiceGuid
                         };
-                        await posCustomerService.AddCustomerPoints(returnPtsResponse);
+                        await posCustomerService.AddCustomerPoints(returnedPoints);
                     }
                 }
                 PosInvoice = new InvoiceHeaderViewModel();
@@ -764,21 +764,21 @@ namespace PointOfSale.Client.Pages
                 {
                     return;
                 }
-                if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault($"Invoice has been {InvoiceStatuses.GetStatusName(PosInvoice.StatusId)}"));
                 }
                 await UnFocusFromLine();
-                PosInvoice.StatusId = (byte)InvoiceStatuses.Hold;
+                PosInvoice.StatusId = InvoiceStatuses.Hold;
                 InvoiceHeaderViewModel response = await PosInvoiceService.HoldInvoice(PosInvoice, userAuth, "Hold Receipt");
                 // The held invoice is stored in the local list before the page resets, so it can
                 // be retrieved later.
                 await PosInvoiceService.AddInvoiceToList(response, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == (byte)Policies.UpdateInventoryStock && policy.IsActive));
                 PosInvoice.Barcode = response.Barcode;
                 ShowSpinnerDialogBox = true;
-                var on = await PrintHoldInvoice(PosInvoice);
+                var printed = await PrintHoldInvoice(PosInvoice);
                 ShowSpinnerDialogBox = false;
-                if (!on)
+                if (!printed)
                 {
                     ShowPrinterDialogBox = true;
                 }
@@ -803,8 +803,8 @@ namespace PointOfSale.Client.Pages
                 // error.
                 if (!string.IsNullOrEmpty(BarcodeLine) && Regex.IsMatch(BarcodeLine, "^[0-9 ]+$") && int.Parse(BarcodeLine) <= PosInvoice.InvoiceDetails.Count())
                 {
-                    var Invoice = this.PosInvoice.InvoiceDetails[int.Parse(BarcodeLine) - 1];
-                    await ProductLineClicked(Invoice);
+                    var line = this.PosInvoice.InvoiceDetails[int.Parse(BarcodeLine) - 1];
+                    await ProductLineClicked(line);
                     BarcodeLine = string.Empty;
                 }
                 // While the supervisor dialog holds the previous line, nothing is voided.
@@ -854,7 +854,7 @@ namespace PointOfSale.Client.Pages
         {
             // While an open invoice has lines you cannot browse away from it; Index 0 is the
             // oldest stored invoice.
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
+            if (PosInvoice.StatusId == InvoiceStatuses.Pending && PosInvoice.InvoiceDetails.Count > 0 || Index == 0)
             {
                 return;
             }
@@ -863,7 +863,7 @@ namespace PointOfSale.Client.Pages
         }
         public void MoveDown()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending || _HelperMethods.Invoices.Count == 0)
+            if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending || _HelperMethods.Invoices.Count == 0)
             {
                 return;
             }
@@ -963,18 +963,18 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
                 await UnFocusFromLine();
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Discount" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Discount" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1106,7 +1106,7 @@ namespace PointOfSale.Client.Pages
         }
         public void ShowAddNewCustomer()
         {
-            if (PosInvoice.StatusId == (byte)InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId == InvoiceStatuses.Paid || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }
@@ -1163,11 +1163,11 @@ namespace PointOfSale.Client.Pages
             await UnFocusFromLine();
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Refund" });
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Refund" });
                 TempAuth ??= new();
                 TempAuth.Username = userAuth.Username;
                 TempAuth.Password = userAuth.Password;
-                if (!on)
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
@@ -1225,7 +1225,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Retrieving a held receipt is refused while an open invoice with a GUID is in
                 // progress, so the current sale is not abandoned.
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending || PosInvoice.StatusId == (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending || PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1234,11 +1234,11 @@ namespace PointOfSale.Client.Pages
                 }
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get hold receipt" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get hold receipt" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1274,7 +1274,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Unlike HandleRetrieveClicked, a pending pro-forma in progress does not
                 // block this retrieval.
-                if (PosInvoice.StatusId == (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId == InvoiceStatuses.Pending)
                 {
                     if (!string.IsNullOrEmpty(PosInvoice.InvoiceGuid))
                     {
@@ -1283,11 +1283,11 @@ namespace PointOfSale.Client.Pages
                 }
                 if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get Performa Invoice" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Get Performa Invoice" });
                     TempAuth ??= new();
                     TempAuth.Username = userAuth.Username;
                     TempAuth.Password = userAuth.Password;
-                    if (!on)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                     }
@@ -1323,8 +1323,8 @@ namespace PointOfSale.Client.Pages
             // and a failure throws.
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Billing page" });
-                if (!on)
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Billing page" });
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
@@ -1334,8 +1334,8 @@ namespace PointOfSale.Client.Pages
         {
             if (userAuth is not null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
             {
-                bool on = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = ClaimName });
-                if (!on)
+                bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = ClaimName });
+                if (!authorized)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary.GetValueOrDefault("Not Authorized"));
                 }
@@ -1369,7 +1369,7 @@ namespace PointOfSale.Client.Pages
             // barcode; other lines use the page-level Quantity, which callers must set before
             // adding the product.
             decimal tax = isScaleProduct ? ((product.Tax / 100) * (decimal)productPriceNoTax) * (decimal)productAmount : (product.Tax / 100) * (decimal)productPriceNoTax * Quantity;
-            var productView = new InvoiceDetailViewModel
+            return new InvoiceDetailViewModel
             {
                 Id = 0,
                 InvoiceHeaderId = PosInvoice.Id,
@@ -1387,7 +1387,6 @@ namespace PointOfSale.Client.Pages
                 RoyaltyPts = (decimal)_HelperMethods.RoundValue(points, 3),
                 DiscountAmount = product.DiscountAmount
             };
-            return productView;
         }
         public (double, double) CalculateScaleProductAmountOrWeight(ProductView product)
         {
@@ -1403,7 +1402,7 @@ namespace PointOfSale.Client.Pages
             string decimalPlaces = "3";
             double value = 0;
 
-            if (int.TryParse(decimalPlaces.ToString(), out int decimalPlacesInput))
+            if (int.TryParse(decimalPlaces, out int decimalPlacesInput))
             {
                 double rawValue = double.Parse(weightDigits) / Math.Pow(10, decimalPlacesInput);
                 // Formatting with "N3" and parsing again rounds the value to three decimals; the
@@ -1416,10 +1415,7 @@ namespace PointOfSale.Client.Pages
             // below returns (weight, amount) computed from a price-embedded value.
             if (product.PrintWeight)
             {
-                var price1 = CalculateProductPriceNoTax(product);
-                var weight1 = value;
-                var amount1 = price1 * weight1;
-                return (weight1, amount1);
+                return (value, CalculateProductPriceNoTax(product) * value);
             }
             double productPriceNoTax = CalculateProductPriceNoTax(product);
             // Otherwise the embedded value is a price; when that price includes tax it is divided
@@ -1508,7 +1504,7 @@ namespace PointOfSale.Client.Pages
             Quantity = 1;
             // A custom service entered while viewing a closed invoice starts a new invoice, and
             // Index moves past the stored invoices to the "new invoice" slot.
-            if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+            if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
                 Index = _HelperMethods.Invoices.Count();
@@ -1519,7 +1515,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending && PosInvoice.StatusId != (byte)InvoiceStatuses.PerformaPending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending && PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     return;
                 }
@@ -1564,7 +1560,7 @@ namespace PointOfSale.Client.Pages
         {
             try
             {
-                if (PosInvoice.StatusId != (byte)InvoiceStatuses.Pending)
+                if (PosInvoice.StatusId != InvoiceStatuses.Pending)
                 {
                     return;
                 }
@@ -1590,14 +1586,14 @@ namespace PointOfSale.Client.Pages
                     // Without the payment dialog policy, the amount typed into the barcode box is
                     // taken as the tendered amount. It must be a positive plain decimal with no
                     // sign or grouping.
-                    bool parsed = decimal.TryParse(BarcodeLine, out decimal barcodeLine);
-                    if (string.IsNullOrEmpty(BarcodeLine) || !decimal.TryParse(BarcodeLine, out decimal count) || count <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$") || !parsed)
+                    bool parsed = decimal.TryParse(BarcodeLine, out decimal tenderedAmount);
+                    if (string.IsNullOrEmpty(BarcodeLine) || !decimal.TryParse(BarcodeLine, out decimal amount) || amount <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$") || !parsed)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary["Amount is null"]);
                     }
                     NewPaymentLine = new InvoicePaymentView()
                     {
-                        Amount = barcodeLine,
+                        Amount = tenderedAmount,
                         InvoiceHeaderId = PosInvoice.Id,
                     };
                     ShowPaymentDialog = true;
@@ -1610,7 +1606,7 @@ namespace PointOfSale.Client.Pages
         }
         public void CommentsDialogBox()
         {
-            if (PosInvoice.StatusId > (byte)InvoiceStatuses.Pending || PosInvoice.InvoiceDetails.IsNullOrEmpty())
+            if (PosInvoice.StatusId > InvoiceStatuses.Pending || PosInvoice.InvoiceDetails.IsNullOrEmpty())
             {
                 return;
             }

@@ -89,10 +89,9 @@ namespace PointOfSale.Client.Pages
                     var UserHasActiveSession = await PosShiftService.CheckUserHasActiveSession();
 
                     // Get Permissions
-                    var res = await PosPermissionService.GetUserPermissions();
                     // Perms is keyed by permission name and is checked with ContainsKey throughout
                     // the page and the render. Only the presence of a key matters.
-                    Perms = res;
+                    Perms = await PosPermissionService.GetUserPermissions();
                     // posProfile is dereferenced without null checks below, in the redirect
                     // condition and in every PolicyActive call during render.
                     posProfile = await PosProfileService.GetProfile();
@@ -100,7 +99,7 @@ namespace PointOfSale.Client.Pages
                     // Navigate to Client if no active shift for User
                     if (!UserHasActiveSession
                         || !Perms.ContainsKey("Billing page")
-                        || !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 17 && policy.IsActive)
+                        || !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.ShowProductsInfoInBillingPage && policy.IsActive)
                         )
                     {
                         // Close Shift
@@ -221,10 +220,9 @@ namespace PointOfSale.Client.Pages
             if (!string.IsNullOrEmpty(Referrer))
             {
                 // Get CreditNote Barcode from Session Storage
-                var res = await jSRuntime.InvokeAsync<string>("sessionStorage.getItem", new object[] { "CreditNoteBarcode" });
                 // Reads sessionStorage directly through JS rather than through the Blazored
                 // service.
-                CreditNoteBarcode = res;
+                CreditNoteBarcode = await jSRuntime.InvokeAsync<string>("sessionStorage.getItem", new object[] { "CreditNoteBarcode" });
 
                 // If there is no Barcode
                 if (string.IsNullOrEmpty(CreditNoteBarcode))
@@ -326,7 +324,7 @@ namespace PointOfSale.Client.Pages
         {
             // A status above 1 means the invoice on screen is finished and shows the watermark.
             // The next Enter starts a new invoice instead of changing the finished one.
-            if (PosInvoice.StatusId > 1)
+            if (PosInvoice.StatusId > InvoiceStatuses.Pending)
             {
                 PosInvoice = new();
                 Index = _HelperMethods.Invoices.Count;
@@ -362,7 +360,7 @@ namespace PointOfSale.Client.Pages
                     if (CheckLoyaltyBarcodeString(BarcodeLine))
                     {
                         // If Loyalty policy is Active
-                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 31 && policy.IsActive))
+                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.EnableLoyaltyProgram && policy.IsActive))
                         {
                             // A customer can only be linked once the invoice has at least one
                             // line.
@@ -374,10 +372,10 @@ namespace PointOfSale.Client.Pages
 
                             // The whole barcode line, including any '*', is sent as the customer
                             // identifier.
-                            var res2 = await posCustomerService.CustomerDetails(BarcodeLine);
+                            var customer = await posCustomerService.CustomerDetails(BarcodeLine);
 
                             // If Customer is Not Found
-                            if (res2 == null)
+                            if (customer == null)
                             {
                                 CustomerErrorMessage = DictionaryService.ChosenDictionary["Customer Not Found"];
                                 ShowCustomerDialogBox = true;
@@ -389,9 +387,9 @@ namespace PointOfSale.Client.Pages
                             }
                             else
                             {
-                                ActiveCustomer = res2;
-                                PosInvoice.PosCustomer = res2;
-                                PosInvoice.PosCustomerId = res2.Id;
+                                ActiveCustomer = customer;
+                                PosInvoice.PosCustomer = customer;
+                                PosInvoice.PosCustomerId = customer.Id;
                                 await PosInvoiceService.AddCustomerToInvoice(PosInvoice);
                             }
 
@@ -463,20 +461,20 @@ namespace PointOfSale.Client.Pages
 
                 // Kept so the retrieval modals, which receive TempAuth in the render, can reuse
                 // the supervisor authorization.
-                TempAuth = userAuth ?? null;
+                TempAuth = userAuth;
 
                 // If the user wants to Manage InvoiceDetails , and the Barcode used exists in the list then we just expand its row
-                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 5 && !policy.IsActive))
+                if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDuplicateBarcodes && !policy.IsActive))
                 {
                     // get InvoiceDetails with entered Barcode
-                    var res = PosInvoice.InvoiceDetails.FirstOrDefault(v => v.ProductCode.ToUpper() == BarcodeLine.ToUpper()) ?? new();
+                    var existingLine = PosInvoice.InvoiceDetails.FirstOrDefault(v => v.ProductCode.ToUpper() == BarcodeLine.ToUpper()) ?? new();
 
                     // An empty view model has Id 0, so 0 means "not found". A line whose Id is
                     // still 0 is treated the same way and gets a new line instead.
-                    if (res.Id != 0)
+                    if (existingLine.Id != 0)
                     {
                         // expand its row
-                        await ProductLineClicked(res);
+                        await ProductLineClicked(existingLine);
                         // call QtyOperationClicked
                         QtyOperationClicked(Quantity);
 
@@ -511,13 +509,13 @@ namespace PointOfSale.Client.Pages
 
                 // Only both service types can have their price changed here. Plain products skip
                 // straight to AddProductToDetails.
-                if (product?.ProductTypeId == (byte)ProductTypes.Service || product?.ProductTypeId == (byte)ProductTypes.CustomService)
+                if (product?.ProductTypeId == ProductTypes.Service || product?.ProductTypeId == ProductTypes.CustomService)
                 {
                     if (CommonPOSFunctions.posProfile != null)
                     {
                         // With policy 37 active, the service is not added yet. ServicePriceChange
                         // opens with SelectedProduct, and its OnSave calls AddProductToDetails.
-                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 37 && policy.IsActive))
+                        if (posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
                         {
                             SelectedProduct = product;
                             BarcodeLine = string.Empty;
@@ -547,7 +545,7 @@ namespace PointOfSale.Client.Pages
             // render keys off PaymentTypeId and shows the currency description instead of this
             // name.
             NewPaymentLine.PaymentTypeName = "Cash";
-            NewPaymentLine.PaymentTypeId = (byte)PaymentTypes.ForeignCurrency;
+            NewPaymentLine.PaymentTypeId = PaymentTypes.ForeignCurrency;
             NewPaymentLine.CurrencyId = currency.Id;
             NewPaymentLine.Rate = currency.Rate;
             NewPaymentLine.CurrencyName = currency.CurrencyName;
@@ -563,7 +561,7 @@ namespace PointOfSale.Client.Pages
         {
             // Foreign currency needs a currency and rate first, so only the currency picker opens.
             // OnCurrencyTypeSelected finishes the payment.
-            if (posProfilePaymentView.PaymentTypeId.Value == (byte)PaymentTypes.ForeignCurrency)
+            if (posProfilePaymentView.PaymentTypeId.Value == PaymentTypes.ForeignCurrency)
             { ShowCurrencies = true; return; }
 
             NewPaymentLine.PaymentTypeName = posProfilePaymentView.PaymentTypeName;
@@ -616,15 +614,15 @@ namespace PointOfSale.Client.Pages
 
                     // The status changes before storing and printing, so both see a Paid invoice.
                     // The watermark also appears on the next render.
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
+                    PosInvoice.StatusId = InvoiceStatuses.Paid;
                     // The last character of the barcode encodes the status and is replaced with
                     // the Paid status number. For example, "INV0001" followed by status digit 1
                     // ends in the Paid digit instead. An empty or null barcode becomes empty.
-                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + Convert.ToByte(InvoiceStatuses.Paid).ToString()) : string.Empty;
+                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.Paid.ToString()) : string.Empty;
 
                     // Storing, loyalty points and printing start together and run concurrently.
                     // Policy 1 is passed to AddInvoiceToList as its flag.
-                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                     var addCustomerPtsTask = AddCustomerPts(PosInvoice.InvoiceGuid, PosInvoice.InvoiceDate);
                     var printTask = Print(PosInvoice);
@@ -697,7 +695,7 @@ namespace PointOfSale.Client.Pages
             {
                 // Id 0 marks a new payment. The amount is the monetary value from the dialog, not
                 // a point count.
-                NewPaymentLine = new InvoicePaymentView { Id = 0, InvoiceHeaderId = PosInvoice.Id, PaymentTypeId = (byte)PaymentTypes.Loyalty, PaymentTypeName = "Loyalty Points", Amount = PointsInfo.Amount };
+                NewPaymentLine = new InvoicePaymentView { Id = 0, InvoiceHeaderId = PosInvoice.Id, PaymentTypeId = PaymentTypes.Loyalty, PaymentTypeName = "Loyalty Points", Amount = PointsInfo.Amount };
                 NewPaymentLine = await PosInvoiceService.AddPayment(NewPaymentLine);
 
                 PosInvoice.InvoicePayments ??= new();
@@ -710,10 +708,10 @@ namespace PointOfSale.Client.Pages
 
                     StateHasChanged();
 
-                    PosInvoice.StatusId = (byte)InvoiceStatuses.Paid;
-                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + Convert.ToByte(InvoiceStatuses.Paid).ToString()) : string.Empty;
+                    PosInvoice.StatusId = InvoiceStatuses.Paid;
+                    PosInvoice.Barcode = PosInvoice.Barcode?.Length > 0 ? (PosInvoice.Barcode.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.Paid.ToString()) : string.Empty;
 
-                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+                    var addInvoiceTask = PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
                     var addCustomerPtsTask = AddCustomerPts(PosInvoice.InvoiceGuid, PosInvoice.InvoiceDate);
                     var printTask = Print(PosInvoice);
@@ -961,7 +959,7 @@ namespace PointOfSale.Client.Pages
                 // checked independently.
                 __builder2.AddAttribute(35, "HasPerm", Perms.ContainsKey("Return"));
                 __builder2.AddAttribute(36, "OnClick", EventCallback.Factory.Create<userAuth>(this, HandleReplacedInvoiceClickedAsync));
-                __builder2.AddAttribute(37, "IsDisabled", !PolicyActive(8));
+                __builder2.AddAttribute(37, "IsDisabled", !PolicyActive(Policies.AllowReplacements));
                 __builder2.AddAttribute(38, "Tooltip", Tip("Replace"));
                 __builder2.AddAttribute(39, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -980,7 +978,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(48, "Claim", "Refund");
                 __builder2.AddAttribute(49, "HasPerm", Perms.ContainsKey("Refund"));
                 __builder2.AddAttribute(50, "OnClick", EventCallback.Factory.Create<userAuth>(this, RefundClicked));
-                __builder2.AddAttribute(51, "IsDisabled", !PolicyActive(10));
+                __builder2.AddAttribute(51, "IsDisabled", !PolicyActive(Policies.AllowCashbackRefunding));
                 __builder2.AddAttribute(52, "Tooltip", Tip("Refund"));
                 __builder2.AddAttribute(53, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1012,7 +1010,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(72, "Claim", "Hold Receipt");
                 __builder2.AddAttribute(73, "HasPerm", Perms.ContainsKey("Hold Receipt"));
                 __builder2.AddAttribute(74, "OnClick", EventCallback.Factory.Create<userAuth>(this, Hold));
-                __builder2.AddAttribute(75, "IsDisabled", !PolicyActive(7));
+                __builder2.AddAttribute(75, "IsDisabled", !PolicyActive(Policies.AllowInvoiceHold));
                 __builder2.AddAttribute(76, "Tooltip", Tip("Hold"));
                 __builder2.AddAttribute(77, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1031,7 +1029,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(86, "HasPerm", Perms.ContainsKey("Void"));
                 __builder2.AddAttribute(87, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 __builder2.AddAttribute(88, "OnClick", EventCallback.Factory.Create<userAuth>(this, VoidClicked));
-                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(2));
+                __builder2.AddAttribute(89, "IsDisabled", !PolicyActive(Policies.AllowItemVoid));
                 __builder2.AddAttribute(90, "Tooltip", Tip("Void"));
                 __builder2.AddAttribute(91, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1050,7 +1048,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(100, "Claim", "Cancel");
                 __builder2.AddAttribute(101, "HasPerm", Perms.ContainsKey("Cancel"));
                 __builder2.AddAttribute(102, "OnClick", EventCallback.Factory.Create<userAuth>(this, Cancel));
-                __builder2.AddAttribute(103, "IsDisabled", !PolicyActive(3));
+                __builder2.AddAttribute(103, "IsDisabled", !PolicyActive(Policies.AllowInvoiceCancelation));
                 __builder2.AddAttribute(104, "Tooltip", Tip("Cancel"));
                 __builder2.AddAttribute(105, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1069,7 +1067,7 @@ namespace PointOfSale.Client.Pages
                 __builder2.AddAttribute(114, "Claim", "Discount");
                 __builder2.AddAttribute(115, "HasPerm", Perms.ContainsKey("Discount"));
                 __builder2.AddAttribute(116, "OnClick", EventCallback.Factory.Create<userAuth>(this, DiscountClicked));
-                __builder2.AddAttribute(117, "IsDisabled", !PolicyActive(15));
+                __builder2.AddAttribute(117, "IsDisabled", !PolicyActive(Policies.AllowDiscounts));
                 __builder2.AddAttribute(118, "Tooltip", Tip("Discount"));
                 __builder2.AddAttribute(119, "ChildContent", (RenderFragment)(__builder3 =>
                 {
@@ -1396,7 +1394,7 @@ namespace PointOfSale.Client.Pages
                     __builder2.AddAttribute(347, Scope);
                     // Plain services show the translated word "Service" instead of a code. Custom
                     // services still show their product code.
-                    __builder2.AddContent(348, line.ProductTypeId == (byte)ProductTypes.Service ? Translate("Service") : line.ProductCode);
+                    __builder2.AddContent(348, line.ProductTypeId == ProductTypes.Service ? Translate("Service") : line.ProductCode);
                     __builder2.AddMarkupContent(349, " <br b-0v9svc64w7> ");
                     __builder2.AddContent(350, line.ProductDescription);
                     __builder2.CloseElement();
@@ -1441,7 +1439,7 @@ namespace PointOfSale.Client.Pages
                         // Builds a composite format such as "{0:N2}" from CurrencyDecimalPlaces,
                         // used only for the rate in the foreign description.
                         string format = "{0:" + CompanyInfo.CurrencyDecimalPlaces + "}";
-                        if (payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency)
+                        if (payment.PaymentTypeId == PaymentTypes.ForeignCurrency)
                         {
                             // For example, "Foreign Currency - 100 USD @ 3.75 Rate". Amount is in
                             // the foreign currency and printed unformatted.
@@ -1449,7 +1447,7 @@ namespace PointOfSale.Client.Pages
                         }
 
                         __builder2.OpenElement(369, "tr");
-                        __builder2.AddAttribute(370, "class", "payment-lines " + (payment.PaymentTypeId == (byte)PaymentTypes.CreditNote ? "CreditNoteBG" : "") + " " + (payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency ? "ForignBG" : ""));
+                        __builder2.AddAttribute(370, "class", "payment-lines " + (payment.PaymentTypeId == PaymentTypes.CreditNote ? "CreditNoteBG" : "") + " " + (payment.PaymentTypeId == PaymentTypes.ForeignCurrency ? "ForignBG" : ""));
                         __builder2.AddAttribute(371, Scope);
                         __builder2.OpenElement(372, "td");
                         __builder2.AddAttribute(373, Scope);
@@ -1464,7 +1462,7 @@ namespace PointOfSale.Client.Pages
                         __builder2.AddAttribute(377, "colspan", "4");
                         __builder2.AddAttribute(378, "style", "text-align: left; padding-left: 30px;");
                         __builder2.AddAttribute(379, Scope);
-                        __builder2.AddContent(380, payment.PaymentTypeId == (byte)PaymentTypes.ForeignCurrency ? foreignDescription : DictionaryService.IsEnglish ? payment.PaymentTypeName : payment.PaymentTypeForignName);
+                        __builder2.AddContent(380, payment.PaymentTypeId == PaymentTypes.ForeignCurrency ? foreignDescription : DictionaryService.IsEnglish ? payment.PaymentTypeName : payment.PaymentTypeForignName);
                         __builder2.CloseElement();
                         if (LinesHaveDicounts)
                         {
@@ -1484,7 +1482,7 @@ namespace PointOfSale.Client.Pages
 
                 // Finished invoices (status above 1) get the English and Arabic status names as a
                 // watermark. EnterClicked uses the same test to start a new invoice.
-                if (PosInvoice.StatusId > 1)
+                if (PosInvoice.StatusId > InvoiceStatuses.Pending)
                 {
                     __builder2.OpenElement(385, "div");
                     __builder2.AddAttribute(386, "class", "Pospage-watermark");
@@ -1960,9 +1958,9 @@ namespace PointOfSale.Client.Pages
                     // policy 38 and policy 8. Policy 8 also enables the CR NOTE button.
                     if (Perms.ContainsKey("Return page"))
                     {
-                        if (PolicyActive(38))
+                        if (PolicyActive(Policies.AllowNavToReplacementFromBillPage))
                         {
-                            if (PolicyActive(8))
+                            if (PolicyActive(Policies.AllowReplacements))
                             {
                                 __builder3.OpenElement(697, "div");
                                 __builder3.AddAttribute(698, "class", "option-type");

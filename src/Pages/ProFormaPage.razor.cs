@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using PointOfSale.Client.Components;
+using PointOfSale.Client.Enums;
 using PointOfSale.Client.Services;
 using PointOfSale.Shared.ViewModels;
 using Syncfusion.Blazor.Calendars;
@@ -201,9 +202,9 @@ namespace PointOfSale.Client.Pages
         {
             // An unissued (status 7) invoice can be printed only when policy 4 is active. Without
             // a barcode nothing is printed and no message is shown.
-            if (PosInvoice.StatusId == 7)
+            if (PosInvoice.StatusId == InvoiceStatuses.PerformaPending)
             {
-                if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 4 && policy.IsActive) )
+                if (!posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowPrintingOfInvoicesBeforePayment && policy.IsActive) )
                 {
                     SetError(DictionaryService.ChosenDictionary["Printing of the invoice is not possible until it has been issued."]);
                     return;
@@ -253,10 +254,10 @@ namespace PointOfSale.Client.Pages
             // Any status other than 7 means the shown invoice is finished. The first Enter after
             // that starts a fresh status-7 invoice and clears every customer-dialog field, so
             // nothing carries over from the previous one.
-            if (PosInvoice.StatusId != 7)
+            if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
             {
                 PosInvoice = new InvoiceHeaderViewModel();
-                PosInvoice.StatusId = 7;
+                PosInvoice.StatusId = InvoiceStatuses.PerformaPending;
                 Index = _HelperMethods.Invoices.Count;
                 PosInvoice.InvoiceDeliveryDetail = new List<InvoiceDeliveryDetailView>();
                 NewDeliveryLine = new InvoiceDeliveryDetailView();
@@ -331,7 +332,7 @@ namespace PointOfSale.Client.Pages
                 // Product types 2 and 5 under active policy 37 go to the price-entry dialog
                 // instead of being added directly. The barcode is cleared and the product kept in
                 // SelectedProduct for that dialog.
-                if ((product?.ProductTypeId == 2 || product?.ProductTypeId == 5) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 37 && policy.IsActive))
+                if ((product?.ProductTypeId == ProductTypes.Service || product?.ProductTypeId == ProductTypes.CustomService) && posProfile is not null && posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowChangingPriceofService && policy.IsActive))
                 {
                     SelectedProduct = product;
                     BarcodeLine = string.Empty;
@@ -353,14 +354,14 @@ namespace PointOfSale.Client.Pages
                 // Id 0 means the invoice has never been saved, so there is nothing to cancel on
                 // the server.
                 if (PosInvoice.Id == 0) return;
-                if (PosInvoice.StatusId != 7)
+                if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending)
                 {
                     throw new Exception(DictionaryService.ChosenDictionary["Invoice has been issued"]);
                 }
                 // The status is set to 4 on the local copy before the service call. The whole
                 // invoice is then replaced with an empty one, so only the service's result matters
                 // afterwards.
-                PosInvoice.StatusId = 4;
+                PosInvoice.StatusId = InvoiceStatuses.Cancelled;
                 InvoiceHeaderViewModel updatedInvoice;
                 try
                 {
@@ -369,7 +370,7 @@ namespace PointOfSale.Client.Pages
                 catch
                 {
                     // Not cancelled: the invoice stays open.
-                    PosInvoice.StatusId = 7;
+                    PosInvoice.StatusId = InvoiceStatuses.PerformaPending;
                     throw;
                 }
                 PosInvoice.Barcode = updatedInvoice.Barcode;
@@ -387,7 +388,7 @@ namespace PointOfSale.Client.Pages
             try
             {
                 // Only status 7 invoices can be issued. Others are ignored without a message.
-                if (PosInvoice.StatusId != 7) return;
+                if (PosInvoice.StatusId != InvoiceStatuses.PerformaPending) return;
 
                 if(PosInvoice.InvoiceDetails.Count == 0)
                 {
@@ -543,15 +544,15 @@ namespace PointOfSale.Client.Pages
             PosInvoice.InvoiceDeliveryDetail.Add(result);
             // Status 8 is set only after the delivery record comes back from the service. If
             // AddDelivery throws, the invoice keeps its earlier status.
-            PosInvoice.StatusId = 8;
+            PosInvoice.StatusId = InvoiceStatuses.PerformaIssued;
             // Replaces the last character of the barcode with "8", the new status id. For example,
             // "...7" becomes "...8". The byte is concatenated as its decimal text. A null barcode
             // skips Remove and ends up as just "8".
-            PosInvoice.Barcode = PosInvoice.Barcode?.Remove(PosInvoice.Barcode.Length - 1) + (byte)8;
+            PosInvoice.Barcode = PosInvoice.Barcode?.Remove(PosInvoice.Barcode.Length - 1) + InvoiceStatuses.PerformaIssued;
             BarcodeLine = string.Empty;
             // Hands the issued invoice to the service list. The flag passed along is whether
             // policy 1 is active in the profile.
-            PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 1 && policy.IsActive));
+            PosInvoiceService.AddInvoiceToList(PosInvoice, posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.UpdateInventoryStock && policy.IsActive));
 
             ShowCustomerDetailsDialog = false;
             ShowSpinnerDialogBox = true;
@@ -978,7 +979,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(144, "HasPerm", hasVoidPermission);
                 builder2.AddAttribute(145, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(146, "OnClick", EventCallback.Factory.Create<userAuth>(this, VoidClicked));
-                builder2.AddAttribute(147, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 2 && policy.IsActive));
+                builder2.AddAttribute(147, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowItemVoid && policy.IsActive));
                 builder2.AddAttribute(148, "Tooltip", ShortcutsDictionary.TryGetValue("Void", out var voidKey) ? voidKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(149, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1003,7 +1004,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(163, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(164, "HasPerm", Perms.ContainsKey("Cancel"));
                 builder2.AddAttribute(165, "OnClick", EventCallback.Factory.Create<userAuth>(this, Cancel));
-                builder2.AddAttribute(166, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 3 && policy.IsActive));
+                builder2.AddAttribute(166, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowInvoiceCancelation && policy.IsActive));
                 builder2.AddAttribute(167, "Tooltip", ShortcutsDictionary.TryGetValue("Cancel", out var cancelKey) ? cancelKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(168, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1029,7 +1030,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(183, "Error", EventCallback.Factory.Create<string>(this, SetError));
                 builder2.AddAttribute(184, "HasPerm", Perms.ContainsKey("Discount"));
                 builder2.AddAttribute(185, "OnClick", EventCallback.Factory.Create<userAuth>(this, DiscountClicked));
-                builder2.AddAttribute(186, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 15 && policy.IsActive));
+                builder2.AddAttribute(186, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowDiscounts && policy.IsActive));
                 builder2.AddAttribute(187, "Tooltip", ShortcutsDictionary.TryGetValue("Discount", out var discountKey) ? discountKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(188, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1045,7 +1046,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(195, "Claim", "Get hold receipt");
                 builder2.AddAttribute(196, "HasPerm", Perms.ContainsKey("Get hold receipt"));
                 builder2.AddAttribute(197, "OnClick", EventCallback.Factory.Create<userAuth>(this, HandleRetrieveClicked));
-                builder2.AddAttribute(198, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == 7 && policy.IsActive));
+                builder2.AddAttribute(198, "IsDisabled", !posProfile.PosProfilePolicies.Any(policy => policy.PolicyId == Policies.AllowInvoiceHold && policy.IsActive));
                 builder2.AddAttribute(199, "Tooltip", ShortcutsDictionary.TryGetValue("Retrieve", out var retrieveKey) ? retrieveKey : DictionaryService.ChosenDictionary["No Shortcut"]);
                 builder2.AddAttribute(200, "ChildContent", (RenderFragment)(builder3 =>
                 {
@@ -1123,7 +1124,7 @@ namespace PointOfSale.Client.Pages
                 builder2.AddAttribute(252, CssScope);
                 // Status 7 and 1 show no label on the watermark. Any other status shows its name
                 // in the current language.
-                builder2.AddContent(253, PosInvoice.StatusId == 7 ? "" : PosInvoice.StatusId == 1 ? "" : DictionaryService.IsEnglish ? Enums.InvoiceStatuses.GetStatusName(PosInvoice.StatusId) : Enums.InvoiceStatuses.GetStatusNameAr(PosInvoice.StatusId));
+                builder2.AddContent(253, PosInvoice.StatusId == InvoiceStatuses.PerformaPending ? "" : PosInvoice.StatusId == InvoiceStatuses.Pending ? "" : DictionaryService.IsEnglish ? Enums.InvoiceStatuses.GetStatusName(PosInvoice.StatusId) : Enums.InvoiceStatuses.GetStatusNameAr(PosInvoice.StatusId));
                 builder2.CloseElement();
                 builder2.CloseElement();
                 builder2.AddMarkupContent(254, "\n\t\t\t\t\t");
@@ -1145,7 +1146,7 @@ namespace PointOfSale.Client.Pages
                     builder2.AddMarkupContent(264, "\n\t\t\t\t\t\t\t\t");
                     builder2.OpenElement(265, "td");
                     builder2.AddAttribute(266, CssScope);
-                    builder2.AddContent(267, line.ProductTypeId == 2 ? DictionaryExtension.GetValueOrDefault(DictionaryService.ChosenDictionary, "Service") : line.ProductCode);
+                    builder2.AddContent(267, line.ProductTypeId == ProductTypes.Service ? DictionaryExtension.GetValueOrDefault(DictionaryService.ChosenDictionary, "Service") : line.ProductCode);
                     builder2.CloseElement();
                     builder2.AddMarkupContent(268, "\n\t\t\t\t\t\t\t\t");
                     builder2.OpenElement(269, "td");
@@ -1423,10 +1424,9 @@ namespace PointOfSale.Client.Pages
                 }));
                 builder2.AddAttribute(443, "Content", (RenderFragment)(builder3 =>
                 {
-                    var optionsDialog = "Options";
                     builder3.OpenElement(444, "div");
                     builder3.AddAttribute(445, "tabindex", "0");
-                    builder3.AddAttribute(446, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, optionsDialog)));
+                    builder3.AddAttribute(446, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Options")));
                     builder3.AddAttribute(447, CssScope);
                     builder3.OpenElement(448, "div");
                     builder3.AddAttribute(449, "class", "options-grid");
@@ -2146,13 +2146,10 @@ namespace PointOfSale.Client.Pages
             }));
             builder.CloseComponent();
 
-            var keyboardDialog = "Keyboard";
-            var discountDialog = "Discount";
-            var calculatorDialog = "Calculator";
             var priceCheckDialog = "Price Check";
 
             builder.OpenComponent<DiscountModal>(955);
-            builder.AddAttribute(956, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, discountDialog)));
+            builder.AddAttribute(956, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Discount")));
             builder.AddAttribute(957, "Error", EventCallback.Factory.Create<string>(this, SetError));
             builder.AddAttribute(958, "Invoice", PosInvoice);
             builder.AddAttribute(959, "OnDisocuntConfirmed", EventCallback.Factory.Create<InvoiceDiscountView>(this, HandleDiscountConfirmation));
@@ -2162,7 +2159,7 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(962, "\n\n");
 
             builder.OpenComponent<Keyboard>(963);
-            builder.AddAttribute(964, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, keyboardDialog)));
+            builder.AddAttribute(964, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Keyboard")));
             builder.AddAttribute(965, "Visible", ShowKeyboard);
             builder.AddAttribute(966, "VisibleChanged", EventCallback.Factory.Create<bool>(this, visible => ShowKeyboard = visible));
             builder.AddAttribute(967, "Value", BarcodeLine);
@@ -2196,7 +2193,7 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(988, "\n\n");
 
             builder.OpenComponent<CalculatorV2>(989);
-            builder.AddAttribute(990, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, calculatorDialog)));
+            builder.AddAttribute(990, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Calculator")));
             builder.AddAttribute(991, "Visible", ShowCalculatorDialog);
             builder.AddAttribute(992, "VisibleChanged", EventCallback.Factory.Create<bool>(this, visible => ShowCalculatorDialog = visible));
             builder.CloseComponent();

@@ -129,7 +129,7 @@ namespace PointOfSale.Client.Pages
             _ConnectivityHelper.StartMonitoringConnectionState();
             await jSRuntime.InvokeVoidAsync("checkNavigation", DotNetObjectReference.Create(this));
 
-            bool Status = await PosShiftService.CheckUserHasActiveSession();
+            bool hasActiveSession = await PosShiftService.CheckUserHasActiveSession();
 
             Perms = await PosPermissionService.GetUserPermissions();
 
@@ -138,7 +138,7 @@ namespace PointOfSale.Client.Pages
             // The page requires an active shift session, the "Return page" permission and active
             // profile policy 8. Otherwise it goes to the root, and the rest of initialisation
             // still runs.
-            if (!Status || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == 8 && v.IsActive))
+            if (!hasActiveSession || !Perms.ContainsKey("Return page") || !posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacements && v.IsActive))
             {
                 NavigationManager.NavigateTo("/");
             }
@@ -205,14 +205,14 @@ namespace PointOfSale.Client.Pages
         public async Task ExecuteShortcut(KeyboardEventArgs e)
         {
             bool isValid = false;
-            int keyCode = 0;
+            int keyLength = 0;
 
-            keyCode = e.Key.Length;
+            keyLength = e.Key.Length;
             // A key counts as a shortcut in two cases. With Alt, Ctrl or Shift held, it must be a
             // single letter or any key other than a bare modifier or F5. With no modifier, it must
             // be any key except F1, F4, F5, F7, F11 and F12.
             isValid = (e.AltKey || e.CtrlKey || e.ShiftKey)
-                        && ((char.IsLetter(e.Key[0]) && keyCode == 1) || (e.Key != "Alt" && e.Key != "Control" && e.Key != "Shift" && e.Key != "F5"))
+                        && ((char.IsLetter(e.Key[0]) && keyLength == 1) || (e.Key != "Alt" && e.Key != "Control" && e.Key != "Shift" && e.Key != "F5"))
                         ||
                         (!e.AltKey && !e.CtrlKey && !e.ShiftKey
                         && (e.Key != "F1" && e.Key != "F4" && e.Key != "F5" && e.Key != "F7" && e.Key != "F11" && e.Key != "F12"));
@@ -382,18 +382,18 @@ namespace PointOfSale.Client.Pages
                         // "5" next gives "25".
                         Qty = NumpadkeyPressCount > 0 ? Qty + Char : Char;
 
-                        // Text that does not parse leaves ID at 0, which CalculateSelectedLine
+                        // Text that does not parse leaves typedQty at 0, which CalculateSelectedLine
                         // accepts, so "." or "*" sets the line to zero.
-                        if (int.TryParse(Qty, out var ID))
+                        if (int.TryParse(Qty, out var typedQty))
                         {
                             // Outside product mode a value above the original quantity is rejected
                             // by CalculateSelectedLine, so the line keeps its previous quantity.
-                            if (ID > SelectedLine?.OriginalQuantity && !ShowProduct)
+                            if (typedQty > SelectedLine?.OriginalQuantity && !ShowProduct)
                             {
                                 Qty = Qty.Remove(Qty.Length - 1);
                             }
                         }
-                        CalculateSelectedLine(ID);
+                        CalculateSelectedLine(typedQty);
                         NumpadkeyPressCount++;
                     }
 
@@ -610,7 +610,7 @@ namespace PointOfSale.Client.Pages
                                 ReplacementBill = new InvoiceHeaderViewModel
                                 {
                                     CalledInvoiceGuid = OriginalBill.InvoiceGuid,
-                                    PosCustomerId = Invoice.PosCustomerId ?? null,
+                                    PosCustomerId = Invoice.PosCustomerId,
                                     PosCustomer = Invoice.PosCustomer
                                 };
                                 await InvokeAsync(StateHasChanged);
@@ -653,7 +653,7 @@ namespace PointOfSale.Client.Pages
                 }
 
                 var currencyName = string.IsNullOrEmpty(payment.CurrencyName)
-                    ? Currencies.FirstOrDefault(c => c.Id == (payment.CurrencyId ?? (byte?)null))?.CurrencyName ?? ""
+                    ? Currencies.FirstOrDefault(c => c.Id == payment.CurrencyId)?.CurrencyName ?? ""
                     : payment.CurrencyName;
 
                 builder.Append($"{payment.PaymentTypeName} : {payment.Amount} {currencyName}");
@@ -718,14 +718,14 @@ namespace PointOfSale.Client.Pages
                     // Customer points are recorded as the net amount of the non-voided replacement
                     // lines, and their royalty points are taken away. PtsReceived is negated, so
                     // 12 royalty points are recorded as -12.
-                    var poinsToAdd = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.Amount);
+                    var netAmount = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.Amount);
                     var royaltyToSubtract = ReplacementBill.InvoiceDetails.Where(v => !v.IsVoided).Sum(v => v.RoyaltyPts ?? 0);
 
                     var posCustomerPts = new PosCustomerPtsView
                     {
                         Id = 0,
                         PosCustomersId = ReplacementBill.PosCustomer.Id,
-                        NetAmount = poinsToAdd,
+                        NetAmount = netAmount,
                         PtsReceived = -1 * royaltyToSubtract,
                         InvoiceHeaderGuid = string.Empty,
                         TransactionDate = DateTime.Now,
@@ -751,9 +751,9 @@ namespace PointOfSale.Client.Pages
                 ShowSpinnerDialogBox = true;
                 // The spinner covers the print wait. A false result means JSPrintManager was not
                 // connected or printing threw, and the printer-offline warning is shown instead.
-                bool dir = await PrintReplacementReceipt(response);
+                bool printed = await PrintReplacementReceipt(response);
                 ShowSpinnerDialogBox = false;
-                if (!dir) ShowPrinterDialogBox = true;
+                if (!printed) ShowPrinterDialogBox = true;
                 // The offer to go back to the ongoing invoice appears only when this page was
                 // opened with both an Origin and a Referrer.
                 if (!string.IsNullOrEmpty(Referrer) && !string.IsNullOrEmpty(Origin))
@@ -800,9 +800,9 @@ namespace PointOfSale.Client.Pages
             {
                 // For example, Origin "Billing" with Referrer "x" gives "/Billing?Referrer=x". An
                 // empty Origin gives "/", and an empty Referrer drops the query.
-                var button = (string.IsNullOrEmpty(Origin) ? string.Empty : Origin) + (string.IsNullOrEmpty(Origin) || string.IsNullOrEmpty(Referrer) ? string.Empty : "?Referrer=" + Referrer);
+                var returnPath = (string.IsNullOrEmpty(Origin) ? string.Empty : Origin) + (string.IsNullOrEmpty(Origin) || string.IsNullOrEmpty(Referrer) ? string.Empty : "?Referrer=" + Referrer);
 
-                NavigationManager.NavigateTo("/" + button);
+                NavigationManager.NavigateTo("/" + returnPath);
             }
 
         }
@@ -936,9 +936,7 @@ namespace PointOfSale.Client.Pages
 
                 if (userAuth != null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool Status = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Products" });
-
-                    ShowProduct = Status;
+                    ShowProduct = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Products" });
 
                     if (!ShowProduct)
                     {
@@ -949,7 +947,7 @@ namespace PointOfSale.Client.Pages
                 {
                     if(posProfile != null)
                     {
-                        if(!posProfile.PosProfilePolicies.Any(v => v.PolicyId == 42 && v.IsActive))
+                        if(!posProfile.PosProfilePolicies.Any(v => v.PolicyId == Policies.AllowReplacementbyProduct && v.IsActive))
                         {
                             throw new Exception(DictionaryService.ChosenDictionary["Not Authorized"]);
                         }
@@ -1075,10 +1073,10 @@ namespace PointOfSale.Client.Pages
         {
             // "2" targets the replacement table and "1" the original, matching the Id given to
             // each BillTable.
-            var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
+            var tableId = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
             try
             {
-                await jSRuntime.InvokeVoidAsync("ScrollTop", j);
+                await jSRuntime.InvokeVoidAsync("ScrollTop", tableId);
             }
             catch (Exception)
             {
@@ -1086,10 +1084,10 @@ namespace PointOfSale.Client.Pages
         }
         public async void ScrollDown(object source, System.Timers.ElapsedEventArgs e)
         {
-            var j = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
+            var tableId = SelectedInputType == ((byte)InputType.SelectedLineQty) ? "2" : "1";
             try
             {
-                await jSRuntime.InvokeVoidAsync("ScrollDown", j);
+                await jSRuntime.InvokeVoidAsync("ScrollDown", tableId);
             }
             catch (Exception)
             {
@@ -1134,9 +1132,9 @@ namespace PointOfSale.Client.Pages
             {
                 if (userAuth != null && !string.IsNullOrEmpty(userAuth.Username) && !string.IsNullOrEmpty(userAuth.Password))
                 {
-                    bool Status = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
+                    bool authorized = await PosPermissionService.CheckPerm(new CheckPermView { Id = userAuth.Username, Password = userAuth.Password, Claim = "Open Drawer" });
 
-                    if (!Status)
+                    if (!authorized)
                     {
                         throw new Exception(DictionaryService.ChosenDictionary["Not Authorized"]);
                     }
@@ -1277,7 +1275,7 @@ namespace PointOfSale.Client.Pages
                 PrinterView = PrintingService.PrinterSettings,
                 CompanyInfoView = company,
                 PosProfile = PrintingService.PosProfile,
-                IsArabic = company.LanguageId != 1,
+                IsArabic = company.LanguageId != (byte)LanguagesEnum.English,
                 ShiftId = Claims.First(c => c.Type.Equals("shiftId")).Value,
                 Date = Claims.First(c => c.Type.Equals("date")).Value,
                 UserName = Claims.First(c => c.Type.Equals("unique_name")).Value,
@@ -1897,10 +1895,9 @@ namespace PointOfSale.Client.Pages
                 }));
                 dialogBuilder.AddAttribute(407, "Content", (RenderFragment)(contentBuilder =>
                 {
-                    var options = "Options";
                     contentBuilder.OpenElement(408, "div");
                     contentBuilder.AddAttribute(409, "tabindex", "0");
-                    contentBuilder.AddAttribute(410, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, options)));
+                    contentBuilder.AddAttribute(410, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Options")));
                     contentBuilder.AddAttribute(411, CssScope);
                     contentBuilder.OpenElement(412, "div");
                     contentBuilder.AddAttribute(413, "class", "options-grid");
@@ -2063,12 +2060,8 @@ namespace PointOfSale.Client.Pages
             builder.AddAttribute(517, "IsVisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowGoToBillingConfirmation = value));
             builder.CloseComponent();
 
-            var keyboard = "Keyboard";
-            var calculator = "Calculator";
-            var priceCheck = "Price Check";
-
             builder.OpenComponent<Keyboard>(518);
-            builder.AddAttribute(519, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, keyboard)));
+            builder.AddAttribute(519, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Keyboard")));
             builder.AddAttribute(520, "Visible", ShowKeyboard);
             builder.AddAttribute(521, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowKeyboard = value));
             builder.AddAttribute(522, "Value", BillCode);
@@ -2083,14 +2076,14 @@ namespace PointOfSale.Client.Pages
             builder.AddMarkupContent(528, "\n\n");
 
             builder.OpenComponent<CalculatorV2>(529);
-            builder.AddAttribute(530, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, calculator)));
+            builder.AddAttribute(530, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Calculator")));
             builder.AddAttribute(531, "Visible", ShowCalculatorDialog);
             builder.AddAttribute(532, "VisibleChanged", EventCallback.Factory.Create<bool>(this, value => ShowCalculatorDialog = value));
             builder.CloseComponent();
             builder.AddMarkupContent(533, "\n\n");
 
             builder.OpenComponent<PriceCheck>(534);
-            builder.AddAttribute(535, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, priceCheck)));
+            builder.AddAttribute(535, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, args => ExecuteDialogShortcut(args, "Price Check")));
             builder.AddAttribute(536, "CompanyInfo", CompanyInfo);
             builder.AddAttribute(537, "posProfile", posProfile);
             builder.AddAttribute(538, "Visible", ShowPriceCheckDialog);
