@@ -63,8 +63,7 @@ public class MdTextBox : ComponentBase
             builder.AddAttribute(4, "class", "word_count " + dictionaryService.dir);
             builder.AddAttribute(5, "b-xwss7vp825");
             // Null only when Value is null, and then the count renders empty.
-            int? currentLength = Value?.Length;
-            builder.AddContent(6, currentLength);
+            builder.AddContent(6, Value?.Length);
             builder.AddContent(7, " / ");
             builder.AddContent(8, MaxLength);
             builder.CloseElement();
@@ -82,7 +81,7 @@ public class MdTextBox : ComponentBase
             builder.AddAttribute(16, "OnInput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputHandler));
             builder.AddAttribute(17, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnChange));
             builder.AddAttribute(18, "Value", Value);
-            builder.AddAttribute(19, "maxlength", (object)MaxLength);
+            builder.AddAttribute(19, "maxlength", MaxLength);
             builder.CloseComponent();
 
             builder.CloseElement();
@@ -99,7 +98,7 @@ public class MdTextBox : ComponentBase
         builder.AddAttribute(25, "Placeholder", Placeholder);
         builder.AddAttribute(26, "OnInput", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputHandler));
         builder.AddAttribute(27, "OnChange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnChange));
-        builder.AddAttribute(28, "maxlength", (object)MaxLength);
+        builder.AddAttribute(28, "maxlength", MaxLength);
         builder.AddAttribute(29, "Value", Value);
         // Typing updates Value through both this callback and OnInputHandler, and the equality
         // check raises ValueChanged once.
