@@ -46,7 +46,7 @@ namespace PointOfSale.Client.Services
 
         /// <summary>
         /// when Status==1 it's create an invoice
-        /// when Status==2 it's create a preforma invoice
+        /// with any other status it's create a preforma invoice
         /// </summary>
         public async Task<InvoiceHeaderViewModel> CreateInvoice(InvoiceHeaderViewModel invoice, userAuth? userAuth = null, string? perms = null)
         {
