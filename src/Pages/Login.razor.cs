@@ -191,7 +191,7 @@ namespace PointOfSale.Client.Pages
 		private void SetDeviceInfo()
 		{
 			// only temporarily set (until user hit save button).
-			TempDeviceInfo = new string(DeviceInfo.ToCharArray());
+			TempDeviceInfo = DeviceInfo;
 			ShowConfiguration = true;
 		}
 
