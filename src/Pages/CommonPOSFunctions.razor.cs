@@ -1587,7 +1587,7 @@ namespace PointOfSale.Client.Pages
                     // taken as the tendered amount. It must be a positive plain decimal with no
                     // sign or grouping.
                     bool parsed = decimal.TryParse(BarcodeLine, out decimal tenderedAmount);
-                    if (string.IsNullOrEmpty(BarcodeLine) || !decimal.TryParse(BarcodeLine, out decimal amount) || amount <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$") || !parsed)
+                    if (string.IsNullOrEmpty(BarcodeLine) || !parsed || tenderedAmount <= 0 || !Regex.IsMatch(BarcodeLine, @"^\d+(\.\d+)?$"))
                     {
                         throw new Exception(DictionaryService.ChosenDictionary["Amount is null"]);
                     }
