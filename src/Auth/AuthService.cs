@@ -12,7 +12,7 @@ namespace PointOfSale.Client.Auth;
 /// <summary>
 /// Logs in against the server when the browser is online and the server answers, else on the
 /// local copy (PosAuthController). An online login fills the local copy, keeps the password for
-/// offline work and connects the session hub.
+/// offline work and connects the session hub, unless the tab has one.
 /// </summary>
 public class AuthService(HttpClient httpClient, ISessionStorageService sessionStorage, AuthenticationStateProvider authStateProvider,
     HelperMethods helperMethods, CheckServerConnectivity checkServerConnectivity, PosAuthController posAuthController,
@@ -114,6 +114,9 @@ public class AuthService(HttpClient httpClient, ISessionStorageService sessionSt
         await sqlitePopulatorHelper.StoreLoyaltyPgrmSetting();
         await helperMethods.SavePassword(credentials.Id, credentials.Password);
 
-        await signalrConnectionHelper.EstablishConnection();
+        // A re-login keeps the tab's hub while it is up or reconnecting: a new one would take its
+        // place unstarted, read as down, and leave the old one running.
+        if (!signalrConnectionHelper.HasConnection())
+            await signalrConnectionHelper.EstablishConnection();
     }
 }

@@ -53,7 +53,18 @@ public class SyncControllerTests : OnlineTerminal
         Assert.All(await Get<HelperMethods>().GetAllSyncLogs(), log => Assert.True(log.IsSynced));
         dialog.Find("input[placeholder='User ID']").Input("1");
         dialog.Find("input[type=password]").Input("1111");
+        var hub = Get<SignalrConnectionHelper>();
+        Assert.True(hub.IsConnected());
+        using var signedIn = new CancellationTokenSource(TimeSpan.FromSeconds(20)); // the watch ends even if the re-login fails
+        var hubReadDown = Task.Run(() => // read throughout the re-login, as the connectivity monitor does
+        {
+            var down = false;
+            while (!signedIn.IsCancellationRequested) down |= !hub.IsConnected();
+            return down;
+        });
         await dialog.FindAll(".e-dialog button").Single(b => b.TextContent.Contains("Submit")).ClickAsync(new());
         dialog.WaitForAssertion(() => Assert.Empty(dialog.FindAll(".e-dialog")), TimeSpan.FromSeconds(10));
+        signedIn.Cancel();
+        Assert.False(await hubReadDown); // the live hub is kept, not replaced by one not yet started
     }
 }
