@@ -1262,6 +1262,7 @@ namespace PointOfSale.Client.Pages
                 ShowHoldedInvoices = false;
                 ShowOptions = false;
                 PosInvoice = invoiceHeaderView;
+                ActiveCustomer = PosInvoice.PosCustomer ?? new PosCustomerView();
             }
             catch (Exception e)
             {
@@ -1311,6 +1312,7 @@ namespace PointOfSale.Client.Pages
                 ShowIssuedPerformaInvoices = false;
                 ShowOptions = false;
                 PosInvoice = invoiceHeaderView;
+                ActiveCustomer = PosInvoice.PosCustomer ?? new PosCustomerView();
             }
             catch (Exception e)
             {

@@ -190,11 +190,11 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.WaitForAssertion(() => Assert.Contains("Water 1 l", page.Find("#lines tbody").TextContent), Wait);
     }
 
-    /// <summary>A pro-forma of ten waters (3.000) issued with a delivery to phone 55509876.</summary>
+    /// <summary>A pro-forma of ten waters (3.000) for the loyalty customer Layla, issued with a delivery to phone 55509876.</summary>
     async Task<InvoiceHeaderViewModel> IssueProformaAsync()
     {
         var invoices = Get<PosShiftInvoiceService>();
-        var proforma = await invoices.CreateInvoice(new InvoiceHeaderViewModel { StatusId = 7, InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "10", Amount = 3m } } });
+        var proforma = await invoices.CreateInvoice(new InvoiceHeaderViewModel { StatusId = 7, PosCustomerId = 1, InvoiceDetails = { new() { ProductBarcodeId = 2, ProductCode = "6001000000028", ProductDescription = "Water 1 l", Price = 0.3m, Quantity = "10", Amount = 3m } } });
         await invoices.AddDelivery(new InvoiceDeliveryDetailView { InvoiceHeaderId = proforma.Id, Name = "Layla", Phone = "55509876", DeliveryDateTime = DateTime.Now.AddHours(2) });
         return proforma;
     }
@@ -216,6 +216,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
 
         page.WaitForAssertion(() => Assert.Equal(2, Store.Invoices[1].StatusId), Wait);
         Assert.Equal((proforma.InvoiceGuid, 3m), (Store.Invoices[1].CalledInvoiceGuid, Store.Invoices[1].InvoicePayments!.Sum(p => p.Amount)));
+        page.WaitForAssertion(() => Assert.Equal(Store.Invoices[1].InvoiceGuid, Store.Seed.Customers[0].PosCustomersPts.Last().InvoiceHeaderGuid), Wait); // Layla earns the sale's points
         var again = await Assert.ThrowsAnyAsync<Exception>(() => Get<PosShiftInvoiceService>().CallPerformaInvoice("55509876"));
         Assert.Contains("already been called", again.Message);
     }
