@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Neodynamic.Blazor;
+using PointOfSale.Client.Pages;
 using PointOfSale.Client.Services;
 using PointOfSale.Client.Services.HttpClients;
 using UglyToad.PdfPig;
@@ -22,6 +23,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     /// <summary>The program itself serves the receipt templates and the font from its wwwroot.</summary>
     public PosPageMinPayTests(WebApplicationFactory<Program> client)
     {
+        CommonPOSFunctions.ShowOptions = false; // shared by every page: a test that stopped with the options open must not hand them on
         Services.AddScoped(_ => new LocalApiService(client.CreateClient()));
     }
 
@@ -35,8 +37,16 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         await LogInOnlineAsync();
         await Get<PosUserShiftService>().StartUserSession();
         Get<NavigationManager>().NavigateTo("/PosPageMin");
-        var page = Render<PosPageMin>();
-        page.WaitForElement("#Barcode-line", Wait);
+        return Loaded(Render<PosPageMin>());
+    }
+
+    /// <summary>
+    /// Waits for the categories, which the page loads after the user's permissions: a guarded
+    /// button clicked before them asks for a supervisor instead, and leaves the options open.
+    /// </summary>
+    static IRenderedComponent<PosPageMin> Loaded(IRenderedComponent<PosPageMin> page)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("datalist option"), o => o.GetAttribute("value") == "Bakery"), Wait);
         return page;
     }
 
@@ -65,6 +75,13 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     internal static Task Click(IRenderedComponent<PosPageMin> page, string text) =>
         page.InvokeAsync(() => page.FindAll(".pos-button, .option-type, .button, .final-button, button, .payment-type")
             .Last(e => e.TextContent.Trim() == text).ClickAsync(new MouseEventArgs()));
+
+    /// <summary>Opens the options dialog and waits for it to show.</summary>
+    static async Task OpenOptions(IRenderedComponent<PosPageMin> page)
+    {
+        await Click(page, "OPTIONS");
+        page.WaitForElement(".e-dialog .option-type", Wait);
+    }
 
     /// <summary>Closes the options dialog, whose visibility the pages share, so it does not reach the next test.</summary>
     static Task CloseOptions(IRenderedComponent<PosPageMin> page) =>
@@ -96,7 +113,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         Assert.Contains("Balance: -2.5", receipt);
         Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")); // the drawer opened
         Assert.DoesNotContain("REPRINT", receipt);
-        await Click(page, "OPTIONS");
+        await OpenOptions(page);
         await Click(page, "Print Invoice");
         page.WaitForAssertion(() => Assert.Contains("REPRINT", Receipt()), Wait);
         await CloseOptions(page);
@@ -114,7 +131,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         var page = await OpenPage();
 
-        await Click(page, "OPTIONS");
+        await OpenOptions(page);
         await Click(page, "Open Drawer");
 
         page.WaitForAssertion(() => Assert.Single(Directory.GetFiles(jobs, "*_commands.bin")), Wait);
@@ -179,7 +196,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         page.WaitForAssertion(() => Assert.Equal(3, Assert.Single(Store.Invoices).StatusId), Wait);
         var held = Store.Invoices[0].Barcode!;
         Assert.Contains("HELD INVOICE", Receipt());
-        await Click(page, "OPTIONS");
+        await OpenOptions(page);
         await Click(page, "Retrieve Hold Invoice");
         page.Find(".e-dialog input.e-textbox").Input(held);
         await Click(page, "Retrieve");
@@ -204,10 +221,9 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         await OpenPage();
         var proforma = await IssueProformaAsync();
-        var page = Render<PosPageMin>();
-        page.WaitForElement("#Barcode-line", Wait);
+        var page = Loaded(Render<PosPageMin>());
 
-        await Click(page, "OPTIONS");
+        await OpenOptions(page);
         await Click(page, "Proforma Invoice");
         page.Find(".e-dialog input.e-textbox").Input("55509876");
         await Click(page, "Retrieve");
@@ -227,11 +243,10 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
         await OpenPage();
         var invoices = Get<PosShiftInvoiceService>();
         await invoices.AddInvoiceToList((await invoices.GetInvoiceByGuid((await IssueProformaAsync()).InvoiceGuid!))!); // kept as the pro-forma page keeps an issued one
-        var page = Render<PosPageMin>();
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("datalist option"), o => o.GetAttribute("value") == "Bakery"), Wait); // loaded, browsing from its place
+        var page = Loaded(Render<PosPageMin>()); // browsing from its place
 
         await page.InvokeAsync(() => page.Find(".button.extra-large:has(i.fa-chevron-up)").ClickAsync(new MouseEventArgs()));
-        await Click(page, "OPTIONS");
+        await OpenOptions(page);
         await Click(page, "Print Invoice");
 
         page.WaitForAssertion(() => Assert.Contains("PRO FORMA INVOICE", Receipt()), Wait);
@@ -282,8 +297,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     {
         await OpenPage();
         var note = await Get<PosShiftInvoiceService>().CreateReplacement(new InvoiceHeaderViewModel { InvoiceDetails = { new() { ProductBarcodeId = 1, ProductCode = "6001000000011", ProductDescription = "Rice 1 kg", Price = 2.5m, Quantity = "2", Amount = 5m, Tax = 0.5m, TaxPercentage = 10 } } });
-        var page = Render<PosPageMin>();
-        page.WaitForElement("#Barcode-line", Wait);
+        var page = Loaded(Render<PosPageMin>());
         await Sell(page, "10*6001000000028"); // 3.000
 
         await Click(page, "CR NOTE");
