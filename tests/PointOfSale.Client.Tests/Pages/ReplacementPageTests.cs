@@ -36,7 +36,8 @@ public class ReplacementPageTests : OnlineTerminal
         return page;
     }
 
-    static Task ClickAsync(IRenderedComponent<ReplacementPage> page, string selector) => page.Find(selector).ClickAsync(new());
+    /// <summary>Finds and clicks in one turn of the renderer, so a render in between cannot take the handler away.</summary>
+    static Task ClickAsync(IRenderedComponent<ReplacementPage> page, string selector) => page.InvokeAsync(() => page.Find(selector).ClickAsync(new()));
 
     static string[] Quantities(IRenderedComponent<ReplacementPage> page, string table) =>
         page.FindAll($"[id='{table}'] tbody tr td:nth-child(4)").Select(td => td.TextContent).ToArray();
@@ -61,7 +62,7 @@ public class ReplacementPageTests : OnlineTerminal
         await ClickAsync(page, "[id='1'] tbody tr");
         await ClickAsync(page, "div.tool:has(.fa-angle-right)");
         await ClickAsync(page, "[id='2'] tbody tr");
-        await page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new());
+        await page.InvokeAsync(() => page.FindAll("div.num").Single(d => d.TextContent == "2").ClickAsync(new()));
         Assert.Equal(["2"], Quantities(page, "2"));
         page.Find("input[placeholder='Reason for replacement']").Input("Too many");
         await ClickAsync(page, "div.final-button.replace");
@@ -93,7 +94,7 @@ public class ReplacementPageTests : OnlineTerminal
         page.WaitForAssertion(() => Assert.Equal(["3"], Quantities(page, "1")), TimeSpan.FromSeconds(5));
         await ClickAsync(page, "div.tool:has(.fa-angles-right)");
         await ClickAsync(page, "[id='2'] tbody tr");
-        await page.FindAll("div.num").Single(d => d.TextContent == quantityKey).ClickAsync(new());
+        await page.InvokeAsync(() => page.FindAll("div.num").Single(d => d.TextContent == quantityKey).ClickAsync(new()));
         return page;
     }
 
