@@ -44,7 +44,7 @@ public class PosPageMinPayTests : OnlineTerminal, IClassFixture<WebApplicationFa
     /// Waits for the categories, which the page loads after the user's permissions: a guarded
     /// button clicked before them asks for a supervisor instead, and leaves the options open.
     /// </summary>
-    static IRenderedComponent<PosPageMin> Loaded(IRenderedComponent<PosPageMin> page)
+    internal static IRenderedComponent<PosPageMin> Loaded(IRenderedComponent<PosPageMin> page)
     {
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("datalist option"), o => o.GetAttribute("value") == "Bakery"), Wait);
         return page;

@@ -292,8 +292,7 @@ public class PosPageMinTests : OnlineTerminal
     [Fact]
     public async Task TheProductGridListsACategoryAndAPickAddsTheProduct()
     {
-        var page = await OpenAsync();
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("datalist option"), o => o.GetAttribute("value") == "Bakery"), Wait); // categories loaded
+        var page = PosPageMinPayTests.Loaded(await OpenAsync());
 
         await page.Find("input.e-combobox").ChangeAsync(new ChangeEventArgs { Value = "Bakery" });
         page.WaitForAssertion(() => Assert.Equal(["Bread loaf", "Discontinued cake"], page.FindAll("#products-grid .product-name").Select(n => n.TextContent)), Wait);
